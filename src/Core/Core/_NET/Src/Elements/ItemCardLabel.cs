@@ -1,0 +1,26 @@
+namespace Core.Elements
+{
+    public class ItemCardLabel : Label
+    {
+        bool overrideAdd = false;
+
+        public bool Override
+        {
+            get { return overrideAdd; }
+            set { overrideAdd = value; }
+        }
+
+        public ItemCardLabel()
+        {
+
+            this.SetAppThemeColor(BackgroundColorProperty,
+                EvteDex.GridCellBackground,
+                EvteDex.GridCellBackgroundDark);
+
+            HorizontalTextAlignment = TextAlignment.Start;
+            VerticalTextAlignment = TextAlignment.Center;
+
+            this.SetAppThemeColor(TextColorProperty, Colors.Black, Colors.White);
+        }
+    }
+}

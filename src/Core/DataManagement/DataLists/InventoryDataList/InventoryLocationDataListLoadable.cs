@@ -1,0 +1,106 @@
+using Core.Lang;
+using Core.Rest;
+using Core.TelriLia;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Graphics.Platform;
+
+namespace Core.Elements
+{
+    public class InventoryLocationDataListLoadable : DataListLoadable<InventoryItemLocation>
+    {
+        public List<InventoryItemLocation> _InventoryItems;
+        private bool _Modified = false;
+        private int IMasterId;
+
+        public InventoryLocationDataListLoadable(int imasterid) :
+            base(ListViewCachingStrategy.RetainElement, false)
+        {
+            IMasterId = imasterid;
+            _AsyncAction = RestManager.GetItemLocationsAsync(imasterid);
+
+            SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven,
+                EvteDex.ListCellBackgroundEvenDark);
+
+            _Header.ColumnDefinitions = new ColumnDefinitionCollection
+            {
+                new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) },
+                new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }
+            };
+
+            var label = new DataListCellLabel();
+            label.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
+
+            label.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
+                EvteDex.ListHeaderBackgroundDark);
+           
+
+
+            var label2 = new DataListCellLabel();
+            label2.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
+
+            label2.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
+                EvteDex.ListHeaderBackgroundDark);
+
+
+            label.Text = ZenStrings.Location;
+            label2.Text = string.Format(Lexicon.GetField("ITEMMASTER", "IMFQTY"));
+
+            var labelContent = new ContentView();
+            labelContent.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
+                EvteDex.PageBackgroundDark);
+           
+            labelContent.Content = label;
+            labelContent.Padding = new Thickness(10, 0, 0, 0);
+
+
+            _Header.Add(labelContent, 0, 0);
+            _Header.Add(label2, 1, 0);
+
+            _Table.ItemTemplate = new DataTemplate(typeof(InventoryLocationItemDataListCell));
+            _Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+
+            SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        }
+
+        public override async Task LoadDataListAsync()
+        {
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                _Table.BeginRefresh();
+                _Table.ItemsSource = null;
+                _Table.ItemsSource = new List<InventoryItemLocation>();
+            });
+
+            try
+            {
+                if (_InventoryItems != null) _InventoryItems.Clear();
+                _AsyncAction = RestManager.GetItemLocationsAsync(IMasterId);
+                try
+                {
+                    _InventoryItems = await _AsyncAction;
+                }
+                catch (OfflineException)
+                {
+                    _InventoryItems = OfflineManager.GetInvetoryItemLocations(IMasterId);
+                }
+                catch (Exception)
+                {
+                }
+
+
+                for (var i = 0; i < _InventoryItems.Count; i++)
+                    _InventoryItems[i].ColorIndex = i;
+
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    _Table.ItemsSource = _InventoryItems;
+                });
+            }
+            catch (Exception)
+            {
+            }
+
+            MainThread.BeginInvokeOnMainThread(() => { _Table.EndRefresh(); });
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Core.Helpers
+{
+    public class SimpleMessage
+    {
+        string message;
+
+        public string Message { get { return message; } }
+
+        public SimpleMessage(string message)
+        {
+            this.message = message;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Core.Elements
+{
+    public class DataListCellLabel : Label
+    {
+        public DataListCellLabel()
+        {
+
+            this.SetAppThemeColor(BackgroundColorProperty,
+                EvteDex.LabelBackground,
+                EvteDex.ListCellBackgroundEvenDark);
+
+            HorizontalTextAlignment = TextAlignment.Start;
+            VerticalTextAlignment = TextAlignment.Center;
+            VerticalOptions = LayoutOptions.Fill;
+
+            this.SetAppThemeColor(TextColorProperty, Colors.Black, Colors.White);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Core.Elements
+{
+    public class TempLabel : Label
+    {
+        public TempLabel(string text) { this.Text = text; }
+    }
+}

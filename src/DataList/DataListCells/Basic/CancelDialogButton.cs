@@ -1,0 +1,13 @@
+namespace Core.Elements {
+    public class CancelDialogButton : EnhancedButton
+    {
+        public CancelDialogButton(string text) : base()
+        {
+            this.Text = text;
+			this.BackgroundColor = EvteDex.ZenCharcoalGray;
+			this.TextColor = EvteDex.PickerLabelTextDark;
+            this.Padding = new Thickness(10, 10, 10, 10);
+            this.ClassId = text + "1";
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Core.Elements {
+    public class SaveDialogButton : EnhancedButton
+    {
+        public SaveDialogButton(string text) : base()
+        {
+            this.Text = text;
+			this.BackgroundColor = EvteDex.SaveButtonBackground;
+			this.TextColor = EvteDex.PickerLabelTextDark;
+            this.Padding = new Thickness(10, 10, 10, 10);
+        }
+    }
+}

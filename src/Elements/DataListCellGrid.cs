@@ -1,0 +1,12 @@
+namespace Core.Elements;
+
+public class DataListCellGrid : Grid
+{
+    public DataListCellGrid() : base()
+    {
+        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+        HorizontalOptions = LayoutOptions.Fill;
+        VerticalOptions = LayoutOptions.Fill;
+        RowDefinitions.Add(new RowDefinition());
+    }
+}

@@ -1,0 +1,9 @@
+namespace Core.Elements;
+
+public class InputDatePicker : DatePicker
+{
+    public InputDatePicker() : base()
+    {
+        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+    }
+}

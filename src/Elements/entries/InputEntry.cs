@@ -1,0 +1,11 @@
+namespace Core.Elements;
+
+public class InputEntry : Entry
+{
+    public InputEntry(string classid = "InputEntry")
+    {
+        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.SetAppThemeColor(TextColorProperty, Colors.Black, Colors.White);
+        ClassId = classid;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Core.Elements;
+
+public class ComboBoxEntry : SearchBar
+{
+    public ComboBoxEntry()
+    {
+        
+    }
+}

@@ -1,0 +1,15 @@
+namespace Core;
+
+public class LandscapePage : ContentPage
+{
+    public LandscapePage()
+    {
+        MessagingCenter.Send(this, "LockLandscapeMode");
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        MessagingCenter.Send(this, "UnlockRotation");
+    }
+}

@@ -1,0 +1,16 @@
+namespace Core;
+
+public class PortraitPage : ContentPage
+{
+    public PortraitPage()
+    {
+        MessagingCenter.Send(this, "LockPortraitMode");
+        BackgroundColor = Colors.Green;
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        MessagingCenter.Send(this, "UnlockRotation");
+    }
+}

@@ -1,0 +1,8 @@
+namespace Core.Elements;
+
+public class BorderlessEntry : Entry
+{
+    public BorderlessEntry()
+    {
+    }
+}
