@@ -3,7 +3,6 @@ using Core.Classes;
 using Core.Data;
 using Core.Elements;
 using Core.Lang;
-using Core.Lib;
 using Core.Rest;
 using Core.Views.Elements;
 using Core.Views.Elements.DataLists.Cells;

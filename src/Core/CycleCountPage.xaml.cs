@@ -8,7 +8,6 @@ using Core.Data;
 using Core.Rest;
 using Core.TelriLia;
 using Core.Lang;
-using Core.Interfaces;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Controls;
 using Core.Elements;
@@ -26,7 +25,6 @@ using Core.Views;
 using Core.Views.Elements;
 using Core.Helpers;
 using Sentry;
-using Core.Views.RFIDPrintService;
 using XLabs.Forms.Extensions;
 
 namespace Core

@@ -1,5 +1,4 @@
 using Core.Data;
-using Core.Data.Exceptions;
 using Core.Rest;
 using Microsoft.Maui.Storage;
 using Sentry;

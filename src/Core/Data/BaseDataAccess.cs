@@ -9,7 +9,6 @@ using System.Linq;
 using System.IO;
 using SQLite;
 
-using Core.Objects;
 
 namespace Core.Data
 {

@@ -1,7 +1,6 @@
 using Core.Classes;
 using Core.Rest;
 using SQLite;
-using Logger = Core.Classes.Logger;
 
 namespace Core.Data;
 

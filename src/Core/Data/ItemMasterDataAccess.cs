@@ -2,7 +2,6 @@ using Core.Rest;
 using Core.Views.Elements.DataLists.Cells;
 using SQLite;
 using System.Linq;
-using static Core.Rest.RestClient;
 
 namespace Core.Data
 {

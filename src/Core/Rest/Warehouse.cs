@@ -7,7 +7,6 @@ using Core.Templates;
 using Newtonsoft.Json;
 using SQLite;
 using System.Security.Policy;
-using static Core.Rest.ZenRestSync;
 
 namespace Core.Rest
 {

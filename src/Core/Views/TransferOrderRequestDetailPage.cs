@@ -1,7 +1,6 @@
 using Core.Data;
 using Core.Elements;
 using Core.Helpers;
-using Core.Logic;
 using Core.Rest;
 using Core.Views.Elements;
 using Core.Views.Elements.DataLists.Cells;

@@ -2,7 +2,6 @@ namespace Core;
 
 using Core.Classes;
 using sds = System.Diagnostics;
-using Core.Controls;
 using Core.Data;
 using Core.Elements;
 using Core.Lang;

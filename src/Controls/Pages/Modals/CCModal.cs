@@ -11,10 +11,8 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
 using Core.TelriLia;
 using Core.Views.Elements;
-using Core.Devices;
 using ZXing.Net.Maui;
 using Core.Helpers;
-using Core.Services;
 
 namespace Core
 {

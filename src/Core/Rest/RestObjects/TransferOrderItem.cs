@@ -2,7 +2,6 @@ using Core.Data;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Internals;
 using Newtonsoft.Json;
-using Sentry.Internal.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;

@@ -5,7 +5,6 @@ using Core.Lang;
 using Core.TelriLia;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Core.Barcode;
 using Core.Views;
 using Core.Views.Elements;
 using CommunityToolkit.Mvvm.Messaging;

@@ -1,12 +1,9 @@
 using Core.Classes;
 using Core.Data;
-using Core.Data.Models;
-using Core.Data.Models.CompositeViewObjects;
 using Core.Elements;
 using Core.Helpers;
 using Core.Lang;
 using Core.Rest;
-using Core.ViewModels;
 using Core.Views;
 using Core.Views.Elements;
 using Core.Views.Elements.DataLists.Cells;

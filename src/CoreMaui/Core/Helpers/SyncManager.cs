@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Core.Classes;
 using Core.Data;
-using Core.Enums;
 using Core.Helpers;
 using Core.Lang;
 using Core.Rest;

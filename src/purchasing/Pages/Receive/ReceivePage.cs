@@ -1,10 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Core;
 using Core.Classes;
-using Core.Converters;
 using Core.Data;
 using Core.Elements;
-using Core.Graphics;
 using Core.Helpers;
 using Core.Lang;
 using Core.Rest;

@@ -1,9 +1,7 @@
 using System.Diagnostics;
 using Core.Data;
 using Core.Lang;
-using Core.PickPlusPro.Enums;
 using Core.Rest;
-using Core.ViewModels;
 using Core.Views;
 using Core.Views.Elements.DataLists.Cells;
 using CommunityToolkit.Mvvm.Messaging;

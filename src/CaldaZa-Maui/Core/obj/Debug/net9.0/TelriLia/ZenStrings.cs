@@ -1490,5 +1490,11 @@ namespace Core.TelriLia {
                 return ResourceManager.GetString("Pelviria", resourceCulture);
             }
         }
+        
+        internal static string Zenventory {
+            get {
+                return ResourceManager.GetString("Zenventory", resourceCulture);
+            }
+        }
     }
 }
