@@ -22,7 +22,7 @@ namespace Core
         public static UserSession userSession = null;
         public static string WebServiceURL;
         public static string subDomain;
-        public static User LoggedInUser;
+        public static Data.User LoggedInUser;
         public static string GainAccessToRest;
         public static string VersionNumber;
         public static string userPassForReconnectingSession;
@@ -147,7 +147,7 @@ namespace Core
                 BaseDataAccess.ResetConnection(); ;
                 LoggedInUser = UserDataAccess.GetUser(userSession.UserId);
                 Lexicon.Build();
-                MainPage = new NavigationPage(new ImprovedHomePage())
+                MainPage = new NavigationPage(new HomePage())
                 {
                     BarBackgroundColor = EvteDex.NavBarBackground,         // Navigation bar background color
                     BarTextColor = EvteDex.NavBarText                      // Text and icon color in the navigation bar
@@ -319,6 +319,8 @@ namespace Core
                 return false;
             }
         }
+
+        public static Task ReportException(Exception exception, string tag) => ReportException(exception, tag, 0);
 
         public static async Task ReportException(Exception ex, string title = "", double timeElapsedInSeconds = 0, SentryLevel sentryLevel = SentryLevel.Info)
         {

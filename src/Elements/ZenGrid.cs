@@ -32,7 +32,7 @@ public class ZenGrid : Grid
     /// </summary>
     /// <param name="width">Assigns the width of the column</param>
     /// <param name="gridUnitType">Assigns the width value to the desire enum type for the column's width</param>
-    public void AddColumn(double width, GridUnitType gridUnitType)
+    public void AddColumn(double width, GridUnitType gridUnitType = GridUnitType.Absolute)
     {
         ColumnDefinitions.Add(new ColumnDefinition()
         {
@@ -53,7 +53,7 @@ public class ZenGrid : Grid
     /// </summary>
     /// <param name="height">Assigns the height of the Row</param>
     /// <param name="gridUnitType">Assigns the height value to the desire enum type for the column's height</param>
-    public void AddRow(double height, GridUnitType gridUnitType)
+    public void AddRow(double height, GridUnitType gridUnitType = GridUnitType.Absolute)
     {
         RowDefinitions.Add(new RowDefinition()
         {

@@ -1,5 +1,6 @@
 using Core.Data;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using Microsoft.Maui.Storage;
 using Sentry;
 using SQLite;
@@ -386,7 +387,7 @@ namespace Core
         }
 
 
-        public static User GetUserByLoginCredentials(string username, string password)
+        public static Data.User GetUserByLoginCredentials(string username, string password)
         {
             CoreDataAccess.ResetConnection();
             InventoryDataAccess.ResetConnection();

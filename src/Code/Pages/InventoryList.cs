@@ -332,7 +332,7 @@ namespace Core
                 Spinner.IsRunning = false;
                 Spinner.IsVisible = false;
 
-                popupPage = new PopupElement(popContent: popContent);
+                popupPage = new PopupElement(popupView: popContent);
 
                 Navigation.PushModalAsync(popupPage);
             });

@@ -1,6 +1,7 @@
 using Core.Rest;
 using Microsoft.Maui.Graphics;
 using SQLite;
+using Serial = AlroRel.Models.Serial;
 
 namespace Core.Data;
 

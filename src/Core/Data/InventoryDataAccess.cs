@@ -36,28 +36,28 @@ namespace Core.Data
             InventoryConn.CreateTable<AlroRel.Models.CycleCount>();
             InventoryConn.CreateTable<AlroRel.Models.CycleCountItem>();
             InventoryConn.CreateTable<AlroRel.Models.CycleCountLocation>();
-            InventoryConn.CreateTable<AlroRel.Models.InvItem>();
+            InventoryConn.CreateTable<InvItem>();
             InventoryConn.CreateTable<AlroRel.Models.ItemMovement>();
             InventoryConn.CreateTable<AlroRel.Models.ItemSerial>();
             InventoryConn.CreateTable<AlroRel.Models.ItemStockChange>();
-            InventoryConn.CreateTable<AlroRel.Models.PickedItem>();
-            InventoryConn.CreateTable<AlroRel.Models.PurchaseOrderHeader>();
-            InventoryConn.CreateTable<AlroRel.Models.PurchaseOrderLine>();
-            InventoryConn.CreateTable<AlroRel.Models.ReceivedItem>();
-            InventoryConn.CreateTable<AlroRel.Models.ReceivedSerial>();
+            InventoryConn.CreateTable<PickedItem>();
+            InventoryConn.CreateTable<PurchaseOrderHeader>();
+            InventoryConn.CreateTable<PurchaseOrderLine>();
+            InventoryConn.CreateTable<ReceivedItem>();
+            InventoryConn.CreateTable<ReceivedSerial>();
             InventoryConn.CreateTable<AlroRel.Models.Serial>();
-            InventoryConn.CreateTable<AlroRel.Models.ReceivedNoPoItem>();
-            InventoryConn.CreateTable<AlroRel.Models.ReceivedNoPoSerial>();
-            InventoryConn.CreateTable<AlroRel.Models.Receipt>();
+            InventoryConn.CreateTable<ReceivedNoPoItem>();
+            InventoryConn.CreateTable<ReceivedNoPoSerial>();
+            InventoryConn.CreateTable<Receipt>();
             InventoryConn.CreateTable<AlroRel.Models.SyncItem>();
 
         }
 
         public static void CreateTablesNew()
         {
-            InventoryConn.CreateTable<AlroRel.Models.ReceivedNoPoItem>();
-            InventoryConn.CreateTable<AlroRel.Models.ReceivedNoPoSerial>();
-            InventoryConn.CreateTable<AlroRel.Models.Receipt>();
+            InventoryConn.CreateTable<ReceivedNoPoItem>();
+            InventoryConn.CreateTable<ReceivedNoPoSerial>();
+            InventoryConn.CreateTable<Receipt>();
         }
 
         public static int GetVersion()
@@ -108,15 +108,15 @@ namespace Core.Data
         #endregion
 
         #region INVITEM
-        public static List<AlroRel.Models.InvItem> GetInventoryBelowParLevelForWarhouse(List<AlroRel.Models.ItemMasterWh> itemMasterWhs)
+        public static List<InvItem> GetInventoryBelowParLevelForWarhouse(List<ItemMasterWh> itemMasterWhs)
         {
-            List<AlroRel.Models.InvItem> belowParItems = new List<AlroRel.Models.InvItem>();
+            List<InvItem> belowParItems = new List<InvItem>();
             
             lock (locker)
             {
                 foreach(var item in itemMasterWhs)
                 {
-                    var invItems = InventoryConn.Query<AlroRel.Models.InvItem>(
+                    var invItems = InventoryConn.Query<InvItem>(
                     $"select *, sum(stockquantity) as instock from invitems where whid = {item.warehouseid} and imasterid = {item.imasterid} group by imasterid having instock < {item.parlevel}");
                     if (invItems.Count > 0)
                     {
@@ -125,7 +125,7 @@ namespace Core.Data
                         belowParItems.Add(invItems[0]);
                     }
                     else if (invItems.Count == 0 && item.parlevel > 0) {
-                        AlroRel.Models.InvItem invItem = new() { whid = item.warehouseid, imasterid = item.imasterid, parlevel = item.parlevel, requestCount = item.parlevel, instock = 0 };
+                        InvItem invItem = new() { whid = item.warehouseid, imasterid = item.imasterid, parlevel = item.parlevel, requestCount = item.parlevel, instock = 0 };
                         belowParItems.Add(invItem);
                     }
                 }
@@ -133,15 +133,15 @@ namespace Core.Data
                 return belowParItems;
             }
         }
-        public static AlroRel.Models.InvItem? GetInvItemByItemMasterId(int imasterid)
+        public static InvItem? GetInvItemByItemMasterId(int imasterid)
         {
-            AlroRel.Models.InvItem? data = null;
+            InvItem? data = null;
             lock (locker)
             {
                 try
                 {
 
-                    data = InventoryConn.Query<AlroRel.Models.InvItem>(
+                    data = InventoryConn.Query<InvItem>(
                                     "select *, sum(stockquantity) as stockquantity from invitems where whid = ? and imasterid = ?  and stockquantity > 0 group by imasterid",
                                     App.LoggedInUser.whid, imasterid).FirstOrDefault();
                 }
@@ -173,9 +173,9 @@ namespace Core.Data
         }
 
 
-        public static async Task<ZenObservableCollection<AlroRel.Models.InvItem>> GetInvItemsForCurrentWarehouse(string lastSku = "", bool includeMissingStock = true)
+        public static async Task<ZenObservableCollection<InvItem>> GetInvItemsForCurrentWarehouse(string lastSku = "", bool includeMissingStock = true)
         {
-            ZenObservableCollection<AlroRel.Models.InvItem> invItems = new();
+            ZenObservableCollection<InvItem> invItems = new();
             return await Task.Run(() =>
             {
                 lock (locker)
@@ -185,7 +185,7 @@ namespace Core.Data
                     includeLastItemClause += includeMissingStock ? "" : " and stockquantity > 0";
 
                     invItems =
-                        new ZenObservableCollection<AlroRel.Models.InvItem>(InventoryConn.Query<AlroRel.Models.InvItem>("select *, sum(stockquantity) as stockquantity from invitems where whid = ? " +
+                        new ZenObservableCollection<InvItem>(InventoryConn.Query<InvItem>("select *, sum(stockquantity) as stockquantity from invitems where whid = ? " +
                                                                                                            includeLastItemClause + " group by imasterid order by imastersku asc limit 100", App.LoggedInUser.whid, lastSku));
 
                     return invItems;
@@ -193,19 +193,19 @@ namespace Core.Data
             });
         }
 
-        public static ZenObservableCollection<AlroRel.Models.InvItem> GetInvItemsForItemMasterUomId(int itemMasterUomId, bool includeMissingStock = true)
+        public static ZenObservableCollection<InvItem> GetInvItemsForItemMasterUomId(int itemMasterUomId, bool includeMissingStock = true)
         {
             lock (locker)
             {
-                var invItems = InventoryConn.Query<AlroRel.Models.InvItem>("select *, sum(stockquantity) as stockquantity from invitems where whid = ? and imasterid = ? " + (includeMissingStock ? "" : " and stockquantity > 0") + " group by imasterid", App.LoggedInUser.whid, itemMasterUomId);
-                return new ZenObservableCollection<AlroRel.Models.InvItem>(invItems);
+                var invItems = InventoryConn.Query<InvItem>("select *, sum(stockquantity) as stockquantity from invitems where whid = ? and imasterid = ? " + (includeMissingStock ? "" : " and stockquantity > 0") + " group by imasterid", App.LoggedInUser.whid, itemMasterUomId);
+                return new ZenObservableCollection<InvItem>(invItems);
 
             }
         }
 
-        public static async Task<ZenObservableCollection<AlroRel.Models.InvItem>> GetFilteredInvItems(string text, string lastSku, bool includeMissingStock = true)
+        public static async Task<ZenObservableCollection<InvItem>> GetFilteredInvItems(string text, string lastSku, bool includeMissingStock = true)
         {
-            ZenObservableCollection<AlroRel.Models.InvItem> invItems = new();
+            ZenObservableCollection<InvItem> invItems = new();
                var results = await Task.Run(() =>
                {
                    lock (locker)
@@ -221,9 +221,9 @@ namespace Core.Data
                                "OR invlocationid LIKE ?2 OR category LIKE ?2 ) " + includeLastItemClause + 
                                " GROUP BY imasterid ORDER BY imastersku asc limit 100";
 
-                       List<AlroRel.Models.InvItem> items = InventoryConn.Query<AlroRel.Models.InvItem>(sql,
+                       List<InvItem> items = InventoryConn.Query<InvItem>(sql,
                                App.LoggedInUser.whid, "%" + text + "%", lastSku);
-                       var invItemscol = new ZenObservableCollection<AlroRel.Models.InvItem>(items);
+                       var invItemscol = new ZenObservableCollection<InvItem>(items);
                        invItems = invItemscol;
                        return invItems;
                    }
@@ -240,7 +240,7 @@ namespace Core.Data
             {
                 try
                 {
-                    var invItem = InventoryConn.Query<AlroRel.Models.InvItem>($"select *, sum(stockquantity) as instock from invitems where whid = {whid} and imasterid = {imasterid} group by imasterid").FirstOrDefault();                    
+                    var invItem = InventoryConn.Query<InvItem>($"select *, sum(stockquantity) as instock from invitems where whid = {whid} and imasterid = {imasterid} group by imasterid").FirstOrDefault();                    
                     return  invItem.instock;
                     
                 }
@@ -256,7 +256,7 @@ namespace Core.Data
             List<Core.Rest.InventoryItemLocation> locations = new List<Core.Rest.InventoryItemLocation>();
             lock (locker)
             {
-                var invItems = InventoryConn.Query<AlroRel.Models.InvItem>($"select * from invitems where imasterid = {imasterid} and whid = {App.LoggedInUser.whid}");
+                var invItems = InventoryConn.Query<InvItem>($"select * from invitems where imasterid = {imasterid} and whid = {App.LoggedInUser.whid}");
                 foreach(var item in invItems)
                 {
                     var location = new Core.Rest.InventoryItemLocation();
@@ -277,7 +277,7 @@ namespace Core.Data
 
             lock (locker)
             {
-                var invItems = InventoryConn.Query<AlroRel.Models.InvItem>($"select ii.*, sum(ii.stockquantity) as stockquantity " +
+                var invItems = InventoryConn.Query<InvItem>($"select ii.*, sum(ii.stockquantity) as stockquantity " +
                                $"from invitems ii " +
                                $"where ii.whid = {App.LoggedInUser.whid} " +
                                $"group by ii.imasterid, ii.lotnumber, expirydate, ii.invlocationid");
@@ -285,7 +285,7 @@ namespace Core.Data
                 foreach (var item in invItems)
                 {
                     var invItem = new Core.Rest.InventoryItem();
-                    AlroRel.Models.ItemMaster master = ItemMasterDataAccess.GetItemMasterById(item.imasterid);
+                    ItemMaster master = ItemMasterDataAccess.GetItemMasterById(item.imasterid);
                     invItem.IMasterId = item.imasterid;
                     invItem.SKU = master.imastersku;
                     invItem.Description = master.imasterdesc;
@@ -312,14 +312,14 @@ namespace Core.Data
         }
 
 
-        public static AlroRel.Models.InvItem GetInvItemByInvItemId(int invItemId)
+        public static InvItem GetInvItemByInvItemId(int invItemId)
         {
-            AlroRel.Models.InvItem? data = null;
+            InvItem? data = null;
             lock (locker)
             {
                 try
                 {
-                    data = InventoryConn.Query<AlroRel.Models.InvItem>($"select * from invitems where invitemid = {invItemId}").First();
+                    data = InventoryConn.Query<InvItem>($"select * from invitems where invitemid = {invItemId}").First();
                 }
                 catch (Exception e)
                 {
@@ -334,7 +334,7 @@ namespace Core.Data
             List<Core.Rest.InventoryStockAdjustItem> items = new List<Core.Rest.InventoryStockAdjustItem>();
             lock (locker)
             {
-                var invItems = InventoryConn.Query<AlroRel.Models.InvItem>($"select distinct ii.* , sum(ii.stockquantity) as instock, ifnull(s.serialno,'') as serialno, ii.expirydate as expirydate " +
+                var invItems = InventoryConn.Query<InvItem>($"select distinct ii.* , sum(ii.stockquantity) as instock, ifnull(s.serialno,'') as serialno, ii.expirydate as expirydate " +
                                $"from invitems ii " +
                                $"left join serials s on ii.imasterid = s.imasterid and s.reserved = 0 and s.limbo = 0 and s.damaged = 0  and ii.invlocationid = s.invlocationid " +
                                $"where {(imasterid > 0 ? $"ii.imasterid = {imasterid} and" : "")} ii.whid = {App.LoggedInUser.whid} and ii.picked = 0 and ii.shipped = 0 and ii.limbo = 0 and ii.leaked = 0 " +
@@ -343,7 +343,7 @@ namespace Core.Data
                 foreach (var item in invItems)
                 {
                     var invItem = new Core.Rest.InventoryStockAdjustItem();
-                    AlroRel.Models.ItemMaster master = ItemMasterDataAccess.GetItemMasterById(item.imasterid);
+                    ItemMaster master = ItemMasterDataAccess.GetItemMasterById(item.imasterid);
                     invItem.IMasterId = item.imasterid;
                     invItem.LocationId = item.invlocationid.ToString();
                     invItem.Location = LocationDataAccess.GetInvLocation(item.invlocationid).ilname;
@@ -365,11 +365,11 @@ namespace Core.Data
         public static void UpdateInvItem(int offlineinvitemid, int stockquantity)
         {
             lock (locker)
-                InventoryConn.Query<AlroRel.Models.InvItem>($"update invitems set stockquantity = {stockquantity} where offlineinvitemid = {offlineinvitemid}");
+                InventoryConn.Query<InvItem>($"update invitems set stockquantity = {stockquantity} where offlineinvitemid = {offlineinvitemid}");
         }
 
 
-        public static int InsertNewInvItem(AlroRel.Models.InvItem item)
+        public static int InsertNewInvItem(InvItem item)
         {
             int result = 0;
             lock (locker)
@@ -383,8 +383,8 @@ namespace Core.Data
                         $")";
 
 
-                    InventoryConn.Query<AlroRel.Models.InvItem>(query, item.lotnumber ?? "");
-                    result = InventoryConn.Query<AlroRel.Models.InvItem>("select offlineinvitemid from invitems order by rowid desc limit 1").First().offlineinvitemid;
+                    InventoryConn.Query<InvItem>(query, item.lotnumber ?? "");
+                    result = InventoryConn.Query<InvItem>("select offlineinvitemid from invitems order by rowid desc limit 1").First().offlineinvitemid;
                 }
                 catch (Exception e)
                 {

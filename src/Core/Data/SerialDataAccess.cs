@@ -1,3 +1,5 @@
+using Serial = AlroRel.Models.Serial;
+
 namespace Core.Data
 {
     public class SerialDataAccess : InventoryDataAccess

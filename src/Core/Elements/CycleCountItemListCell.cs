@@ -4,6 +4,7 @@ using Core.Data;
 using Core.Helpers;
 using Core.Lang;
 using Core.Rest;
+using ItemMaster = Core.Rest.ItemMaster;
 using Core.TelriLia;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using Core.Data;
 using Core.Rest;
+using ItemMaster = Core.Rest.ItemMaster;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using System.ComponentModel;

@@ -130,12 +130,12 @@ namespace Core.Elements
             }
             else { LotLabel.Text = ""; }
 
-            if (QuantityLabelUtility.CheckIfItemHasOneLocation(itemCard: null, transferItem: item) == 1 && !initialLoad)
+            if (QuantityLabelUtility.CheckIfItemHasOneLocation(transferOrderItemAllocation: item) == 1 && !initialLoad)
             {
                 itemQTY = item.LineItemQuantity;
                 initialLoad = true;
             }
-            else if (QuantityLabelUtility.CheckIfItemHasOneLocation(itemCard: null, transferItem: item) == 1 && initialLoad)
+            else if (QuantityLabelUtility.CheckIfItemHasOneLocation(transferOrderItemAllocation: item) == 1 && initialLoad)
             {
                 itemQTY = item.LineItemQuantity;
             }

@@ -1,6 +1,7 @@
 using Core.Data;
 using Core.Helpers;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using CommunityToolkit.Mvvm.Messaging;
 using Core.TelriLia;
 using System.Runtime.CompilerServices;

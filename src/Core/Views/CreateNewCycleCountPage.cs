@@ -182,7 +182,7 @@ namespace Core
             };
 
             //create the combobox
-            searchComboBox = new ImprovedComboBox<ComboBoxListData>(searchComboBoxActions, hasCameraScanBtn: true)
+            searchComboBox = new ImprovedComboBox<ComboBoxListData>(searchComboBoxActions, includeBarcode: true)
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Fill,

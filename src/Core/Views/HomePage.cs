@@ -44,7 +44,7 @@ namespace Core
 
         ScrollView scroll;
 
-        Warehouse userWarehouse;
+        Data.Warehouse userWarehouse;
 
         Image menuButton;
 

@@ -13,6 +13,7 @@ using System.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using System.Threading.Tasks;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Core.Views;
@@ -636,7 +637,7 @@ namespace Core
                     transferOrderItemList.Add(transferOrderItem);
                     try
                     {
-                        TransferOrderReceiveResponse response = await RestManager.ReceiveTransferOrder(transferOrderItemList, TransferOrder.TransferOrderId, transferOrderItem.LocationId, App.LoggedInUser.specifyputaway == 1);
+                        TransferOrder response = await RestManager.ReceiveTransferOrder(transferOrderItemList, TransferOrder.TransferOrderId, transferOrderItem.LocationId, App.LoggedInUser.specifyputaway == 1);
                         if (response.Completed)
                         {
                             TransferOrderReceiveDataAccess.DeleteTransferOrderReceiveData(App.Settings.lastcompanyid, TransferOrder.OfflineTransferOrderReceiveId);

@@ -90,7 +90,7 @@ namespace Core.Views
 
 
             WarehouseComboBox wcb = new WarehouseComboBox(false);
-            ZenAlert alert = new ZenAlert("Change Warehouse", "Select a warehouse to switch to.", "Ok", showtextbox: true, showpasswordbox: false);
+            ZenAlert alert = new ZenAlert("Change Warehouse", "Select a warehouse to switch to.", "Ok");
             alert.AddView(wcb, 200, Microsoft.Maui.GridUnitType.Absolute);
             alert.Disappearing += (m, n) => 
             {
@@ -127,7 +127,7 @@ namespace Core.Views
                 }
                 WeakReferenceMessenger.Default.Send(new SimpleMessage("WarehouseChanged"));
 
-                Warehouse wh = null;
+                Data.Warehouse wh = null;
                 if (App.LoggedInUser.whid > 0)
                 {
                     wh = WarehouseDataAccess.GetWarehouse(App.LoggedInUser.whid);

@@ -2,6 +2,7 @@ using Core.Data;
 using Core.Elements;
 using Core.Helpers;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using Core.Views.Elements;
 using Core.Views.Elements.DataLists.Cells;
 using Sentry;
@@ -54,6 +55,92 @@ namespace Core.Views
 
         public event PropertyChangedEventHandler PropertyChanged;
         public ZenObservableCollection<OfflineTransferOrderRequestItems> TransferRequestItems { get; set; }
+
+        public TransferOrderRequestDetailPage(int warehouseId, bool autoReplenish, DateTime requiredBy, TransferOrderReceive toReceive, TransferOrderRequest toRequest)
+        {
+            HideSoftInputOnTapped = true;
+            this.warehouseId = warehouseId;
+            this.autoReplenish = autoReplenish;
+            this.requiredBy = requiredBy;
+            this.toReceive = toReceive;
+            this.toRequest = toRequest;
+
+            InitLexicon();
+            Title = mWarehouseTransferOrder;
+            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+
+            toRequestItems = new ZenObservableCollection<OfflineTransferOrderRequestItems>();
+            TransferRequestItems = new ZenObservableCollection<OfflineTransferOrderRequestItems>();
+            itemMasterWhs = ItemMasterWarehouseDataAccess.GetItemMasterWhByWarehouseId(App.LoggedInUser.whid, warehouseId);
+
+            comboBox = new ImprovedComboBox<ComboBoxListData>(new ComboBoxActions
+            {
+                TextChanged = ItemMasterComboBox_TextChanged,
+                SearchLostFocus = ItemMasterComboBox_TextChanged,
+                SearchGainedFocus = ItemMasterComboBox_GainedFocus,
+                ItemSelected = ItemMasterComboBox_ItemSelected,
+            }, includeBarcode: true);
+            comboBox.SearchBar.Placeholder = TelriLia.ZenStrings.ScanOrSearchItems;
+            comboBox.ListItems = ItemMasterDataAccess.GetItemMastersForComboBox(false);
+            comboBox.SetFinalData();
+
+            Label BoundLabel(string path, string format)
+            {
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, path, stringFormat: format);
+                label.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+                return label;
+            }
+            ReplenishItemsView = new CollectionView { SelectionMode = SelectionMode.Single, ItemsSource = toRequestItems };
+            ReplenishItemsView.ItemTemplate = new DataTemplate(() => new VerticalStackLayout
+            {
+                Padding = 10,
+                Children = { BoundLabel("sku", "{0}"), BoundLabel("description", "{0}"), BoundLabel("requestCount", mRequest + ": {0}"),
+                    BoundLabel("stock", "In stock: {0}"), BoundLabel("stockAtRequestedWarehouse", TelriLia.ZenStrings.Origin + ": {0}") }
+            });
+            ReplenishItemsView.SelectionChanged += ReplenishItemsView_SelectionChanged;
+
+            notes = new Editor { Placeholder = TelriLia.ZenStrings.NotesWithColon, HeightRequest = 80, Text = toReceive != null ? toReceive.Notes : toRequest?.notes };
+            notes.SetAppThemeColor(Editor.TextColorProperty, Color.Black, Color.White);
+            pageCancelButton = new EnhancedButton { Text = mCancel, TextColor = Color.White, BackgroundColor = EvteDex.CancelButtonBackground };
+            pageCancelButton.Clicked += async (s, e) =>
+            {
+                if (pageButtonTapped)
+                    return;
+                pageButtonTapped = true;
+                await Navigation.PopAsync();
+            };
+            pageSaveButton = new EnhancedButton { Text = mSubmit, TextColor = Color.White, BackgroundColor = EvteDex.SaveButtonBackground };
+            pageSaveButton.Clicked += PageSaveButton_Clicked;
+            activityIndicator = new ActivityIndicator { Color = EvteDex.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+
+            var content = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = GridLength.Auto }
+                },
+                ColumnDefinitions = { new ColumnDefinition(), new ColumnDefinition() },
+                Padding = new Thickness(10),
+                RowSpacing = 10,
+                ColumnSpacing = 10
+            };
+            content.AddWithSpan(comboBox, 0, 0, 1, 2);
+            content.AddWithSpan(ReplenishItemsView, 1, 0, 1, 2);
+            content.AddWithSpan(notes, 2, 0, 1, 2);
+            content.Add(pageCancelButton, 0, 3);
+            content.Add(pageSaveButton, 1, 3);
+            content.AddWithSpan(activityIndicator, 0, 0, 4, 2);
+            Content = content;
+
+            if (toReceive != null || toRequest != null)
+                _ = GetItems();
+            else if (autoReplenish)
+                _ = GetItemsUnderPar();
+        }
 
         public void InitLexicon()
         {

@@ -90,7 +90,7 @@ public partial class PickingPage : ContentPage
     {
         HideSoftInputOnTapped = true;
         SettingsToolBarMenu settingsToolBarMenu = new SettingsToolBarMenu();
-        _ = settingsToolBarMenu.AddSettingsToolBar(this);
+        settingsToolBarMenu.AddSettingsToolBar(this);
 
         On<iOS>().SetUseSafeArea(true);
 

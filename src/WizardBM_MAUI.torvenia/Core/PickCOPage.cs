@@ -6,8 +6,10 @@ using Core.Data;
 using Core.Elements;
 using Core.Lang;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using Core.TelriLia;
 using Core.Views.Elements;
+using Core.Views.Elements.DataLists.Cells;
 using Core.Views;
 
 public class PickCOPage : ContentPage

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using Core.Data;
 using Core.Elements;
 using Core.Rest;
+using ItemMaster = Core.Rest.ItemMaster;
 using Core.Lang;
 using Core.Views;
 

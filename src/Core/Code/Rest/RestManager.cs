@@ -194,7 +194,7 @@ namespace Core.Rest
 
         public async static Task GetInventoryOld()
         {
-            List<Warehouse> warehouses = WarehouseDataAccess.GetWarehouses();
+            List<Data.Warehouse> warehouses = WarehouseDataAccess.GetWarehouses();
 
             try
             {
@@ -203,7 +203,7 @@ namespace Core.Rest
             catch (Exception)
             {
             }
-            foreach (Warehouse warehouse in warehouses)
+            foreach (Data.Warehouse warehouse in warehouses)
             {
                 string response = await RequestAsync(string.Format("/inventory?warehouse_id={0}&view_mode=all", warehouse.whid), HttpMethodType.Get).ConfigureAwait(false);
                 OfflineManager.SaveStockInvItemsOfflineBeta(JsonConvert.DeserializeObject<List<InventoryItem>>(response), warehouse.whid);
@@ -223,7 +223,7 @@ namespace Core.Rest
             }
 
             List<int> restrictedCategories =
-                ItemMasterDataAccess.GetRestrictedItemMasterIdsForLoggedInUser(includeStageOnly: true);
+                ItemMasterDataAccess.GetRestrictedItemMasterIdsForLoggedInUser();
             invItems.RemoveAll(item =>
                 restrictedCategories.Contains(item.moveItemObj.itemMaster.imasterid) == false);
 
@@ -231,9 +231,9 @@ namespace Core.Rest
         }
         public async static Task GetInventory()
         {
-            List<Warehouse> warehouses = WarehouseDataAccess.GetWarehouses();
+            List<Data.Warehouse> warehouses = WarehouseDataAccess.GetWarehouses();
             int totalLocations = LocationDataAccess.TotalLocations();
-            foreach (Warehouse warehouse in warehouses)
+            foreach (Data.Warehouse warehouse in warehouses)
             {
                 List<InvLocation> invLocations = LocationDataAccess.GetLocationsForWarehouse(warehouse.whid);
                 foreach (var invLocation in invLocations)
@@ -275,7 +275,7 @@ namespace Core.Rest
         }
         public async static Task<UserMini> ClaimCustomerOrderByIdAsync(int id, int userid = 0)
         {
-            User user = UserDataAccess.GetUser(userid);
+            Data.User user = UserDataAccess.GetUser(userid);
             string content = JsonConvert.SerializeObject(new
             {
                 userId = userid,
@@ -310,10 +310,10 @@ namespace Core.Rest
             
             itemAllocations = itemAllocations.OrderBy(orderedItem => orderedItem.Location.Name).ToList();
 
-            List<ItemMaster> itemMasters = ItemMasterDataAccess.GetItemMasters(true);
+            List<Data.ItemMaster> itemMasters = ItemMasterDataAccess.GetItemMasters(true);
             foreach (CustomerOrderItemAllocation item in itemAllocations)
             {
-                ItemMaster iMaster = itemMasters.Find(iMaster => iMaster.imasterid == item.ItemMaster.IMasterId);
+                Data.ItemMaster iMaster = itemMasters.Find(iMaster => iMaster.imasterid == item.ItemMaster.IMasterId);
                 if (iMaster != null)
                 { 
                     item.Userfield1 = iMaster.userfield1;
@@ -358,7 +358,7 @@ namespace Core.Rest
         }
         public async static Task<UserMini> ClaimTransferOrderByIdAsync(int id, int userid = 0)
         {
-            User user = UserDataAccess.GetUser(userid);
+            Data.User user = UserDataAccess.GetUser(userid);
             string content = JsonConvert.SerializeObject(new
             {
                 userId = userid,
@@ -388,10 +388,10 @@ namespace Core.Rest
             List<TransferOrderItemAllocation> itemAllocations = JsonConvert.DeserializeObject<List<TransferOrderItemAllocation>>(response);
             itemAllocations = itemAllocations.OrderBy(orderedItem => orderedItem.Location.Name).ToList();
 
-            List<ItemMaster> itemMasters = ItemMasterDataAccess.GetItemMasters(true);
+            List<Data.ItemMaster> itemMasters = ItemMasterDataAccess.GetItemMasters(true);
             foreach (TransferOrderItemAllocation item in itemAllocations)
             {
-                ItemMaster iMaster = itemMasters.Find(iMaster => iMaster.imasterid == item.ItemMaster.IMasterId);
+                Data.ItemMaster iMaster = itemMasters.Find(iMaster => iMaster.imasterid == item.ItemMaster.IMasterId);
                 if (iMaster != null)
                 {
                     item.Userfield1 = iMaster.userfield1;
@@ -677,7 +677,7 @@ namespace Core.Rest
         }
         public async static Task<UserMini> ClaimCycleCountAsync(int id, int userid = 0)
         {
-            User user = UserDataAccess.GetUser(userid);
+            Data.User user = UserDataAccess.GetUser(userid);
             string content = JsonConvert.SerializeObject(new
             {
                 userId = userid,
@@ -765,7 +765,7 @@ namespace Core.Rest
                 InvItem item = InventoryDataAccess.GetInvItemByInvItemId(itemFromApi.InvItemId);
                 if(item == null)
                 {
-                    ItemMaster master = ItemMasterDataAccess.GetItemMasterById(itemFromApi.IMasterId);
+                    Data.ItemMaster master = ItemMasterDataAccess.GetItemMasterById(itemFromApi.IMasterId);
                     item = new InvItem()
                     {
                         invitemid = itemFromApi.InvItemId,
@@ -852,7 +852,7 @@ namespace Core.Rest
                 {
                     await App.ReportException(
                         new Exception($"HTML Response Received: {response?.Substring(0, Math.Min(response.Length, 500))}"), 
-                        "SSO HTML Response", usesDebugger: SentryLevel.Info);
+                        "SSO HTML Response", sentryLevel: SentryLevel.Info);
                     return new ZenSessionResponse() { Error = "Server returned an HTML error page instead of JSON data." };
                 }
 
@@ -921,7 +921,7 @@ namespace Core.Rest
             catch(Exception e)
             {
                 var message = e.Message;
-                await App.ReportException(e, usesDebugger: SentryLevel.Info);
+                await App.ReportException(e, sentryLevel: SentryLevel.Info);
             }
             return null;
         }

@@ -1,5 +1,6 @@
 using Core.Data;
 using Core.Elements;
+using Serial = AlroRel.Models.Serial;
 using Microsoft.Maui.Controls;
 using System;
 using System.Collections.Generic;

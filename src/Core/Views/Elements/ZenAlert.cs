@@ -207,7 +207,7 @@ class ZenAlert : ContentPage
         alertGrid.Children.Remove(body);
     }
 
-    public Guid AddView(View viewItem, double height, GridUnitType gridUnitType)
+    public Guid AddView(View viewItem, double height = 1, GridUnitType gridUnitType = GridUnitType.Star)
     {
         View lastview = RemoveLastView();
         alertGrid.RowDefinitions = new()
@@ -253,7 +253,7 @@ class ZenAlert : ContentPage
         return alertGrid.Children.ToList().ConvertAll(c => c as View).Find(v => v.Id == id);
     }
 
-    public Task<bool> DisplayZenAlert()
+    public async Task<bool> DisplayZenAlert()
     {
         TaskCompletionSource<bool> taskCompletionSource = new();
 
@@ -262,7 +262,9 @@ class ZenAlert : ContentPage
 
         Task.Run(() => waitEvent.WaitOne())
             .ContinueWith(res => taskCompletionSource.SetResult(result));
-        return taskCompletionSource.Task;
+        await (isModal ? App.Current.MainPage.Navigation.PushModalAsync(this) : App.Current.MainPage.Navigation.PushAsync(this));
+        await Task.WhenAll(backgroundBox.FadeTo(1, 250, Easing.Linear), alertGrid.ScaleTo(1, 250, Easing.Linear));
+        return await taskCompletionSource.Task;
     }
 
 

@@ -696,7 +696,7 @@ namespace Core
         private void InitLexicon()
         {
             this.mReceiveWithoutPO = ZenStrings.Receive + " " +
-                string.Format(ZenStrings.WithoutPO, Lexicon.GetConcept("PURCHASEORDER", capitalize: true));
+                string.Format(ZenStrings.WithoutPO, Lexicon.GetConcept("PURCHASEORDER"));
 
             this.mNext = ZenStrings.Next;
             this.mSupplier = Lexicon.GetConcept("SUPPLIER");

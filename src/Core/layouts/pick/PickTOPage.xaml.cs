@@ -4,6 +4,7 @@ using Core.Elements;
 using Core.Helpers;
 using Core.Lang;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using Core.Views;
 using Core.Views.Elements;
 using Core.Views.Elements.DataLists.Cells;
@@ -517,7 +518,7 @@ public partial class PickTOPage : ContentPage
                     PickSerials = serialPanel.Serials;
                     serialPopup.ClosePopupElement();
                 };
-                serialPopup = new PopupElement(content: serialPopupGrid, requestedHeightMax: true, requestedWidthMax: true);
+                serialPopup = new PopupElement(popupView: serialPopupGrid);
                 Navigation.PushModalAsync(serialPopup);
 
                 MessagingCenter.Subscribe<PopupElement>(this, "PickTOSerialButtonStatus", messageSender =>
@@ -552,7 +553,7 @@ public partial class PickTOPage : ContentPage
             orderSearchBar.Unfocus();
         });
 
-        toPopup = new PopupElement(content: scrollview, requestedHeightMax: true, requestedWidthMax: true);
+        toPopup = new PopupElement(popupView: scrollview);
         await Navigation.PushModalAsync(toPopup);
         return await Task.Run(() => waitForCancelOrPick.WaitOne());
     }
@@ -655,7 +656,7 @@ public partial class PickTOPage : ContentPage
 
         var waitEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
 
-        var uomPopup = new PopupElement(content: grid, discardHeight: true, discardWidth: false);
+        var uomPopup = new PopupElement(popupView: grid);
         uomPopup.Disappearing += (s, e) => waitEvent.Set();
         btnSave.Clicked += async (sender, e) =>
         {

@@ -38,7 +38,7 @@ namespace Core {
         ZenSearchBar warehouseSearchBar;
         int selectedWarehouseId = 0;
 
-        List<Warehouse> warehouseListData;
+        List<Data.Warehouse> warehouseListData;
         Microsoft.Maui.Controls.DatePicker datePicker;
         Microsoft.Maui.Controls.TimePicker timePicker;
         Microsoft.Maui.Controls.Grid content;

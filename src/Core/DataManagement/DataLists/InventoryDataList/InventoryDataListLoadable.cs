@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Core.Data;
 using Core.Lang;
 using Core.Rest;
+using ItemMaster = Core.Data.ItemMaster;
 using Core.Views;
 using Core.Views.Elements.DataLists.Cells;
 using CommunityToolkit.Mvvm.Messaging;
@@ -11,6 +12,7 @@ using Sentry.Protocol;
 using XLabs.Forms.Controls;
 using ZXing.Net.Maui;
 using Microsoft.Maui.ApplicationModel;
+using Switch = Microsoft.Maui.Controls.Switch;
 
 namespace Core.Elements
 {
@@ -31,7 +33,7 @@ namespace Core.Elements
         private string mSearchInventoryPlaceholder;
         private AutoCompleteView InventorySAYT;
         private ImprovedComboBox<ComboBoxListData> comboBox;
-        private List<Roles> userroles;
+        private List<Data.Roles> userroles;
         private bool includeZeroStock = false;
         Switch inventoryTypeSwitch = new Switch();
         ZenGridLabel inventoryTypeLabel = new ZenGridLabel();

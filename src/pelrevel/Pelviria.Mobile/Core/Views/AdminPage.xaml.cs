@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Core.Rest;
 using Core.Data;
+using Warehouse = Core.Data.Warehouse;
 using Core.Views;
 using Core.Classes;
 using Core.Views.Elements;

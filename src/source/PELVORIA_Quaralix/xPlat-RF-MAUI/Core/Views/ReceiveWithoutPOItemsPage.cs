@@ -1124,7 +1124,7 @@ namespace Core {
                         }
                     };
 
-                    serialPopup = new PopupElement(page: null, serialStackLayout, showBeside: true);
+                    serialPopup = new PopupElement(serialStackLayout);
 
                     Navigation.PushModalAsync(serialPopup);
                 };
@@ -1153,7 +1153,7 @@ namespace Core {
 
             });
 
-            itemPopup = new PopupElement(page: null, transparentEntryRows, showBeside: true, autoSize: true);//autoSize parameter to fix scrolling in iOS
+            itemPopup = new PopupElement(transparentEntryRows);//autoSize parameter to fix scrolling in iOS
             itemLevelLocationComboBox.Page = itemPopup;
             await Navigation.PushModalAsync(itemPopup);
         }

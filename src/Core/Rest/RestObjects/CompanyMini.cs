@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Core.Rest
+{
+    public class CompanyMini
+    {
+        [JsonProperty("companyid")]
+        public int CompanyId { get; set; }
+    }
+}

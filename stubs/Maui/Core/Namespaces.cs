@@ -1,0 +1,17 @@
+// Stand-in for Microsoft.Maui.Layouts and Microsoft.Maui.Platform: the few types the app names from them.
+namespace Microsoft.Maui.Layouts
+{
+    [Flags]
+    public enum AbsoluteLayoutFlags
+    {
+        None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8,
+        PositionProportional = XProportional | YProportional, SizeProportional = WidthProportional | HeightProportional,
+        All = PositionProportional | SizeProportional,
+    }
+}
+
+namespace Microsoft.Maui.Platform
+{
+    /// <summary>Platform view helpers; the phone has no platform views, so it is empty.</summary>
+    public static class ElementExtensions { }
+}
