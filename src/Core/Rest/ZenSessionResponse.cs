@@ -81,6 +81,9 @@ namespace Core.Rest
         [JsonProperty("customerid")]
         public string customerid { get; set; }
 
+        [JsonProperty("companyid")]
+        public int companyid { get; set; }
+
         [JsonProperty("siteskin")]
         public SiteSkin SiteSkin { get; set; }
 

@@ -154,7 +154,7 @@ namespace Core
             }
 
             int userId = int.Parse(response.Session.user.userid);
-            App.Settings.lastcompanyid = int.Parse(response.Session.user.customerid);
+            App.Settings.lastcompanyid = response.Session.user.companyid;
             App.Settings.rememberusername = (byte)(rememberMeRow.IsToggled ? 1 : 0);
             App.Settings.lastusername = rememberMeRow.IsToggled ? usernameRow.Value.Trim() : "";
 

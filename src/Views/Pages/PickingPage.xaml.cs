@@ -101,7 +101,7 @@ public partial class PickingPage : ContentPage
 
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
         {
-            _ = GenericPageRefresh.NavigateToHomePageFromCurrentPage(
+            GenericPageRefresh.NavigateToHomePageFromCurrentPage(
                 this,
                 offlineToRootTitle,
                 offlineToRootMessage,

@@ -102,7 +102,7 @@ public partial class PickTOPage : ContentPage
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             GenericPageRefresh.NavigateToHomePageFromCurrentPage(this, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept, String.Empty);
 
-        if (StringContainsText(RestOrder.TONotes))
+        if (RestOrder.TONotes.StringContainsText())
         {
             ToolbarItems.Add(ViewNoteToolbarItem(RestOrder.TONotes));
             ToolbarItems.Add(new ToolbarItem { Text = " ", IsEnabled = false, Order = ToolbarItemOrder.Primary });
