@@ -79,7 +79,7 @@ public class Application : Element
         var previous = TopPage;
         modalStack.Add(page);
         AttachChild(page);
-        if (started) { previous?.SendDisappearing(); page.SendAppearing(); }
+        if (started) { previous?.SendDisappearing(unload: false); page.SendAppearing(); }
         return Task.CompletedTask;
     }
 

@@ -31,7 +31,8 @@ public abstract class Layout : View, IList<IView>
 
     public IList<IView> Children { get; }
     public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-    public override IEnumerable<Element> LogicalChildren => Children.OfType<Element>().Concat(base.LogicalChildren);
+    // What AddLogicalChild gives a layout is not drawn (only its Children are): the tree shows what the screen shows.
+    public override IEnumerable<Element> LogicalChildren => Children.OfType<Element>();
 
     public IView this[int index] { get => Children[index]; set => Children[index] = value; }
     public int Count => Children.Count;

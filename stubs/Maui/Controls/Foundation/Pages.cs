@@ -105,13 +105,14 @@ public class Page : VisualElement
         PhoneHost.Post(() => { if (IsShown) SendLoaded(this, true); });
     }
 
-    internal virtual void SendDisappearing()
+    /// <summary>unload: false when a modal page only covers this one (it stays loaded, as on a phone).</summary>
+    internal virtual void SendDisappearing(bool unload = true)
     {
         if (!IsShown) return;
         IsShown = false;
         OnDisappearing();
         Disappearing?.Invoke(this, EventArgs.Empty);
-        SendLoaded(this, false);
+        if (unload) SendLoaded(this, false);
     }
 
     /// <summary>Only one element of a page has focus.</summary>
@@ -228,10 +229,10 @@ public class NavigationPage : Page
         CurrentPage?.SendAppearing();
     }
 
-    internal override void SendDisappearing()
+    internal override void SendDisappearing(bool unload = true)
     {
-        CurrentPage?.SendDisappearing();
-        base.SendDisappearing();
+        CurrentPage?.SendDisappearing(unload);
+        base.SendDisappearing(unload);
     }
 
     public override bool SendBackButtonPressed()
@@ -278,11 +279,11 @@ public class FlyoutPage : Page
         detail?.SendAppearing();
     }
 
-    internal override void SendDisappearing()
+    internal override void SendDisappearing(bool unload = true)
     {
-        flyout?.SendDisappearing();
-        detail?.SendDisappearing();
-        base.SendDisappearing();
+        flyout?.SendDisappearing(unload);
+        detail?.SendDisappearing(unload);
+        base.SendDisappearing(unload);
     }
 
     public override bool SendBackButtonPressed()
