@@ -623,13 +623,13 @@ namespace Core
 
                                     //claim cycle count
                                     Task<UserMini> unclaimAction = RestManager.UnClaimCycleCountAsync(tempcc.CycleCountId);
-                                    Task<UserMini> claimAction = RestManager.ClaimCycleCountAsync(tempcc.CycleCountId, App.LoggedInUser.userid);
+                                    Func<Task<UserMini>> claimAction = () => RestManager.ClaimCycleCountAsync(tempcc.CycleCountId, App.LoggedInUser.userid); // after the unclaim
 
                                     UserMini userResponse = null;
                                     try
                                     {
                                         await unclaimAction;
-                                        userResponse = await claimAction;
+                                        userResponse = await claimAction();
 
                                         OfflineManager.UpdateCycleCountClaim(tempcc.CycleCountId, App.LoggedInUser.userid, tempcc.OfflineCycleCountId);
                                     }

@@ -68,6 +68,7 @@ public sealed class PhoneDriver : IDisposable
 
     public void Dispose()
     {
+        if (App != null) PhoneHost.StopApp(App).Wait(Timeout); // the app closes: it stops listening to the network
         PhoneHost.Noticed -= OnNotice;
         PhoneHost.UnhandledException -= OnError;
         foreach (var dialog in Dialogs) dialog.Answer(dialog.Kind == "prompt" ? null : dialog.Cancel);
@@ -410,7 +411,7 @@ public sealed class PhoneDriver : IDisposable
         ToolbarItem t => $"Toolbar \"{Clean(t.Text) ?? t.ClassId}\"",
         MenuItem m => $"Menu \"{Clean(m.Text)}\"",
         CameraBarcodeReaderView => "Camera barcode reader (scan TEXT)",
-        SwipeView { LeftItems.Count: > 0 } s => "Swipe: " + string.Join(", ", (s.LeftItems?.ToList() ?? new List<SwipeItemView>()).Select((item, i) => $"{i + 1} {Texts(item)}")),
+        SwipeView { LeftItems.Count: > 0 } s => (s.Content == null ? "" : Clean(Texts(s.Content)) + " | ") + "Swipe: " + string.Join(", ", (s.LeftItems?.ToList() ?? new List<SwipeItemView>()).Select((item, i) => $"{i + 1} {Texts(item)}")),
         ActivityIndicator { IsRunning: true } => "(working...)",
         ProgressBar p => $"Progress {p.Progress:P0}",
         Image i when Taps(i).Any() => $"Image {i.ClassId ?? i.Source?.ToString()}",

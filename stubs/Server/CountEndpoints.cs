@@ -12,7 +12,7 @@ public static class CountEndpoints
         g.Map("GET", "/count", c => new { count = Open(c).Count });
         g.Map("PUT", "/{id}/claim", c => OrderEndpoints.Claim(c, "cyclecount", "ccid"));
         g.Map("DELETE", "/{id}/claim", c => OrderEndpoints.Unclaim(c, "cyclecount", "ccid"));
-        g.Map("GET", "/{id}/locations", c => Locations(c.S, Count(c).Int("ccid")));
+        g.Map("GET", "/{id}/locations", c => Locations(c.S, Count(c).Int("ccid"), true));
         g.Map("PUT", "/{id}/locations/{cclid}", Complete);
         g.Map("DELETE", "/{id}/locations/{cclid}", Remove);
         g.Map("PUT", "/{id}/notifyemail", c =>
@@ -66,8 +66,8 @@ public static class CountEndpoints
         };
     }
 
-    // The locations with their lines: what was counted once finished, else what is in stock there now.
-    static List<object> Locations(Store s, int ccid) => Locs(s, ccid).Select(l => (object)new
+    // The locations (open: those still to count) with their lines: what was counted once finished, else what is in stock there now.
+    static List<object> Locations(Store s, int ccid, bool open = false) => Locs(s, ccid).Where(l => !open || !l.Bool("completed")).Select(l => (object)new
     {
         cyclecountlocationid = l.Int("cclid"), cyclecountid = ccid, completed = l.Bool("completed"),
         location = Api.LocationMini(s, l.Int("invlocid")),
@@ -133,15 +133,12 @@ public static class CountEndpoints
         return Finish(c, l.Int("ccid"));
     }
 
-    // A count with every location done is completed; one with no locations left is gone.
+    // A count with every location done (or none left: the app sets its notify email after removing the last) is completed.
     static object Finish(Ctx c, int ccid)
     {
-        var locs = Locs(c.S, ccid);
-        if (locs.Count == 0) c.S.Exec("DELETE FROM cyclecount WHERE ccid = ?", ccid);
-        else if (locs.All(l => l.Bool("completed")))
+        if (Locs(c.S, ccid).All(l => l.Bool("completed")))
             c.S.Exec("UPDATE cyclecount SET completed = 1, completedby = ?, completeddate = ? WHERE ccid = ?", c.UserId, Store.Now(), ccid);
-        var cc = c.S.One("SELECT * FROM cyclecount WHERE ccid = ?", ccid);
-        return cc == null ? new { cyclecountid = ccid, removed = true } : Json(c.S, cc);
+        return Json(c.S, c.S.One("SELECT * FROM cyclecount WHERE ccid = ?", ccid));
     }
 
     // Sets the stock of an item at a location: serial numbers present or not, else the quantity (of a lot).

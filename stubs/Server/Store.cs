@@ -154,12 +154,13 @@ public class Store : IDisposable
         FROM itemmaster i WHERE i.imasterid = invitems.imasterid AND invitems.invitemid = 0
         """;
 
-    // The stock of each item per warehouse in itemmasterwh (the app's par-level and transfer request screens read it).
+    // The stock of each item per warehouse in itemmasterwh and what it lacks to its par level (the app's par-level and transfer request screens read it).
     const string StockLevels = """
         UPDATE itemmasterwh SET instock = (SELECT ifnull(sum(stockquantity), 0) FROM invitems i
           WHERE i.imasterid = itemmasterwh.imasterid AND i.whid = itemmasterwh.warehouseid)
         WHERE instock <> (SELECT ifnull(sum(stockquantity), 0) FROM invitems i
-          WHERE i.imasterid = itemmasterwh.imasterid AND i.whid = itemmasterwh.warehouseid)
+          WHERE i.imasterid = itemmasterwh.imasterid AND i.whid = itemmasterwh.warehouseid);
+        UPDATE itemmasterwh SET requestqty = max(parlevel - instock, 0) WHERE requestqty <> max(parlevel - instock, 0);
         """;
 
     public int Version(string name) => Convert.ToInt32(Cmd("SELECT version FROM dataversion WHERE db = ?", [name]).ExecuteScalar());

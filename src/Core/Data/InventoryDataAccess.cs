@@ -214,7 +214,7 @@ namespace Core.Data
 
                        includeLastItemClause += includeMissingStock ? "" : " and stockquantity > 0";
 
-                       string sql = "select * from invitems where whid = ?1  " +
+                       string sql = "select *, sum(stockquantity) as stockquantity from invitems where whid = ?1  " +
                                "AND (imastersku LIKE ?2 OR imasterupc LIKE ?2 OR imasteruom LIKE ?2 " +
                                "OR imasterdesc LIKE ?2 OR userfield1 LIKE ?2 OR userfield2 LIKE ?2 " +
                                "OR userfield3 LIKE ?2 OR userfield4 LIKE ?2 OR userfield5 LIKE ?2 " +

@@ -1,10 +1,13 @@
+using System.ComponentModel;
 using SQLite;
 
 namespace Core.Data
 {
     [Table("offlinetransferorderrequestitems")]
-    public class OfflineTransferOrderRequestItems
+    public class OfflineTransferOrderRequestItems : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+        double _requestCount;
         [PrimaryKey, AutoIncrement] public int offlineTransferOrderRequestItemId { get; set; }
         public int offlineTransferOrderRequestId { get; set; }
         public int companyId { get; set; }
@@ -13,7 +16,7 @@ namespace Core.Data
         public string sku { get; set; }
         public string description { get; set; }
         public string iMasterImage { get; set; }
-        public double requestCount { get; set; }
+        public double requestCount { get => _requestCount; set { _requestCount = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(requestCount))); } }
         public double stock { get; set; }
         public double stockAtRequestedWarehouse { get; set; }
         public double parLevel { get; set; }

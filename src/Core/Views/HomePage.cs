@@ -1,5 +1,7 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Core.Data;
 using Core.Elements;
+using Core.Helpers;
 using Core.Lang;
 using Core.Rest;
 using Core.Views.Elements;
@@ -241,6 +243,17 @@ namespace Core
             }
             cycleCountLabel.LoadLabel();
             ordersReadyLabel.LoadLabel();
+
+            // After a change of warehouse (SettingsToolBarMenu): its name and counts
+            WeakReferenceMessenger.Default.Register<MessageHelper<ComplexMessage<string>>>(this, (r, m) =>
+            {
+                if (m.Value.Message != Message.UpdateWarehouseOnHomePage) return;
+                warehouseName.Text = warehouseSubHeader.Text = m.Value.Data;
+                warehouseInitials.Text = string.Concat(m.Value.Data.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(word => word[0]));
+                deliveriesValue.Text = PurchaseOrderDataAccess.GetReceivableCounts();
+                cycleCountLabel.ReLoadLabel(RestManager.GetCycleCountsCountAsync());
+                ordersReadyLabel.ReLoadLabel(App.Settings.enablepartialorders == 1 ? PartialOrderManagement.GetNumberOfAllocatedOrders() : RestManager.GetOrdersCountAsync("pick"));
+            });
 
             tileGrid.Add(warehouseTile, 0, 0);
             tileGrid.Add(deliveriesTile, 1, 0);

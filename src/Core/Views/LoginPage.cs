@@ -196,6 +196,7 @@ namespace Core
                 return;
             }
             OpenHomePage(user);
+            OfflineManager.SaveOfflineTableDataSynchronously();
         }
 
         void StepProgress() => MainThread.BeginInvokeOnMainThread(() => downloadProgress.Progress += 1.0 / 3);

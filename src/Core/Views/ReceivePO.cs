@@ -644,6 +644,7 @@ namespace Core
                         }
                         else
                         {
+                            transferOrderItem.ReceivedQuantity = 0; // received: nothing left for the replay of offline receipts
                             TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(transferOrderItem, TransferOrder.OfflineTransferOrderReceiveId, offlineItem));
                         }
                         result = 1;

@@ -189,7 +189,7 @@ namespace Core.Views
                 {
                     if (tor.offlineItems.Count > 0)
                     {
-                        RestManager.CreateTransferOrderRequest(tor);
+                        await RestManager.CreateTransferOrderRequest(tor);
                     }
                 }
             }
@@ -218,7 +218,7 @@ namespace Core.Views
                     var offlineToReceive = TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceive(0, App.Settings.lastcompanyid, toReceive.OfflineTransferOrderReceiveId);
                     offlineToReceive.Notes = notes.Text.StringContainsText() ? notes.Text : string.Empty;
                     offlineToReceive.RequiredBy = requiredBy;
-                    RestManager.EditTransferOrderRequest(offlineToReceive, transferOrderRequestItems, toRequestItems.ToList());
+                    await RestManager.EditTransferOrderRequest(offlineToReceive, transferOrderRequestItems, toRequestItems.ToList());
                 }
                 else
                 {
@@ -259,7 +259,7 @@ namespace Core.Views
                     }
                 }
             }
-            OfflineManager.SaveTransferOrderReceivesOffline();
+            await OfflineManager.SaveTransferOrderReceivesOffline();
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
                 activityIndicator.IsRunning = false;

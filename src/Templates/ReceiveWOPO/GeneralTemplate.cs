@@ -193,13 +193,9 @@ namespace Core.Templates.ReceiveWOPO
                 ItemSelected = LocationPicker_ItemTapped,
             };
 
-            locationComboBox = new ComboBox<ComboBoxListData>(comboBoxData, comboBoxActions, true)
-            {
-                DropDown =
-                {
-                    SelectedItem = defaultLoc
-                },
-            };
+            // assigned before the default is selected: the selection's handlers use locationComboBox
+            locationComboBox = new ComboBox<ComboBoxListData>(comboBoxData, comboBoxActions, true);
+            locationComboBox.DropDown.SelectedItem = defaultLoc;
 
             InvLocation invLocation = LocationDataAccess.GetInvLocation(defaultLoc.Id);
             ComplexMessage<InvLocation> complexMessage = new("ReceiveWOPOUpdateGeneralLocation", invLocation);

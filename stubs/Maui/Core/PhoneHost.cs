@@ -148,6 +148,9 @@ public static class PhoneHost
         return application;
     }).GetAwaiter().GetResult();
 
+    /// <summary>Closes the app as the phone does: its OnSleep runs (on the UI thread).</summary>
+    public static Task StopApp(Application app) => InvokeAsync(() => { app.SendSleep(); return true; });
+
     /// <summary>The page on top: the top modal page, else the main page, looking into navigation and flyout pages.</summary>
     public static Page CurrentPage => Application.Current?.VisiblePage;
 

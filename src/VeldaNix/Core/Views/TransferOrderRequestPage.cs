@@ -639,6 +639,7 @@ namespace Core {
                         await new ZenAlert("Cancel Error", "There was an error cancelling the transfer order", mOk).DisplayZenAlert();
                         await App.ReportException(ex, "Failed to cancel transfer order");
                     }
+                    await Dispatcher.DispatchAsync(() => activityIndicator.IsRunning = false);
                 }
             }
         }

@@ -66,6 +66,7 @@ namespace Core.Elements
             _Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
             this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
 
+            RowDefinitions = new RowDefinitionCollection { new RowDefinition(), new RowDefinition() };
             RowDefinitions[0].Height = 50;
 
         }

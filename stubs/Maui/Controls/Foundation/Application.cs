@@ -54,6 +54,8 @@ public class Application : Element
         (modalStack.LastOrDefault() ?? mainPage)?.SendAppearing();
     }
 
+    internal void SendSleep() => OnSleep();
+
     internal IReadOnlyList<Page> ModalStack => modalStack.ToList();
 
     Page TopPage => modalStack.LastOrDefault() ?? mainPage;
@@ -85,7 +87,7 @@ public class Application : Element
 
     internal Task<Page> PopModal()
     {
-        if (modalStack.Count == 0) return Task.FromResult<Page>(null);
+        if (modalStack.Count == 0) return Task.FromException<Page>(new InvalidOperationException("PopModalAsync failed: the modal stack is empty."));
         var page = modalStack[^1];
         modalStack.RemoveAt(modalStack.Count - 1);
         if (started) { page.SendDisappearing(); TopPage?.SendAppearing(); }

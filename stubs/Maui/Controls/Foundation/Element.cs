@@ -199,7 +199,9 @@ public class VisualElement : NavigableElement, IAnimatable
             visual.IsLoaded = loaded;
             (loaded ? visual.Loaded : visual.Unloaded)?.Invoke(visual, EventArgs.Empty);
         }
-        foreach (var child in element.LogicalChildren.ToList()) SendLoaded(child, loaded);
+        // A view since put into another layout (the app rebuilds a page's grid around the same views) stays loaded there.
+        foreach (var child in element.LogicalChildren.ToList())
+            if (loaded || child.Parent == null || child.Parent == element) SendLoaded(child, loaded);
     }
 }
 

@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Maui.Controls: data templates, cells and the list controls (ListView, CollectionView,
 // CarouselView). No rendering: a list makes one cell/view per item of ItemsSource from its ItemTemplate (or the
 // template a DataTemplateSelector picks) with the item as BindingContext and the list as Parent, follows
-// INotifyCollectionChanged, and yields the made cells as LogicalChildren (a carousel only the one at Position).
+// INotifyCollectionChanged, and yields the made cells as LogicalChildren (a carousel only the one at Position, and
+// it makes its views once it is loaded, as the platform's carousel makes them when it lays itself out).
 // Host members: Cells (the made cells, in item order) and Tap(item) (sets SelectedItem first, then raises
 // ItemSelected/SelectionChanged, then ItemTapped).
 using System.Collections;
@@ -171,8 +172,9 @@ namespace Microsoft.Maui.Controls
 
         // Brings the cells in line with the items: keeps the cell of an item still there, makes cells for new items.
         // A handler that changes the items while cells appear gets another pass once this one is done.
-        void SyncCells()
+        private protected void SyncCells()
         {
+            if (this is CarouselView && !IsLoaded) return;
             if (syncing) { again = true; return; }
             syncing = true;
             try { do { again = false; SyncOnce(); } while (again); }
@@ -304,6 +306,8 @@ namespace Microsoft.Maui.Controls
         public bool IsSwipeEnabled { get => (bool)GetValue(IsSwipeEnabledProperty); set => SetValue(IsSwipeEnabledProperty, value); }
         public bool IsBounceEnabled { get => (bool)GetValue(IsBounceEnabledProperty); set => SetValue(IsBounceEnabledProperty, value); }
         public ObservableCollection<View> VisibleViews { get; } = new();
+
+        public CarouselView() { Loaded += (_, _) => SyncCells(); }
 
         public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
         {
