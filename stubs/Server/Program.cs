@@ -14,7 +14,13 @@ public static class ServerApp
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Services.AddSingleton(_ => new Store(dataDir));
         var app = builder.Build();
-        app.Services.GetRequiredService<Store>();
+        var store = app.Services.GetRequiredService<Store>();
+        app.Use(async (context, next) =>
+        {
+            Interlocked.Increment(ref store.InFlight);
+            try { await next(); }
+            finally { store.LastRequest = DateTime.UtcNow; Interlocked.Decrement(ref store.InFlight); }
+        });
         SessionEndpoints.Map(app);
         OrderEndpoints.Map(app);
         TransferEndpoints.Map(app);

@@ -21,6 +21,9 @@ public class Row : Dictionary<string, object>
 public class Store : IDisposable
 {
     public readonly object Gate = new();
+    /// <summary>Requests being answered, and when the last one ended: a test waits for the app's work to end.</summary>
+    public int InFlight;
+    public DateTime LastRequest;
     readonly string dir, path;
     readonly SqliteConnection db;
     readonly Dictionary<string, (int Version, byte[] Gz)> exports = new();

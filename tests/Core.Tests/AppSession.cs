@@ -38,6 +38,9 @@ public class AppSession : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
+        WaitForQuietServer(); // the app's background work ends against this test's server and phone, not the next's
+        GC.Collect();
+        GC.WaitForPendingFinalizers(); // failed tasks nobody awaited are reported now, to this phone's database
         Phone.Dispose();
         await Server.StopAsync();
         await Server.DisposeAsync();
@@ -56,7 +59,16 @@ public class AppSession : IAsyncLifetime
     {
         LogIn(user, password);
         Phone.WaitFor("Main Warehouse");
+        WaitForQuietServer(); // the offline tables the login fills in the background
         Phone.Do("tap Side menu");
         return Phone.Do("tap " + menuItem);
+    }
+
+    /// <summary>Waits until the app's background work (syncs, replays, uploads) has left the server alone for a second.</summary>
+    protected void WaitForQuietServer()
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(20); DateTime.UtcNow < until
+             && (Store.InFlight > 0 || DateTime.UtcNow - Store.LastRequest < TimeSpan.FromSeconds(1));)
+            Thread.Sleep(100);
     }
 }

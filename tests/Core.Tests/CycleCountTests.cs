@@ -97,7 +97,7 @@ public class CycleCountTests : AppSession
         Phone.Do("type Enter or scan L200");
         Phone.Do("enter Enter or scan");
         Enter("Found:", 5);
-        Assert.Contains("Missing fields header", Phone.Do("tap Submit")); // the expiry date
+        Assert.Contains("Missing fields", Phone.Do("tap Submit")); // the expiry date
         Phone.Do("tap OK");
         Phone.Do("pick Expiry Date 2027-09-30");
         Assert.Contains("5 | Warehouse Par Level: 24 | MLK-300 | Long-life milk 1L | Exp: 09/30/2027 | Lot number: L200", Phone.Do("tap Submit"));

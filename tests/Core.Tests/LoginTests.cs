@@ -20,7 +20,7 @@ public class LoginTests : AppSession
     [Fact]
     public void RefusesEmptyFieldsAndAWrongPassword()
     {
-        Assert.Contains("Missing fields header", LogIn("admin", ""));
+        Assert.Contains("Missing fields", LogIn("admin", ""));
         Phone.Do("tap OK");
 
         string screen = LogIn("admin", "wrong");

@@ -122,6 +122,7 @@ public class PickingTests : AppSession
         Phone.Do("tap Cancel");
         Store.Exec("UPDATE custorder SET claimerid = 2 WHERE orderid = 5002"); // another picker claims it meanwhile
         TapAndWait("\"CO-5002\"", "already claimed by another user");
+        TapAndWait("OK", "(PickingPage)");
         Assert.Equal(0, Picked(3));
     }
 

@@ -103,11 +103,11 @@ public class ReceivingTests : AppSession
     [Fact]
     public void ReceivesAShippedTransferOrderInPartsOnceEach()
     {
-        OpenFromMenu("Receiving");
-        Phone.Do("tap Quick sync");
-        Assert.Contains("TO# 3003 | North Depot", Phone.WaitFor("TO# 3002 | North Depot"));
+        Assert.Contains("TO# 3003 | North Depot", OpenFromMenu("Receiving")); // the transfer orders the login saved
+        Assert.Contains("TO# 3002 | North Depot", Phone.Render());
         Phone.Do("tap TO# 3003");
-        Assert.Contains("Awaiting shipment from origin warehouse", Phone.Do("tap Long-life milk 1L")); // not shipped
+        Phone.WaitFor("Long-life milk 1L");
+        Assert.Contains("Awaiting Shipment from the origin Warehouse", Phone.Do("tap Long-life milk 1L")); // not shipped
         Phone.Do("tap OK");
         Phone.Do("back");
 

@@ -155,7 +155,7 @@ public class SettingsTests : AppSession
         Assert.Equal(390, Store.One("SELECT stockquantity FROM invitems WHERE imasterid = 5 AND invlocationid = ?", location.Int("invlocid")).Dbl("stockquantity"));
         Until(() => CycleCountLocationCountDataAccess.GetCycleCountLocationCountsForRest().Count == 0);
         Until(() => App.Settings.lastsync > offline); // and the databases are downloaded again
-        Assert.Equal(Store.Version("inventory"), InventoryDataAccess.GetVersion());
+        Until(() => InventoryDataAccess.GetVersion() == Store.Version("inventory"));
         Until(() => OfflineCopy() > copy);
     }
 }
