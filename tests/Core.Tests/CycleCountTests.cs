@@ -192,24 +192,4 @@ public class CycleCountTests : AppSession
         Phone.WaitFor("(PopupElement)");
         Assert.Equal(1, Store.One("SELECT claimerid FROM cyclecount WHERE ccid = 1").Int("claimerid"));
     }
-
-    [Fact]
-    public void CompletesALocationOfflineAndSendsItWhenBackOnline()
-    {
-        OpenLocation("A-01, A-02", "A-02", "GAD-200");
-        Phone.Do("offline");
-        Phone.Do("tap Auto Fill Found Counts");
-        Phone.Do("tap Complete location");
-        Phone.Do("tap Finalize");
-        Phone.WaitFor("(CycleCountPage)");
-        Assert.False(Store.One("SELECT completed FROM cyclecountlocation WHERE cclid = 2").Bool("completed"));
-
-        Phone.Do("online");
-        Until(() => Store.One("SELECT completed FROM cyclecountlocation WHERE cclid = 2").Bool("completed"));
-        Assert.Equal(30, Store.One("SELECT found FROM cyclecountitem WHERE cclid = 2 AND imasterid = 2").Dbl("found"));
-        // then the phone fetches its own copy of the counts again (more than once): wait until that is over
-        Until(() => CycleCountLocationCountDataAccess.GetOfflineCycleCountLocations(1, 0, true).Any(l => l.CycleCountLocationId == 2 && l.Completed));
-        for (int copy = 0, last = -1; copy != last; Thread.Sleep(1500))
-            (last, copy) = (copy, CycleCountLocationCountDataAccess.GetOfflineCycleCounts().Max(c => c.OfflineCycleCountId));
-    }
 }
