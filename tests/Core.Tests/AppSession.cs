@@ -71,4 +71,11 @@ public class AppSession : IAsyncLifetime
              && (Store.InFlight > 0 || DateTime.UtcNow - Store.LastRequest < TimeSpan.FromSeconds(1));)
             Thread.Sleep(100);
     }
+
+    /// <summary>Waits for work the app does in the background (after a reconnect, a sync ...) to show.</summary>
+    protected static void Until(Func<bool> done)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(30); !done(); Thread.Sleep(50))
+            if (DateTime.UtcNow > until) throw new TimeoutException("the app did not get there in 30 s");
+    }
 }

@@ -42,12 +42,6 @@ public class CycleCountTests : AppSession
             catch (Phone.PhoneCommandException) when (DateTime.UtcNow < until) { }
     }
 
-    static void Until(Func<bool> done)
-    {
-        for (var until = DateTime.UtcNow.AddSeconds(30); !done(); Thread.Sleep(50))
-            if (DateTime.UtcNow > until) throw new TimeoutException("the app did not get there in 30 s");
-    }
-
     void WaitUntilGone(string text) => Until(() => !Phone.Render().Contains(text));
 
     double Stock(int item, int location, string lot = "") =>

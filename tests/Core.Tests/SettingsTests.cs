@@ -5,12 +5,6 @@ namespace Core.Tests;
 
 public class SettingsTests : AppSession
 {
-    static void Until(Func<bool> done)
-    {
-        for (var until = DateTime.UtcNow.AddSeconds(30); !done(); Thread.Sleep(50))
-            if (DateTime.UtcNow > until) throw new TimeoutException("the app did not get there in 30 s");
-    }
-
     // The newest row of the phone's offline copy of the cycle counts: it grows each time the offline tables are saved anew.
     static int OfflineCopy() => CycleCountLocationCountDataAccess.GetOfflineCycleCounts().Select(c => c.OfflineCycleCountId).DefaultIfEmpty().Max();
 

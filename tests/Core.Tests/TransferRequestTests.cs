@@ -5,12 +5,6 @@ namespace Core.Tests;
 
 public class TransferRequestTests : AppSession
 {
-    static void Until(Func<bool> done)
-    {
-        for (var until = DateTime.UtcNow.AddSeconds(30); !done(); Thread.Sleep(50))
-            if (DateTime.UtcNow > until) throw new TimeoutException("the app did not get there in 30 s");
-    }
-
     List<global::Server.Row> Lines(int orderId) =>
         Store.Rows("SELECT imasterid, quantity FROM orderitem WHERE ordertype = 'TO' AND orderid = ? ORDER BY imasterid", orderId);
 
@@ -97,6 +91,7 @@ public class TransferRequestTests : AppSession
         Assert.Equal(8, Lines(id).Single().Dbl("quantity"));
         Until(() => TransferOrderRequestDataAccess.GetTransferOrderRequests().Count == 0);
         Until(() => TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceives(1).Any(o => o.TransferOrderId == 3003)); // fetched on reconnect
+        WaitForQuietServer(); // the rest of the reconnect's work
 
         Phone.Do("back");
         Phone.Do("tap Side menu");
