@@ -53,7 +53,7 @@ public class Store : IDisposable
         });
     }
 
-    public void Dispose() => db.Dispose();
+    public void Dispose() { lock (Gate) db.Dispose(); }
 
     public static string Now() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
@@ -69,15 +69,19 @@ public class Store : IDisposable
         return cmd;
     }
 
-    public int Exec(string sql, params object[] args) { using var c = Cmd(sql, args); return c.ExecuteNonQuery(); }
+    // One connection: each statement holds the gate, so a test may read while the server answers.
+    public int Exec(string sql, params object[] args) { lock (Gate) { using var c = Cmd(sql, args); return c.ExecuteNonQuery(); } }
 
     public long Insert(string sql, params object[] args)
     {
-        Exec(sql, args);
-        return (long)Cmd("SELECT last_insert_rowid()", []).ExecuteScalar();
+        lock (Gate)
+        {
+            Exec(sql, args);
+            return (long)Cmd("SELECT last_insert_rowid()", []).ExecuteScalar();
+        }
     }
 
-    public List<Row> Rows(string sql, params object[] args) => ReadRows(Cmd(sql, args));
+    public List<Row> Rows(string sql, params object[] args) { lock (Gate) return ReadRows(Cmd(sql, args)); }
 
     public List<Row> RowsOn(SqliteConnection c, string sql) => ReadRows(Cmd(sql, [], c));
 
@@ -166,7 +170,7 @@ public class Store : IDisposable
         UPDATE itemmasterwh SET requestqty = max(parlevel - instock, 0) WHERE requestqty <> max(parlevel - instock, 0);
         """;
 
-    public int Version(string name) => Convert.ToInt32(Cmd("SELECT version FROM dataversion WHERE db = ?", [name]).ExecuteScalar());
+    public int Version(string name) { lock (Gate) return Convert.ToInt32(Cmd("SELECT version FROM dataversion WHERE db = ?", [name]).ExecuteScalar()); }
 
     // The database as the app stores it: a fresh SQLite file with the served tables, PRAGMA user_version = version, gzip'd.
     public (int Version, byte[] Gz) Export(string name)

@@ -98,7 +98,8 @@ public class TransferRequestTests : AppSession
         Phone.Do("tap Request Warehouse Transfer");
         Phone.Do("offline");
         Phone.Do("swipe \"3003\" Cancel");
-        Assert.DoesNotContain("| 3003 |", Phone.Do("tap Yes"));
+        Phone.Do("tap Yes");
+        Until(() => !Phone.Render().Contains("| 3003 |"));
         Assert.False(Store.One("SELECT cancelled FROM transferorder WHERE orderid = 3003").Bool("cancelled"));
         Phone.Do("online");
         Until(() => Store.One("SELECT cancelled FROM transferorder WHERE orderid = 3003").Bool("cancelled"));
