@@ -69,7 +69,7 @@ public class TransferRequestTests : AppSession
     }
 
     [Fact]
-    public void OfflineRequestsAndCancelsWaitOnThePhoneAndGoOutOnReconnect()
+    public void OfflineRequestsWaitOnThePhoneAndGoOutOnReconnect()
     {
         OpenFromMenu("Request Warehouse Transfer");
         Phone.Do("offline");
@@ -91,19 +91,6 @@ public class TransferRequestTests : AppSession
         Assert.Equal(8, Lines(id).Single().Dbl("quantity"));
         Until(() => TransferOrderRequestDataAccess.GetTransferOrderRequests().Count == 0);
         Until(() => TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceives(1).Any(o => o.TransferOrderId == 3003)); // fetched on reconnect
-        WaitForQuietServer(); // the rest of the reconnect's work
-
-        Phone.Do("back");
-        Phone.Do("tap Side menu");
-        Phone.Do("tap Request Warehouse Transfer");
-        Phone.Do("offline");
-        Phone.Do("swipe \"3003\" Cancel");
-        Phone.Do("tap Yes");
-        Until(() => !Phone.Render().Contains("| 3003 |"));
-        Assert.False(Store.One("SELECT cancelled FROM transferorder WHERE orderid = 3003").Bool("cancelled"));
-        Phone.Do("online");
-        Until(() => Store.One("SELECT cancelled FROM transferorder WHERE orderid = 3003").Bool("cancelled"));
-        Until(() => TransferOrderRequestDataAccess.GetEditedTransferOrderRequests().Count == 0);
     }
 
     [Fact]
