@@ -248,8 +248,7 @@ namespace Core
             WeakReferenceMessenger.Default.Register<MessageHelper<ComplexMessage<string>>>(this, (r, m) =>
             {
                 if (m.Value.Message != Message.UpdateWarehouseOnHomePage) return;
-                warehouseName.Text = warehouseSubHeader.Text = m.Value.Data;
-                warehouseInitials.Text = string.Concat(m.Value.Data.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(word => word[0]));
+                ShowWarehouse(m.Value.Data);
                 deliveriesValue.Text = PurchaseOrderDataAccess.GetReceivableCounts();
                 cycleCountLabel.ReLoadLabel(RestManager.GetCycleCountsCountAsync());
                 ordersReadyLabel.ReLoadLabel(App.Settings.enablepartialorders == 1 ? PartialOrderManagement.GetNumberOfAllocatedOrders() : RestManager.GetOrdersCountAsync("pick"));
@@ -270,11 +269,14 @@ namespace Core
 
             warehouseSubHeader = new Label { FontSize = 12, FontAttributes = FontAttributes.Bold, TextColor = EvteDex.MenuText };
             if (userWarehouse != null && userWarehouse.whname != null)
+                ShowWarehouse(userWarehouse.whname);
+
+            void ShowWarehouse(string whname)
             {
-                warehouseSubHeader.Text = userWarehouse.whname;
-                warehouseName.Text = userWarehouse.whname;
+                warehouseSubHeader.Text = whname;
+                warehouseName.Text = whname;
                 string initials = "";
-                foreach (var word in userWarehouse.whname.Split(' '))
+                foreach (var word in whname.Split(' '))
                 {
                     try
                     {
