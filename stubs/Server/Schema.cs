@@ -35,7 +35,7 @@ public static class Schema
 
     public const string Reference = """
         CREATE TABLE itemmaster (imasterid INTEGER PRIMARY KEY, imastersku TEXT, imasterupc TEXT DEFAULT '', imasterdesc TEXT DEFAULT '',
-          imasteruom TEXT DEFAULT 'EA', imastercategory TEXT DEFAULT '', categoryid INTEGER DEFAULT 0, imasterimage TEXT DEFAULT '',
+          imasteruom TEXT DEFAULT 'Each', imastercategory TEXT DEFAULT '', categoryid INTEGER DEFAULT 0, imasterimage TEXT DEFAULT '',
           imasterprice REAL DEFAULT 0, imasterkit INTEGER DEFAULT 0, active INTEGER DEFAULT 1, clientid INTEGER DEFAULT 0,
           serialized INTEGER DEFAULT 0, perishable INTEGER DEFAULT 0, tracklot INTEGER DEFAULT 0, userfield1 TEXT DEFAULT '',
           userfield2 TEXT DEFAULT '', userfield3 TEXT DEFAULT '', userfield4 TEXT DEFAULT '', userfield5 TEXT DEFAULT '',
@@ -66,7 +66,7 @@ public static class Schema
           pohterms TEXT DEFAULT '', pohpreparedby TEXT DEFAULT '', pohprepareddate TEXT, pohsupplierid INTEGER, clientid INTEGER DEFAULT 0,
           pohcreateddate TEXT, purchasedforclient INTEGER DEFAULT 0, notes TEXT DEFAULT '', suppliername TEXT, closed INTEGER DEFAULT 0);
         CREATE TABLE poline (polid INTEGER PRIMARY KEY, pohid INTEGER, polimasterid INTEGER, polvitemno TEXT, poldesc TEXT,
-          poluom TEXT DEFAULT 'EA', polqty REAL, polunitcost REAL DEFAULT 0, delivered REAL DEFAULT 0);
+          poluom TEXT DEFAULT 'Each', polqty REAL, polunitcost REAL DEFAULT 0, delivered REAL DEFAULT 0);
         CREATE TABLE cyclecount (ccid INTEGER PRIMARY KEY, whid INTEGER, userid INTEGER, claimerid INTEGER DEFAULT 0, datestarted TEXT,
           completed INTEGER DEFAULT 0, completedby INTEGER DEFAULT 0, completeddate TEXT, notifyemail TEXT DEFAULT '');
         CREATE TABLE cyclecountlocation (cclid INTEGER PRIMARY KEY, ccid INTEGER, invlocid INTEGER, completed INTEGER DEFAULT 0,
@@ -111,7 +111,7 @@ public static class Schema
           shipped INTEGER DEFAULT 0, completed INTEGER DEFAULT 0, cancelled INTEGER DEFAULT 0, cancelledby INTEGER DEFAULT 0,
           cancelleddate TEXT);
         CREATE TABLE orderitem (orderitemid INTEGER PRIMARY KEY, ordertype TEXT, orderid INTEGER, imasterid INTEGER, quantity REAL,
-          uom TEXT DEFAULT 'EA', price REAL DEFAULT 0, delivered REAL DEFAULT 0);
+          uom TEXT DEFAULT 'Each', price REAL DEFAULT 0, delivered REAL DEFAULT 0);
         CREATE TABLE allocation (allocid INTEGER PRIMARY KEY, orderitemid INTEGER, imasterid INTEGER, whid INTEGER, invlocationid INTEGER,
           lotnumber TEXT DEFAULT '', expirydate TEXT, allocated REAL, picked REAL DEFAULT 0);
         """;

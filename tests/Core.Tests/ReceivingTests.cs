@@ -28,8 +28,10 @@ public class ReceivingTests : AppSession
         Assert.Contains("PO # PO-1002 | Northwind Traders", screen);
         Assert.DoesNotContain("PO-2001", screen); // another warehouse's
 
-        Assert.Contains("A-01 | 0/10 | WID-100", Phone.Do("tap PO-1001"));
-        Phone.Do("tap 0/10");
+        Assert.Contains("A-01 | 0/10 | WID-100 | Blue widget | UOM: Each", Phone.Do("tap PO-1001"));
+        Phone.Do("tap Scan or search items");
+        Phone.Do("scan 012345000100"); // the widget's own barcode finds its line
+        Phone.WaitFor("(PopupElement)");
         Phone.Do("type Count 4");
         Phone.Do("type Location A-02");
         Phone.Do("tap A-02");
