@@ -78,7 +78,7 @@ public static class CountEndpoints
                   CASE WHEN s.serialno IS NULL THEN sum(i.stockquantity) ELSE 1 END expected, 0 found, 0 damaged
                 FROM invitems i JOIN itemmaster m ON m.imasterid = i.imasterid
                 LEFT JOIN serials s ON m.serialized = 1 AND s.imasterid = i.imasterid AND s.invlocationid = i.invlocationid AND s.whid = i.whid
-                WHERE i.invlocationid = ? GROUP BY i.imasterid, i.lotnumber, i.expirydate, s.serialno ORDER BY m.imastersku
+                WHERE i.invlocationid = ? AND i.stockquantity > 0 GROUP BY i.imasterid, i.lotnumber, i.expirydate, s.serialno ORDER BY m.imastersku
                 """, l.Int("invlocid")))
             .Select(i => new
             {

@@ -48,7 +48,7 @@ public static class InventoryEndpoints
         SELECT i.*, l.ilname, m.serialized, s.serialno FROM invitems i JOIN invlocations l ON l.ilid = i.invlocationid
         JOIN itemmaster m ON m.imasterid = i.imasterid
         LEFT JOIN serials s ON m.serialized = 1 AND s.imasterid = i.imasterid AND s.invlocationid = i.invlocationid AND s.whid = i.whid
-        WHERE i.imasterid = ? AND i.whid = ? ORDER BY l.ilname, i.lotnumber, s.serialno
+        WHERE i.imasterid = ? AND i.whid = ? AND i.stockquantity > 0 ORDER BY l.ilname, i.lotnumber, s.serialno
         """, c.Id(), c.Wh).Select(r => new
     {
         invitemid = r.Int("invitemid"), imasterid = r.Int("imasterid"), invlocationid = r.Str("invlocationid"),

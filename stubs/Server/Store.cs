@@ -249,7 +249,7 @@ public class Store : IDisposable
     }
 
     // Takes stock away at a location (a lot if given, else first expiring first); fails when there is not enough.
-    // Answers what was taken: (lot, expiry, quantity).
+    // Answers what was taken: (lot, expiry, quantity). A row used up stays, at 0 (the app can list items out of stock).
     public List<(string Lot, string Expiry, double Qty)> RemoveStock(int wh, int item, int loc, double qty, string lot)
     {
         double left = qty;
@@ -263,7 +263,6 @@ public class Store : IDisposable
             left -= take;
         }
         if (left > 1e-9) throw new ApiError(400, "NOSTOCK", $"Not enough stock of item {item} at location {loc}");
-        Exec("DELETE FROM invitems WHERE stockquantity <= 0");
         return taken;
     }
 

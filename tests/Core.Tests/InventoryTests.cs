@@ -4,7 +4,7 @@ namespace Core.Tests;
 
 public class InventoryTests : AppSession
 {
-    // Seed ids: items WID-100 1, SCN-400 4 (serialized); locations RECEIVING 1, A-01 2, A-02 3 (A-01 and A-02 in an open count).
+    // Seed ids: items WID-100 1, SCN-400 4 (serialized), TAP-600 6 (stock 0); locations RECEIVING 1, A-01 2, A-02 3 (A-01 and A-02 in an open count).
     double Stock(int item, int location) =>
         Store.One("SELECT ifnull(sum(stockquantity), 0) q FROM invitems WHERE imasterid = ? AND invlocationid = ?", item, location).Dbl("q");
 
@@ -31,8 +31,13 @@ public class InventoryTests : AppSession
     {
         OpenFromMenu("View inventory");
         string screen = Phone.WaitFor("WID-100");
-        foreach (var r in Store.Rows("SELECT m.imastersku, sum(i.stockquantity) q FROM invitems i JOIN itemmaster m ON m.imasterid = i.imasterid WHERE i.whid = 1 GROUP BY m.imastersku"))
+        foreach (var r in Store.Rows("SELECT m.imastersku, sum(i.stockquantity) q FROM invitems i JOIN itemmaster m ON m.imasterid = i.imasterid WHERE i.whid = 1 GROUP BY m.imastersku HAVING q > 0"))
             Assert.Contains($"{r.Dbl("q")} | {r.Str("imastersku")}", screen);
+        Assert.DoesNotContain("TAP-600", screen);
+        Phone.Do("tap Include zero stock items");
+        Assert.Contains("0 | TAP-600 | Packing tape", Phone.WaitFor("TAP-600"));
+        Phone.Do("tap Exclude zero stock items");
+        Assert.DoesNotContain("TAP-600", WaitWithout("TAP-600"));
 
         Phone.Do("type Search inventory wid");
         Phone.Do("enter Search inventory");
