@@ -32,7 +32,7 @@ public sealed class PhoneDriver : IDisposable
           toggle N         flip a switch
           swipe N k        swipe a row open and take its action k (number or text)
           scan text        the camera view shown reads a barcode (no camera: the scanner types into the focused entry)
-          answer text      answer the dialog shown (its button, or the text for a prompt)
+          answer text      answer the dialog shown (its button)
           back             the phone's back button (cancels a dialog)
           offline, online  lose or regain the network
           (empty line)     show the screen again
@@ -42,17 +42,12 @@ public sealed class PhoneDriver : IDisposable
 
     static readonly Regex Words = new("\"[^\"]*\"|\\S+");
     readonly List<string> news = new();
-    readonly List<Exception> errors = new();
 
     /// <summary>How long a command may wait for the app to settle (and for its UI thread to answer).</summary>
     public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
     public Application App { get; private set; }
-    public Page CurrentPage => PhoneHost.CurrentPage;
     public IReadOnlyList<PhoneDialog> Dialogs => PhoneHost.PendingDialogs;
     public PhoneDialog Dialog => Dialogs.FirstOrDefault();
-    public IReadOnlyList<string> Notices => PhoneHost.Notices;
-    /// <summary>Exceptions the app threw on the UI thread since the start.</summary>
-    public IReadOnlyList<Exception> Errors { get { lock (news) return errors.ToList(); } }
 
     /// <summary>Starts the app as the phone does: its data folder, the UI thread, MauiProgram, the App's start.</summary>
     public void Start(string dataDir)
@@ -71,14 +66,14 @@ public sealed class PhoneDriver : IDisposable
         if (App != null) PhoneHost.StopApp(App).Wait(Timeout); // the app closes: it stops listening to the network
         PhoneHost.Noticed -= OnNotice;
         PhoneHost.UnhandledException -= OnError;
-        foreach (var dialog in Dialogs) dialog.Answer(dialog.Kind == "prompt" ? null : dialog.Cancel);
+        foreach (var dialog in Dialogs) dialog.Answer(dialog.Cancel);
     }
 
     void OnNotice(string kind, string text) { lock (news) news.Add($"** {kind}: {text}"); }
 
     void OnError(Exception ex)
     {
-        lock (news) { errors.Add(ex); news.Add($"!! app error: {ex.GetType().Name}: {ex.Message}"); }
+        lock (news) news.Add($"!! app error: {ex.GetType().Name}: {ex.Message}");
     }
 
     /// <summary>The notices (email, snackbar...) and app errors that came since the last call, one per line.</summary>
@@ -97,9 +92,6 @@ public sealed class PhoneDriver : IDisposable
 
     /// <summary>The lines of the page on top, as Render numbers them.</summary>
     public IReadOnlyList<ScreenLine> Lines() => OnUi(ReadLines);
-
-    /// <summary>The element a command would act on: a number of the screen, or a text (exact, else contained).</summary>
-    public Element Find(string textOrNumber) => OnUi(() => FindIn(ReadLines(), textOrNumber, true) ?? FindIn(ReadLines(), textOrNumber, false));
 
     /// <summary>Carries out a command (see Help), waits until the app is idle, and returns the new screen.</summary>
     public string Do(string command)
@@ -124,11 +116,10 @@ public sealed class PhoneDriver : IDisposable
         return Render();
     }
 
-    /// <summary>Answers the dialog shown with one of its buttons (case-insensitive, or the start of one), or a prompt's text.</summary>
+    /// <summary>Answers the dialog shown with one of its buttons (case-insensitive, or the start of one).</summary>
     public void Answer(string text)
     {
         var dialog = Dialog ?? throw new PhoneCommandException("no dialog is shown");
-        if (dialog.Kind == "prompt") { dialog.Answer(string.Equals(text, dialog.Cancel, StringComparison.OrdinalIgnoreCase) ? null : text); return; }
         var choices = Choices(dialog);
         var choice = choices.FirstOrDefault(c => string.Equals(c, text, StringComparison.OrdinalIgnoreCase))
             ?? choices.FirstOrDefault(c => text != "" && c.StartsWith(text, StringComparison.OrdinalIgnoreCase))
@@ -202,7 +193,7 @@ public sealed class PhoneDriver : IDisposable
 
     static void Back()
     {
-        if (PhoneHost.PendingDialogs.FirstOrDefault() is { } dialog) { dialog.Answer(dialog.Kind == "prompt" ? null : dialog.Cancel); return; }
+        if (PhoneHost.PendingDialogs.FirstOrDefault() is { } dialog) { dialog.Answer(dialog.Cancel); return; }
         var page = PhoneHost.CurrentPage;
         if (page == null) return;
         var modals = page.Navigation.ModalStack;
@@ -320,9 +311,7 @@ public sealed class PhoneDriver : IDisposable
     {
         var text = new StringBuilder();
         foreach (var d in PhoneHost.PendingDialogs)
-            text.AppendLine(d.Kind == "prompt"
-                ? $"!! prompt \"{d.Title}\": {d.Message} [{d.InitialValue}] -> answer TEXT or {d.Cancel}"
-                : $"!! {d.Kind} \"{d.Title}\"{(d.Message == null ? "" : ": " + d.Message)} -> answer {string.Join(" | ", Choices(d))}");
+            text.AppendLine($"!! {d.Kind} \"{d.Title}\"{(d.Message == null ? "" : ": " + d.Message)} -> answer {string.Join(" | ", Choices(d))}");
         var page = PhoneHost.CurrentPage;
         if (page == null) return text.AppendLine("(no page)").ToString();
         string title = null;

@@ -6,7 +6,7 @@ using Microsoft.Maui.Graphics;
 
 namespace CommunityToolkit.Maui.Core
 {
-    public enum StatusBarStyle { Default, LightContent, DarkContent }
+    public enum StatusBarStyle { Default, LightContent }
 }
 
 namespace CommunityToolkit.Maui.Behaviors

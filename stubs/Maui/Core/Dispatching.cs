@@ -5,15 +5,12 @@ namespace Microsoft.Maui.Dispatching;
 
 public interface IDispatcher
 {
-    bool IsDispatchRequired { get; }
     bool Dispatch(Action action);
 }
 
 public sealed class Dispatcher : IDispatcher
 {
     public static IDispatcher Current { get; } = new Dispatcher();
-
-    public bool IsDispatchRequired => !PhoneHost.IsUiThread;
 
     /// <summary>Queues the action on the UI thread (also when called from it).</summary>
     public bool Dispatch(Action action)
@@ -38,9 +35,6 @@ public static class DispatcherExtensions
 
     public static Task DispatchAsync(this IDispatcher dispatcher, Action action) =>
         dispatcher.DispatchAsync(() => { action(); return true; });
-
-    public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<Task<T>> funcTask) =>
-        dispatcher.DispatchAsync<Task<T>>(funcTask).Unwrap();
 
     public static Task DispatchAsync(this IDispatcher dispatcher, Func<Task> funcTask) =>
         dispatcher.DispatchAsync<Task>(funcTask).Unwrap();

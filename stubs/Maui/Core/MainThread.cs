@@ -19,8 +19,6 @@ public static class MainThread
     public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => PhoneHost.InvokeAsync(func);
 
     public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => PhoneHost.InvokeAsync(funcTask);
-
-    public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => PhoneHost.InvokeAsync(funcTask).Unwrap();
 }
 
 public enum AppTheme { Unspecified, Light, Dark }

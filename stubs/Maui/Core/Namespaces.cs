@@ -4,9 +4,8 @@ namespace Microsoft.Maui.Layouts
     [Flags]
     public enum AbsoluteLayoutFlags
     {
-        None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8,
-        PositionProportional = XProportional | YProportional, SizeProportional = WidthProportional | HeightProportional,
-        All = PositionProportional | SizeProportional,
+        None = 0, XProportional = 1, YProportional = 2,
+        PositionProportional = XProportional | YProportional,
     }
 }
 

@@ -6,19 +6,18 @@ using Microsoft.Maui.Controls;
 
 namespace Microsoft.Maui.Hosting;
 
-/// <summary>A dialog the app shows (DisplayAlert / DisplayActionSheet / DisplayPromptAsync), waiting for an answer.</summary>
+/// <summary>A dialog the app shows (DisplayAlert / DisplayActionSheet), waiting for an answer.</summary>
 public sealed class PhoneDialog
 {
     readonly TaskCompletionSource<string> answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
-    public string Kind { get; init; } // "alert" | "sheet" | "prompt"
+    public string Kind { get; init; } // "alert" | "sheet"
     public string Title { get; init; }
     public string Message { get; init; }
     public string Accept { get; init; }
     public string Cancel { get; init; }
     public string Destruction { get; init; }
     public string[] Buttons { get; init; } = Array.Empty<string>();
-    public string InitialValue { get; init; }
     public Task<string> Answered => answer.Task;
 
     public void Answer(string text)
@@ -35,7 +34,6 @@ public static class PhoneHost
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static readonly TimeSpan quietTime = TimeSpan.FromMilliseconds(150);
     static readonly List<PhoneDialog> dialogs = new();
-    static readonly List<string> notices = new();
     static Thread uiThread;
     static int outstanding;
     static long lastActivityTicks;
@@ -174,11 +172,5 @@ public static class PhoneHost
     // ---- notices ----
     public static event Action<string, string> Noticed;
 
-    public static IReadOnlyList<string> Notices { get { lock (gate) return notices.ToList(); } }
-
-    public static void Notify(string kind, string text)
-    {
-        lock (gate) notices.Add($"{kind}: {text}");
-        Noticed?.Invoke(kind, text);
-    }
+    public static void Notify(string kind, string text) => Noticed?.Invoke(kind, text);
 }

@@ -48,25 +48,23 @@ public struct CornerRadius
     {
         TopLeft = topLeft; TopRight = topRight; BottomLeft = bottomLeft; BottomRight = bottomRight;
     }
-
-    public static implicit operator CornerRadius(double uniformRadius) => new(uniformRadius);
 }
 
-public enum TextAlignment { Start, Center, End, Justify }
+public enum TextAlignment { Start, Center, End }
 
-public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+public enum LineBreakMode { NoWrap, WordWrap, HeadTruncation, TailTruncation, MiddleTruncation }
 
 public enum ClearButtonVisibility { Never, WhileEditing }
 
-public enum ReturnType { Default, Done, Go, Next, Search, Send }
+public enum ReturnType { Default, Done }
 
-public enum Aspect { AspectFit, AspectFill, Fill, Center }
+public enum Aspect { AspectFit, AspectFill }
 
-public enum SwipeMode { Reveal, Execute }
+public enum SwipeMode { Reveal }
 
 public enum SwipeBehaviorOnInvoked { Auto, Close, RemainOpen }
 
-public enum OpenSwipeItem { LeftItems, TopItems, RightItems, BottomItems }
+public enum OpenSwipeItem { LeftItems }
 
 public class Keyboard
 {
@@ -75,29 +73,15 @@ public class Keyboard
 
     public static Keyboard Default { get; } = new("Default");
     public static Keyboard Plain { get; } = new("Plain");
-    public static Keyboard Text { get; } = new("Text");
     public static Keyboard Numeric { get; } = new("Numeric");
     public static Keyboard Email { get; } = new("Email");
     public override string ToString() => Name;
 }
 
-/// <summary>An easing curve: maps animation progress 0..1 to eased progress.</summary>
+/// <summary>An easing curve, by name: animations complete at once, so no curve is evaluated.</summary>
 public class Easing
 {
-    readonly Func<double, double> easingFunc;
-    public Easing(Func<double, double> easingFunc) { this.easingFunc = easingFunc; }
-    public double Ease(double v) => easingFunc(v);
-
-    public static readonly Easing Linear = new(x => x);
-    public static readonly Easing SinIn = new(x => 1 - Math.Cos(x * Math.PI / 2));
-    public static readonly Easing SinInOut = new(x => -Math.Cos(Math.PI * x) / 2 + 0.5);
-    public static readonly Easing BounceOut = new(p =>
-    {
-        if (p < 1 / 2.75) return 7.5625 * p * p;
-        if (p < 2 / 2.75) { p -= 1.5 / 2.75; return 7.5625 * p * p + .75; }
-        if (p < 2.5 / 2.75) { p -= 2.25 / 2.75; return 7.5625 * p * p + .9375; }
-        p -= 2.625 / 2.75; return 7.5625 * p * p + .984375;
-    });
+    public static readonly Easing Linear = new(), SinIn = new(), SinInOut = new(), BounceOut = new();
 }
 
 /// <summary>A view as the layouts see it.</summary>

@@ -9,7 +9,7 @@ public static class AppInfo
     public static string VersionString => (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0, 0)).ToString(3);
 }
 
-public enum PermissionStatus { Unknown, Denied, Granted }
+public enum PermissionStatus { Unknown, Granted }
 
 public static class Permissions
 {

@@ -4,7 +4,7 @@ using Microsoft.Maui.Hosting;
 
 namespace Microsoft.Maui.ApplicationModel.Communication;
 
-public enum EmailBodyFormat { PlainText, Html }
+public enum EmailBodyFormat { PlainText }
 
 public class EmailAttachment
 {

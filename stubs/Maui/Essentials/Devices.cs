@@ -29,7 +29,7 @@ public static class DeviceInfo
     }
 }
 
-public enum DisplayOrientation { Unknown, Portrait, Landscape }
+public enum DisplayOrientation { Unknown, Portrait }
 
 public readonly struct DisplayInfo
 {

@@ -4,7 +4,7 @@ using Microsoft.Maui.Hosting;
 
 namespace Microsoft.Maui.Networking;
 
-public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+public enum NetworkAccess { Unknown, None, Internet }
 
 public class ConnectivityChangedEventArgs : EventArgs
 {

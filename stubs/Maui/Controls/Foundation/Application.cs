@@ -17,8 +17,6 @@ public class Application : Element
     public AppTheme UserAppTheme { get; set; }
     public AppTheme RequestedTheme => UserAppTheme == AppTheme.Unspecified ? AppTheme.Light : UserAppTheme;
 
-    ResourceDictionary resources;
-    public ResourceDictionary Resources { get => resources ??= new ResourceDictionary(); set => resources = value; }
 
     /// <summary>Setting it replaces the window's page (and closes the modal pages).</summary>
     public Page MainPage

@@ -52,27 +52,23 @@ public abstract class Layout : View, IList<IView>
 public sealed class RowDefinition
 {
     public RowDefinition() { }
-    public RowDefinition(GridLength height) { Height = height; }
     public GridLength Height { get; set; } = GridLength.Star;
 }
 
 public sealed class ColumnDefinition
 {
     public ColumnDefinition() { }
-    public ColumnDefinition(GridLength width) { Width = width; }
     public GridLength Width { get; set; } = GridLength.Star;
 }
 
 public sealed class RowDefinitionCollection : List<RowDefinition>
 {
     public RowDefinitionCollection() { }
-    public RowDefinitionCollection(params RowDefinition[] definitions) : base(definitions) { }
 }
 
 public sealed class ColumnDefinitionCollection : List<ColumnDefinition>
 {
     public ColumnDefinitionCollection() { }
-    public ColumnDefinitionCollection(params ColumnDefinition[] definitions) : base(definitions) { }
 }
 
 public class Grid : Layout
@@ -108,10 +104,6 @@ public class Grid : Layout
     public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
     public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
-    public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-    public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
-    public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
-    public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
     public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
     public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
     public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
@@ -149,9 +141,7 @@ public class AbsoluteLayout : Layout
     public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.CreateAttached("LayoutBounds", typeof(Rect), typeof(AbsoluteLayout), new Rect(0, 0, -1, -1));
     public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.CreateAttached("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout), AbsoluteLayoutFlags.None);
 
-    public static Rect GetLayoutBounds(BindableObject bindable) => (Rect)bindable.GetValue(LayoutBoundsProperty);
     public static void SetLayoutBounds(BindableObject bindable, Rect bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
-    public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
     public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
 }
 

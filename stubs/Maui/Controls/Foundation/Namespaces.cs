@@ -1,5 +1,5 @@
 // Stand-in for the small Microsoft.Maui.Controls namespaces the app imports: Controls.Hosting (UseMauiApp),
-// Controls.Internals and Controls.Xaml (one type each; the app uses nothing else from them).
+// Controls.Internals and Controls.Xaml (the app imports them and uses nothing from them).
 namespace Microsoft.Maui.Controls.Hosting
 {
     using Microsoft.Maui.Hosting;
@@ -17,17 +17,10 @@ namespace Microsoft.Maui.Controls.Hosting
 
 namespace Microsoft.Maui.Controls.Internals
 {
-    /// <summary>Names registered in a XAML name scope (the app builds its UI in code, so none are).</summary>
-    public interface INameScope
-    {
-        object FindByName(string name);
-    }
+    internal static class NamespaceMarker { }
 }
 
 namespace Microsoft.Maui.Controls.Xaml
 {
-    public interface IMarkupExtension
-    {
-        object ProvideValue(IServiceProvider serviceProvider);
-    }
+    internal static class NamespaceMarker { }
 }

@@ -10,15 +10,11 @@ public interface INavigation
     IReadOnlyList<Page> NavigationStack { get; }
     IReadOnlyList<Page> ModalStack { get; }
     Task PushAsync(Page page);
-    Task PushAsync(Page page, bool animated);
     Task<Page> PopAsync();
-    Task<Page> PopAsync(bool animated);
     Task PopToRootAsync();
-    Task PopToRootAsync(bool animated);
     Task PushModalAsync(Page page);
     Task PushModalAsync(Page page, bool animated);
     Task<Page> PopModalAsync();
-    Task<Page> PopModalAsync(bool animated);
     void RemovePage(Page page);
 }
 
@@ -52,15 +48,11 @@ internal sealed class ElementNavigation : INavigation
     public IReadOnlyList<Page> NavigationStack => Host?.Stack ?? (RootPage is { } root ? new[] { root } : Array.Empty<Page>());
     public IReadOnlyList<Page> ModalStack => Application.Current?.ModalStack ?? Array.Empty<Page>();
     public Task PushAsync(Page page) => Host is { } host ? host.Push(page) : PushModalAsync(page);
-    public Task PushAsync(Page page, bool animated) => PushAsync(page);
     public Task<Page> PopAsync() => Host is { } host ? host.Pop() : PopModalAsync();
-    public Task<Page> PopAsync(bool animated) => PopAsync();
     public Task PopToRootAsync() => Host?.PopToRoot() ?? Task.CompletedTask;
-    public Task PopToRootAsync(bool animated) => PopToRootAsync();
     public Task PushModalAsync(Page page) => App.PushModal(page);
     public Task PushModalAsync(Page page, bool animated) => PushModalAsync(page);
     public Task<Page> PopModalAsync() => App.PopModal();
-    public Task<Page> PopModalAsync(bool animated) => PopModalAsync();
     public void RemovePage(Page page) => (Host ?? throw new InvalidOperationException("RemovePage needs a NavigationPage.")).Remove(page);
 }
 
@@ -133,10 +125,6 @@ public class Page : VisualElement
     public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons) =>
         PhoneHost.ShowDialog(new PhoneDialog { Kind = "sheet", Title = title, Cancel = cancel, Destruction = destruction, Buttons = buttons ?? Array.Empty<string>() });
 
-    public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel",
-        string placeholder = null, int maxLength = -1, Keyboard keyboard = null, string initialValue = "") =>
-        PhoneHost.ShowDialog(new PhoneDialog { Kind = "prompt", Title = title, Message = message, Accept = accept, Cancel = cancel, InitialValue = initialValue });
-
     public IPlatformElementConfiguration<T, Page> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, Page>(this);
 }
 
@@ -172,7 +160,6 @@ public class NavigationPage : Page
 
     readonly List<Page> stack = new();
 
-    public NavigationPage() { }
     public NavigationPage(Page root) { stack.Add(root); AttachChild(root); }
 
     public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }

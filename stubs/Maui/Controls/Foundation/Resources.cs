@@ -12,7 +12,6 @@ public class Brush
 
 public class SolidColorBrush : Brush
 {
-    public SolidColorBrush() { }
     public SolidColorBrush(Color color) { Color = color; }
     public Color Color { get; set; }
 }

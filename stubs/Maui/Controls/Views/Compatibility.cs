@@ -23,8 +23,6 @@ namespace Microsoft.Maui.Controls.Compatibility
             readonly RelativeLayout owner;
             internal RelativeChildren(RelativeLayout owner) { this.owner = owner; }
 
-            public int Count => owner.Count;
-
             public void Add(View view, Constraint xConstraint = null, Constraint yConstraint = null)
             {
                 view.SetValue(XConstraintProperty, xConstraint);

@@ -101,7 +101,6 @@ namespace Microsoft.Maui.Controls
         public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
         public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
 
         public event EventHandler<DateChangedEventArgs> DateSelected;
     }
@@ -110,11 +109,9 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty TimeProperty = BindableProperty.Create(nameof(Time), typeof(TimeSpan), typeof(TimePicker), TimeSpan.Zero, BindingMode.TwoWay);
         public static readonly BindableProperty FormatProperty = BindableProperty.Create(nameof(Format), typeof(string), typeof(TimePicker), "t");
-        public static readonly BindableProperty TextColorProperty = TextElement.TextColorProperty;
 
         public TimeSpan Time { get => (TimeSpan)GetValue(TimeProperty); set => SetValue(TimeProperty, value); }
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
     }
 
     public class ActivityIndicator : View
@@ -134,13 +131,6 @@ namespace Microsoft.Maui.Controls
 
         public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
         public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
-
-        // Animations complete at once: the bar is at its end value.
-        public Task<bool> ProgressTo(double value, uint length, Easing easing)
-        {
-            Progress = value;
-            return Task.FromResult(true);
-        }
     }
 
     public class BoxView : View

@@ -15,11 +15,11 @@ using Microsoft.Maui.Hosting;
 
 namespace Microsoft.Maui.Controls
 {
-    public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
+    public enum ListViewCachingStrategy { RetainElement, RecycleElement }
     public enum SeparatorVisibility { Default, None }
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
-    public enum SelectionMode { None, Single, Multiple }
-    public enum ItemsLayoutOrientation { Vertical, Horizontal }
+    public enum ScrollToPosition { MakeVisible, Start }
+    public enum SelectionMode { None, Single }
+    public enum ItemsLayoutOrientation { Vertical }
 
     public interface IItemsLayout { }
 

@@ -34,7 +34,6 @@ namespace Microsoft.Maui.Controls
     public class ToolbarItem : MenuItem
     {
         public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
     }
 
     public class GestureRecognizer : Element, IGestureRecognizer { }
@@ -66,7 +65,6 @@ namespace Microsoft.Maui.Controls
         public SwipeMode Mode { get; set; }
         public SwipeBehaviorOnInvoked SwipeBehaviorOnInvoked { get; set; }
         public int Count => items.Count;
-        public SwipeItemView this[int index] => items[index];
 
         public void Add(SwipeItemView item)
         {

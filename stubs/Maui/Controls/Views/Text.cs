@@ -25,7 +25,7 @@ namespace Microsoft.Maui.Controls
         }
     }
 
-    public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
+    public enum NamedSize { Default, Micro, Small, Medium, Large, Header, Title, Subtitle, Caption }
 
     public class Label : View
     {
@@ -101,7 +101,6 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty TextColorProperty = TextElement.TextColorProperty;
         public static readonly BindableProperty FontSizeProperty = TextElement.FontSizeProperty;
         public static readonly BindableProperty FontAttributesProperty = TextElement.FontAttributesProperty;
-        public static readonly BindableProperty FontFamilyProperty = TextElement.FontFamilyProperty;
         public static readonly BindableProperty HorizontalTextAlignmentProperty = TextElement.HorizontalTextAlignmentProperty;
         public static readonly BindableProperty VerticalTextAlignmentProperty = TextElement.VerticalTextAlignmentProperty;
 
@@ -113,7 +112,6 @@ namespace Microsoft.Maui.Controls
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
 
