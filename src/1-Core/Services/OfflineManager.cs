@@ -582,12 +582,15 @@ namespace Core
         {
             if (stock != null)
             {
+                if (stock.Any(i => i.serials != null))
+                {
+                    StockInvItemsDataAccess.DeleteStockItemSerials(invLocationId);
+                }
                 foreach(InvItemsRestObject item in stock)
                 {
                     item.imasterid = item.item.id;
                     if (item.serials != null)
                     {
-                        StockInvItemsDataAccess.DeleteStockItemSerials(invLocationId);
                         foreach (SimpleSerialObject serial in item.serials)
                         {
                             serial.companyid = App.Settings.lastcompanyid;
