@@ -143,6 +143,12 @@ namespace Core
                             // shows the locations of the selected item
                             ShowLocationDialog(imaster);
                         }
+                        else
+                        {
+                            Spinner.IsRunning = false;
+                            Spinner.IsVisible = false;
+                            itemTapped = false;
+                        }
                     });
                    
                 }
