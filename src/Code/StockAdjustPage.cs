@@ -559,6 +559,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         }
         catch (Exception)
         {
+            this.splitLocations = new List<InventoryStockAdjustItem>();
         }
 
         try
@@ -1363,12 +1364,18 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
                                 if (!string.IsNullOrEmpty(sai.Date))
                                 {
                                    foundAdj = sai.Date.Split(" ")[1].Equals(dateOnly[0]);
-                                    break;
+                                    if (foundAdj)
+                                    {
+                                        break;
+                                    }
                                 }
                                 else
                                 {
                                     foundAdj = sai.LotNo.Split(" ")[2].Equals(item.LotNumber);
-                                    break;
+                                    if (foundAdj)
+                                    {
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -1444,6 +1451,12 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         catch (Exception ex)
         {
             App.ReportException(ex, "");
+            this.savePressed = false;
+            await MainThread.InvokeOnMainThreadAsync(async () =>
+            {
+                await new ZenAlert(this.mStockAdjustmentError, ex.Message, this.mOk).DisplayZenAlert();
+            });
+            return;
         }
 
         if (sai.ItemInStock)
