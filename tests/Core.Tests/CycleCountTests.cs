@@ -91,10 +91,13 @@ public class CycleCountTests : AppSession
         Phone.Do("type Enter or scan L200");
         Phone.Do("enter Enter or scan");
         Enter("Found:", 5);
-        Assert.Contains("Missing fields", Phone.Do("tap Submit")); // the expiry date
-        Phone.Do("tap OK");
         Phone.Do("pick Expiry Date 2027-09-30");
         Assert.Contains("5 | Warehouse Par Level: 24 | MLK-300 | Long-life milk 1L | Exp: 09/30/2027 | Lot number: L200", Phone.Do("tap Submit"));
+        AddUnexpected("MLK-300"); // the expiry date shown first, today's, is the one kept
+        Phone.Do("type Enter or scan L300");
+        Phone.Do("enter Enter or scan");
+        Enter("Found:", 2);
+        Assert.Contains($"2 | Warehouse Par Level: 24 | MLK-300 | Long-life milk 1L | Exp: {DateTime.Today:MM/dd/yyyy} | Lot number: L300", Phone.Do("tap Submit"));
         AddUnexpected("GAD-200");
         Enter("Found:", 3);
         Phone.Do("tap Submit");
@@ -107,7 +110,7 @@ public class CycleCountTests : AppSession
         var count = Store.One("SELECT * FROM cyclecount WHERE ccid = 2");
         Assert.True(count.Bool("completed"));
         Assert.Equal("boss@example.com", count.Str("notifyemail"));
-        Assert.Equal((20, 12, 5), (Stock(3, 4, "L100"), Stock(3, 4, "L101"), Stock(3, 4, "L200")));
+        Assert.Equal((20, 12, 5, 2), (Stock(3, 4, "L100"), Stock(3, 4, "L101"), Stock(3, 4, "L200"), Stock(3, 4, "L300")));
         Assert.Equal("2027-09-30 00:00:00", Store.One("SELECT expirydate FROM invitems WHERE lotnumber = 'L200'").Str("expirydate"));
         Assert.Equal((400, 3), (Stock(5, 4), Stock(2, 4)));
         WaitUntilGone("06/11/2025");

@@ -1012,7 +1012,10 @@ namespace Core
                     }
 
                     LabelSetup();
-                    EntrySetup();
+                    if (itemSearchBar == null)
+                    {
+                        EntrySetup();
+                    }
                     EntryStepperSetup();
                 }
                 catch (Exception)
@@ -1063,7 +1066,7 @@ namespace Core
             editorContent.Add(saveBtn, 1, 2);
 
             StackLayout stackedStuff = new StackLayout { Spacing = 10 };
-            if (unexpectedFromButton)
+            if (unexpectedFromButton && this.Content == null)
             {
                 ZenGrid searchBarGrid = new ZenGrid(false) { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill };
                 searchBarGrid.RowDefinitions = new RowDefinitionCollection
@@ -1088,6 +1091,7 @@ namespace Core
                     }
                     if (itemMaster.perishable == 1)
                     {
+                        ccItemMaster.ExpirationDate = datePicker.Date;
                         ExpiryString = datePicker.Date.ToString("u").Split(" ")[0];
                         dateGrid.IsVisible = true;
                     }
