@@ -59,6 +59,12 @@ namespace Core.Classes
 
             Color fromColor = button.BackgroundColor;
 
+            if (fromColor is null)
+            {
+                button.BackgroundColor = newColor;
+                return source;
+            }
+
             try
             {
                 var transform = new Func<Double, Color>((t) =>
