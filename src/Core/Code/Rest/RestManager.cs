@@ -71,11 +71,11 @@ namespace Core.Rest
             Cache.Flush();
         }
 
-        static Task<string> RequestAsync(string endPoint, HttpMethodType methodtype, bool expectedStatusCode = false, bool useNewApi = false, string content = "", bool usePublicApi = false, bool oldApiPublic = false)
+        static async Task<string> RequestAsync(string endPoint, HttpMethodType methodtype, bool expectedStatusCode = false, bool useNewApi = false, string content = "", bool usePublicApi = false, bool oldApiPublic = false)
         {
             try
             {
-                return ActualRequestAsync(endPoint, methodtype, content, expectedStatusCode, useNewApi, usePublicApi, oldApiPublic);
+                return await ActualRequestAsync(endPoint, methodtype, content, expectedStatusCode, useNewApi, usePublicApi, oldApiPublic).ConfigureAwait(false);
             }
             catch (SocketException) // Raised by Dns.GetHostEntry when in airplane mode
             {
