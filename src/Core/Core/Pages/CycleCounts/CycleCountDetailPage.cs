@@ -140,7 +140,7 @@ namespace Core
             autofill.Text = "Auto Fill Found Counts";
             autofill.Clicked += (sender, e) =>
             {
-                foreach (ItemMaster im in (ZenObservableCollection<ItemMaster>)CycleCountItemList.Table.ItemsSource)
+                foreach (ItemMaster im in (IEnumerable<ItemMaster>)CycleCountItemList.Table.ItemsSource)
                 {
                     if (!im.AccountedForInCycleCount)
                     {
@@ -323,8 +323,8 @@ namespace Core
                             if (offCC.CompletedLocationCount == offCC.LocationCount)
                             {
                                 offCC.Completed = true;
-                                Core.Data.CycleCountLocationCountDataAccess.UpdateOfflineCycleCount(offCC);
                             }
+                            Core.Data.CycleCountLocationCountDataAccess.UpdateOfflineCycleCount(offCC);
 
                             List<int> completedLocations = Core.Data.CycleCountLocationCountDataAccess.GetCompletedLocations();
                             foreach (Core.Data.InvItem invItem in Core.Data.CycleCountLocationCountDataAccess.GetAccountedStockForCompletedCycleCounts())
@@ -955,56 +955,51 @@ namespace Core
         {
             base.OnAppearing();
 
-            itemSearchBar = new ZenSearchBar(ZenStrings.ScanOrSearchItems, true);
-
-            itemSearchBar.Entry.TextChanged += ItemMasterComboBox_TextChanged;
-            itemSearchBar.Entry.Unfocused += ItemMasterComboBox_TextChanged;
-
-            Grid itemButtonGrid = new Grid()
+            if (Content == null)
             {
-                HorizontalOptions = LayoutOptions.Fill,
-                VerticalOptions = LayoutOptions.Center,
-                ColumnDefinitions = {
-                    new ColumnDefinition{
-                        Width = new GridLength(1, GridUnitType.Star)
-                    },
-                    new ColumnDefinition{
-                        Width = new GridLength(1,GridUnitType.Star)
-                    },
-                    new ColumnDefinition{
-                        Width = new GridLength(1, GridUnitType.Star)
+                itemSearchBar = new ZenSearchBar(ZenStrings.ScanOrSearchItems, true);
+
+                itemSearchBar.Entry.TextChanged += ItemMasterComboBox_TextChanged;
+                itemSearchBar.Entry.Unfocused += ItemMasterComboBox_TextChanged;
+
+                Grid itemButtonGrid = new Grid()
+                {
+                    HorizontalOptions = LayoutOptions.Fill,
+                    VerticalOptions = LayoutOptions.Center,
+                    ColumnDefinitions = {
+                        new ColumnDefinition{
+                            Width = new GridLength(1, GridUnitType.Star)
+                        },
+                        new ColumnDefinition{
+                            Width = new GridLength(1,GridUnitType.Star)
+                        },
+                        new ColumnDefinition{
+                            Width = new GridLength(1, GridUnitType.Star)
+                        }
                     }
-                }
 
-            };
+                };
 
-            itemButtonGrid.Add(cancelButton, 0, 0);
-            itemButtonGrid.Add(saveDraft, 1, 0);
-            itemButtonGrid.Add(saveButton, 2, 0);
+                itemButtonGrid.Add(cancelButton, 0, 0);
+                itemButtonGrid.Add(saveDraft, 1, 0);
+                itemButtonGrid.Add(saveButton, 2, 0);
 
-            Grid pageGrid = new Grid
-            {
-                RowDefinitions = {
-                    new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute) },
-                    new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
-                    new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute) },
-                },
-                Padding = 10,
-                RowSpacing = 10
-            };
+                Grid pageGrid = new Grid
+                {
+                    RowDefinitions = {
+                        new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute) },
+                        new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
+                        new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute) },
+                    },
+                    Padding = 10,
+                    RowSpacing = 10
+                };
 
-            pageGrid.Add(itemSearchBar, 0, 0);
-            pageGrid.Add(CycleCountItemList, 0, 1);
-            pageGrid.Add(itemButtonGrid, 0, 2);
-            pageGrid.AddWithSpan(activityIndicator, 0, 0, 3, 1);
+                pageGrid.Add(itemSearchBar, 0, 0);
+                pageGrid.Add(CycleCountItemList, 0, 1);
+                pageGrid.Add(itemButtonGrid, 0, 2);
+                pageGrid.AddWithSpan(activityIndicator, 0, 0, 3, 1);
 
-            if (Content != null)
-            {
-                Content.ClearLogicalChildren();
-                Content.AddLogicalChild(pageGrid);
-            }
-            else
-            {
                 Content = pageGrid;
             }
 
