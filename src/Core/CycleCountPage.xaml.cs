@@ -164,9 +164,8 @@ namespace Core
                     content.Add(CycleCountList, 0, 0);
                     content.Add(addCycleCountGrid, 0, 1);
 
-                    // Creates a logical connection for "OnAppearing" to look at.
-                    this.Content.ClearLogicalChildren();
-                    this.Content.AddLogicalChild(content);
+                    Popup.Content = content;
+                    Content = content;
 
                 });
             }, null);
