@@ -21,7 +21,7 @@ public class UserDataAccess : CoreDataAccess {
             var users =
                 CoreConn.Query<User>("select * from users where userloginname = ? and userpassword = ?", username,
                     password);
-            return users.First() ?? null;
+            return users.FirstOrDefault();
         }
     }
 
