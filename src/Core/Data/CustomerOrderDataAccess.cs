@@ -14,6 +14,7 @@ public class CustomerOrderDataAccess : InventoryDataAccess {
 
     public static void SaveCustomerOrderPickFromRest(int customerOrderId, List<CustomerOrderItemPick> items) {
         lock (locker) {
+            InventoryConn.RunInTransaction(() => {
             //loop through the items we want to insert
             foreach (var item in items) {
                 //insert the picked items
@@ -37,6 +38,7 @@ public class CustomerOrderDataAccess : InventoryDataAccess {
                     }
                 }
             }
+            });
         }
     }
     
