@@ -570,7 +570,7 @@ namespace Core.Data
 				{
 					foreach (var itemMaster in items)
 					{
-						OfflineItemMaster dataItem = ConvertItemMasterToOffline(itemMaster, ccl.CycleCountId, ccl.CycleCountLocationId, ccl.offlinecyclecountlocationid);
+						OfflineItemMaster dataItem = ConvertItemMasterToOffline(itemMaster, ccl.CycleCountId, ccl.CycleCountLocationId, ccl.offlinecyclecountlocationid, ccl.OfflineCycleCountId);
 						BaseConn.Insert(dataItem);
 					}
 				}
