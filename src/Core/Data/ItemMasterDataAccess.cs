@@ -72,10 +72,10 @@ namespace Core.Data
             string query;
             if(includeKits)
             {
-                query = "select * from itemmaster im inner join userrestrictcategories urc on urc.categoryid = im.categoryid where urc.userid = ?";
+                query = "select * from itemmaster im inner join userrestrictcategories urc on urc.categoryid = im.categoryid where urc.userid = ? and im.active = 1";
             } else
             {
-                query = "select * from itemmaster im inner join userrestrictcategories urc on urc.categoryid = im.categoryid where urc.userid = ? and im.imasterkit = 0";
+                query = "select * from itemmaster im inner join userrestrictcategories urc on urc.categoryid = im.categoryid where urc.userid = ? and im.imasterkit = 0 and im.active = 1";
             }
             if (App.LoggedInUser.restrictcategories)
             {
