@@ -159,7 +159,7 @@ namespace Core.Data
             {
                 try
                 {
-                    return InventoryConn.Query<ReceivedItemForRest>(@"select ri.*, ifnull(rs.serialno, '') 
+                    return InventoryConn.Query<ReceivedItemForRest>(@"select ri.*, ifnull(rs.serialno, '') as serialno 
                         ,ifnull(rs.invlocationid, 0) as serialinvlocationid from receiveditem ri left join receivedserial rs on 
                         ri.polid = rs.polid");
                 }
