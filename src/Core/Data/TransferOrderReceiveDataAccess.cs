@@ -203,13 +203,16 @@ namespace Core.Data
 
             await Task.Run(() =>
             {
-                for (int i = 0; i < tags.Count; i += batchSize)
+                lock (locker)
                 {
-                    var batch = tags.Skip(i).Take(batchSize).ToList();
-                    BaseConn.RunInTransaction(() =>
+                    for (int i = 0; i < tags.Count; i += batchSize)
                     {
-                        BaseConn.InsertAll(batch, true);
-                    });
+                        var batch = tags.Skip(i).Take(batchSize).ToList();
+                        BaseConn.RunInTransaction(() =>
+                        {
+                            BaseConn.InsertAll(batch, true);
+                        });
+                    }
                 }
             });
         }
