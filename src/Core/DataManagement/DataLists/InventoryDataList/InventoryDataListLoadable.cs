@@ -38,6 +38,7 @@ namespace Core.Elements
         Switch inventoryTypeSwitch = new Switch();
         ZenGridLabel inventoryTypeLabel = new ZenGridLabel();
         private CancellationTokenSource? _textChangedCTS;
+        private bool _isLazyLoading = false;
         
         public InventoryDataListLoadable(Page page, InvListElementsIndex elementsStartAndEnd) : base(ListViewCachingStrategy.RecycleElement, false)
         {
@@ -62,8 +63,9 @@ namespace Core.Elements
             {
                 var itemEnding = e.Item;
 
-                if (itemEnding == InventoryItems.LastOrDefault() && InventoryItems.Count > 0)
+                if (itemEnding == InventoryItems.LastOrDefault() && InventoryItems.Count > 0 && !_isLazyLoading)
                 {
+                    _isLazyLoading = true;
                     var itemsToAdd = new ZenObservableCollection<InvItem>();
 
                     await Dispatcher.DispatchAsync(() =>
@@ -101,6 +103,7 @@ namespace Core.Elements
                     }
                     finally
                     {
+                        _isLazyLoading = false;
                         await Dispatcher.DispatchAsync(() =>
                         {
                             _Table.EndRefresh();
@@ -308,7 +311,16 @@ namespace Core.Elements
             if (string.IsNullOrWhiteSpace(bar.Text))
             {
                 _lastSku = "";
-                var invItems = await InventoryDataAccess.GetInvItemsForCurrentWarehouse(_lastSku, includeZeroStock);
+                ZenObservableCollection<InvItem> invItems;
+                try
+                {
+                    invItems = await InventoryDataAccess.GetInvItemsForCurrentWarehouse(_lastSku, includeZeroStock);
+                }
+                catch (Exception exception)
+                {
+                    await App.ReportException(exception, "Failed to load inventory after clearing search");
+                    return;
+                }
 
 
                 await Dispatcher.DispatchAsync(() =>
