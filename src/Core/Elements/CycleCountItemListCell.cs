@@ -320,6 +320,10 @@ public class CycleCountItemListCell : ViewCell
         base.OnBindingContextChanged();
 
         var itemmaster = (ItemMaster)BindingContext;
+        if (itemmaster == null)
+        {
+            return;
+        }
 
         itemID = itemmaster.IMasterId;
         itemImg = ItemMasterDataAccess.GetItemImageById(itemID);
