@@ -97,6 +97,12 @@ public class NewCycleCountCell : ContentView
             cellGrid.Opacity = 0.7;
 
 		}
+		else
+		{
+			addOrRemoveBtn.IsEnabled = true;
+			addOrRemoveBtn.IsVisible = true;
+			cellGrid.Opacity = 1;
+		}
 
 		addOrRemoveBtn.BackgroundColor = loc.AddedToCycleCount == false ? EvteDex.SaveButtonBackground : EvteDex.CancelButtonBackground;
 		addOrRemoveBtn.Text = loc.AddedToCycleCount == false ? "+" : "-";
