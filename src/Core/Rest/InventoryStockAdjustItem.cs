@@ -29,7 +29,7 @@ namespace Core.Rest
             set
             {
                 this.dateTimeStr = value;
-                this.ExpiryDate = this.dateTimeStr.Contains("0000-00-00") ? DateTime.MinValue : DateTime.Parse(this.dateTimeStr);
+                this.ExpiryDate = string.IsNullOrEmpty(this.dateTimeStr) || this.dateTimeStr.Contains("0000-00-00") ? DateTime.MinValue : DateTime.Parse(this.dateTimeStr);
             }
         }
         public DateTime ExpiryDate { get; set; }
