@@ -165,6 +165,7 @@ namespace Core.Rest
             {
                 Core.Data.ItemMaster itemMaster = ItemMasterDataAccess.GetItemMasterById(count.imasterid);
                 this.imasterid = count.imasterid;
+                this.AccountedForInCycleCount = true;
                 this.Found = (int)count.found;
                 this.Damaged = (int)count.damaged;
                 this.LotNumber = count.lotnumber;
