@@ -49,7 +49,7 @@ namespace Core.Rest
         {
             lock(this.Lock)
             {
-                this.Cache.Add("u" + App.LoggedInUser.userid + "w" + App.LoggedInUser.whid + key, new CacheStorage(value, expiration));
+                this.Cache["u" + App.LoggedInUser.userid + "w" + App.LoggedInUser.whid + key] = new CacheStorage(value, expiration);
             }
         }
 
