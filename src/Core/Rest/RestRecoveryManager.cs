@@ -104,7 +104,9 @@ namespace Core.Rest
                         foreach (var completedLocation in completedlocations)
                         {
                             completedLocation.cyclecountid = cc.CycleCountId;
-                            completedLocation.cyclecountlocationid = cc.CycleCountLocations.Find(l => l.Location.Id == completedLocation.locationid).CycleCountLocationId;
+                            var createdLocation = cc.CycleCountLocations.Find(l => l.Location.Id == completedLocation.locationid);
+                            if (createdLocation != null)
+                                completedLocation.cyclecountlocationid = createdLocation.CycleCountLocationId;
                         }
                         CycleCountLocationCountDataAccess.updateCompletedCycleCountLocations(completedlocations);
 
