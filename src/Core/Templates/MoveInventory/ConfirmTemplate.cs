@@ -104,7 +104,7 @@ public class ConfirmTemplate : Grid
                 {
                     List<InvItemsRestObject> items = m1.Data.ToList().FindAll(item => item.moveItemObj is not null && item.moveItemObj.quantity > 0);
 
-                    if (model is not null)
+                    if (model is not null && model.destinations.Any())
                     {
                         model.destinations.FirstOrDefault()!.restInvItems.Clear();
                         model.destinations.FirstOrDefault()!.restInvItems = model.inventoryItems.ToList().FindAll(item => item.moveItemObj != null && item.moveItemObj.quantity > 0);
@@ -138,6 +138,8 @@ public class ConfirmTemplate : Grid
             if (m1.Message == "clearConfirmData")
             {
                 confirmCollection.ItemsSource = new ZenObservableCollection<InvItemsRestObject>();
+                confirmationButton.IsEnabled = false;
+                locationComboBox.DropDown.SelectedItem = null;
 
                 if (model is not null)
                 {
