@@ -271,6 +271,7 @@ namespace Core.Templates.MoveInventory
             }
             catch (Exception)
             {
+                WeakReferenceMessenger.Default.Send(new SimpleMessage("endIndicator"));
             }
         }
     }
