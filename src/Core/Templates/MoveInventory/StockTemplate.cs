@@ -237,6 +237,7 @@ namespace Core.Templates.MoveInventory
                 else
                 {
                     itemComboBox.SearchBar.Focus();
+                    WeakReferenceMessenger.Default.Send(new ComplexMessage<ZenObservableCollection<InvItemsRestObject>>("UpdateConfirmListForEasyMove", model.inventoryItems));
                 }
                 fromSearch = false;
                 selectionMade = false;
