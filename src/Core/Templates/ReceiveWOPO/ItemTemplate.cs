@@ -9,6 +9,7 @@ using Core.Views;
 using Core.Views.Elements;
 using CommunityToolkit.Mvvm.Messaging;
 using System.Threading;
+using System.Globalization;
 
 namespace Core.Templates.ReceiveWOPO;
 
@@ -705,7 +706,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                 };
                 if (StringHelper.StringContainsText(noPoItem.expirydate))
                 {
-                    datePicker.Date = DateTime.Parse(noPoItem.expirydate);
+                    datePicker.Date = DateTime.ParseExact(noPoItem.expirydate, "MM/dd/yyyy", CultureInfo.CurrentCulture);
                 }
                 datePicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
                 datePicker.SetAppThemeColor(DatePicker.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
@@ -740,9 +741,9 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
             {
                 modalGrid.Add(datePicker, 0, 4);
             }
-            else
+            if (serialBtn != null)
             {
-                modalGrid.Add(serialBtn, 0, 4);
+                modalGrid.Add(serialBtn, 0, this.modalGrid.RowDefinitions.Count - 1);
             }
         }
 
@@ -851,6 +852,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
             }
             ReceivedNoPoItem existingItem = CheckItemInList(noPoItem, lotnumber, date);
             ReceiveNoPOViewModel existingViewItem = GetViewItem(existingItem);
+            bool modalClosed = false;
             if (existingItem != null && existingViewItem != null)
             {
                 existingItem.invtargetlocationid = locationSelect.Id;
@@ -859,16 +861,17 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                     existingItem.deliveredquantity += noPoItem.deliveredquantity;
                     HandleSerials(existingItem, true);
                     RemoveItem(noPoItem.ViewModelId);
+                    modalClosed = true;
                 }
                 else if (isEdit && existingItem.ViewModelId == noPoItem.ViewModelId && noPoItem.deliveredquantity > 0)
                 {
                     existingItem.deliveredquantity = noPoItem.deliveredquantity;
                     HandleSerials(existingItem);
                 }
-                else if (existingItem.ViewModelId == noPoItem.ViewModelId && newNoPoItemTemp.deliveredquantity > 0) 
+                else if (!isEdit && newNoPoItemTemp.deliveredquantity > 0) 
                 {
                     existingItem.deliveredquantity += newNoPoItemTemp.deliveredquantity;
-                    HandleSerials(existingItem);
+                    HandleSerials(existingItem, true);
                 }
                 else
                 {
@@ -885,10 +888,6 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                 else
                 {
                     existingViewItem.DetailMissing = false;
-                }
-                if (datePicker != null)
-                {
-                    existingItem.expirydate = noPoItem.expirydate;
                 }
                 int index = this.model.ItemListView.IndexOf(existingViewItem);
                 this.model.ItemListView.Remove(existingViewItem);
@@ -917,7 +916,10 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                 }
             }
             
-            Navigation.PopModalAsync();
+            if (!modalClosed)
+            {
+                Navigation.PopModalAsync();
+            }
             this.locationComboBox.DropDown.SelectedItem = null;
         };
         PopupElement popModal;
