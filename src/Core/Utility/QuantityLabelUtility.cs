@@ -46,7 +46,7 @@ namespace Core.Classes
                 {
                     if (digit2 < 1000 && digit2 >= 1)
                     {
-                        double value = Math.Truncate(digit2);
+                        double value = Math.Truncate(qty / 1000);
                         
                         QtyLabel.Margin = new Thickness(10, 0, 0, 0);
                         
