@@ -145,7 +145,10 @@ namespace Core.Views
                     return;
                 }
 
-                pickVal = Convert.ToDouble(pickerEntry.Text);
+                if (!double.TryParse(pickerEntry.Text, out pickVal))
+                {
+                    return;
+                }
                 pickVal--;
                 if (pickVal >= 0)
                 {
