@@ -43,7 +43,7 @@ namespace Core.Views.Elements.DataLists.Cells
 
         public ComboBoxListCell()
         {
-            _Grid = new Grid();
+            _Grid = new Grid { RowDefinitions = { new RowDefinition(), new RowDefinition { Height = GridLength.Auto } } };
 
             label = new Label();
             desc = new Label();
