@@ -1,6 +1,7 @@
 using Core.Data;
 using Core.Elements;
 using Serial = AlroRel.Models.Serial;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using System;
 using System.Collections.Generic;
@@ -35,7 +36,7 @@ public class MoveInventorySerialLayout : SerialLayout
         {
             SerialScan.Text = SerialScan.Text.Trim();
         }
-        string serialNo = SerialScan.Text.ToUpper();
+        string serialNo = SerialScan.Text?.ToUpper();
         SerialScan.Text = "";
 
         if (string.IsNullOrEmpty(serialNo) || Serials.Count == quantity)
@@ -99,7 +100,7 @@ public class MoveInventorySerialLayout : SerialLayout
 
     public async Task RemoveSearchFocus()
     {
-        await Task.Run(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             SerialScan.Unfocus();
         });
