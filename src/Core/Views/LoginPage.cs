@@ -101,6 +101,8 @@ namespace Core
 
         async void LoginButton_Clicked(object sender, EventArgs e)
         {
+            if (!loginButton.IsEnabled)
+                return;
             string username = usernameRow.Value?.Trim();
             string password = passwordRow.Value;
             if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
