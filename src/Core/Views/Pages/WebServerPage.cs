@@ -148,8 +148,6 @@ namespace Core
                 var subStack = (HorizontalStackLayout)((StackLayout)zenAlert.GetElementById(idForWebServerUrl)).Children[1];
                 var entryView = (Entry)subStack.Children[userAndPassComboUsed ? 0 : 1];
 
-                SaveServerName(entryView.Text);
-
                 if (string.IsNullOrEmpty(entryView.Text) ||
                     string.IsNullOrWhiteSpace(entryView.Text) ||
                     (entryView.Text == preloadedSubdomain && !userAndPassComboUsed))
@@ -159,6 +157,7 @@ namespace Core
                 }
                 else
                 {
+                    SaveServerName(entryView.Text);
                     return await CheckIfSSOSubDomainEnabled();
                 }
             }
@@ -178,7 +177,7 @@ namespace Core
             if (!savePressed)
             {
                 var webServiceUrl = userAndPassComboUsed
-                    ? entryValue
+                    ? (entryValue.Contains("://") ? entryValue : "https://" + entryValue)
                     : "https://" + entryValue + "." + (App.QuaralixMode ? "quaralix" : "pelviria") + ".com";
 
                 savePressed = true;
