@@ -431,11 +431,11 @@ namespace Core
             PutawayLocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
             PutawayLocationRow.RowPicker.SetAppThemeColor(Picker.TextColorProperty, Colors.Black, Colors.White);
             PutawayLocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
-            PutawayLocationRow.RowPicker.SelectedIndex = defaultIndex;
             PutawayLocationRow.RowPicker.SelectedIndexChanged += (sender, e) =>
             {
                 PutawayLocationId = PutawayLocations[PutawayLocationRow.RowPicker.SelectedIndex].ilid;
             };
+            PutawayLocationRow.RowPicker.SelectedIndex = defaultIndex;
 
             ItemsModelList = new ZenObservableCollection<ReceivePOViewModel>();
 
@@ -623,6 +623,7 @@ namespace Core
                 OfflineManager.GetTransferOrderReceive(TransferOrder.TransferOrderId, App.Settings.lastcompanyid, TransferOrder.OfflineTransferOrderReceiveId);
 
                 var setLocationId = 0;
+                bool anyItemFailed = false;
                 foreach (var item in getDeliveredTransferItems)
                 {
                     TransferOrderItemReceiveOffline offlineItem = (TransferOrderReceiveDataAccess.GetTransferOrderItemReceive(0, App.Settings.lastcompanyid, TransferOrder.OfflineTransferOrderReceiveId, item.TransferOrderItemId));
@@ -648,18 +649,23 @@ namespace Core
                             TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(transferOrderItem, TransferOrder.OfflineTransferOrderReceiveId, offlineItem));
                         }
                         result = 1;
-                        IncreaseOriginalDeliveredAmount(getDeliveredTransferItems);
+                        item.OriginalDelivered += item.delivered;
                     }
                     catch (OfflineException)
                     {
                         TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(transferOrderItem, TransferOrder.OfflineTransferOrderReceiveId, offlineItem));
                         result = 1;
-                        IncreaseOriginalDeliveredAmount(getDeliveredTransferItems);
+                        item.OriginalDelivered += item.delivered;
                     }
                     catch (Exception)
                     {
                         result = 0;
+                        anyItemFailed = true;
                     }
+                }
+                if (anyItemFailed)
+                {
+                    result = 0;
                 }
             }
             else
@@ -692,7 +698,7 @@ namespace Core
 
                 try
                 {
-                    await SyncManager.ProcessInventoryData(false).ConfigureAwait(false);
+                    await SyncManager.ProcessInventoryData(false);
                 }
                 catch (OfflineException)
                 {
@@ -1600,7 +1606,7 @@ namespace Core
             itemModel.delivered -= foundSavedItem.delivered;
             ZenObservableCollection<ReceivePOViewModel> returnedItems = isTransferOrder ? savedTOItems.FindAll(i => i.ItemModelId == this.itemModel.ItemModelId) : savedPOItems.FindAll(i => i.ItemModelId == this.itemModel.ItemModelId);
             itemsToEdit.ItemsSource = returnedItems;
-            double quantityDelivered = isTransferOrder ? Math.Max(itemModel.Shipped - itemModel.OriginalDelivered, 0) : Math.Max(itemModel.polqty - itemModel.delivered, 0);
+            double quantityDelivered = isTransferOrder ? Math.Max(itemModel.Shipped - itemModel.delivered, 0) : Math.Max(itemModel.polqty - itemModel.delivered, 0);
             DeliveredPicker.PickerEntry.Max = Convert.ToInt32(quantityDelivered);
         }
 
@@ -1889,6 +1895,7 @@ namespace Core
                 var locationAlert = new ZenAlert("", mNoLocationError, mOk, "", true);
                 await locationAlert.DisplayZenAlert();
                 CloseReceiveItemDialog();
+                return;
             }
 
             if (receiveAmountConfirmation)
