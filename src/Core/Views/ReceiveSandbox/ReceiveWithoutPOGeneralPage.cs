@@ -364,7 +364,34 @@ namespace Core
             if (Warehouse.Items != null && Warehouse.Items.Count > 0)
             {
                 Warehouse.SelectedIndex = preSelectedWhPos;
+                WarehouseId = warehouses[preSelectedWhPos].whid;
             }
+
+            Warehouse.SelectedIndexChanged += (object sender, EventArgs e) =>
+            {
+                if (Warehouse.SelectedIndex < 0)
+                    return;
+
+                WarehouseId = warehouses[Warehouse.SelectedIndex].whid;
+                ReceiveInLocations = LocationDataAccess.GetLocationsForWarehouse(WarehouseId);
+
+                comboBoxData.Clear();
+                foreach (InvLocation loc in ReceiveInLocations)
+                    comboBoxData.Add(new ComboBoxListData()
+                    {
+                        RowText = loc.ilname,
+                        Id = loc.ilid
+                    });
+
+                locationComboBox.DropDown.SelectedItem = null;
+                locationComboBox.DropDown.ItemsSource = null;
+                locationComboBox.DropDown.ItemsSource = comboBoxData;
+                previousLocationSelected = null;
+                comboBoxLocationString = null;
+                ReceiveLocationId = 0;
+                ReceiveWithoutPOConfirmPage.Location.Text = String.Empty;
+                locationComboBox.SearchBar.Placeholder = mScanOrSearchLocation;
+            };
 
             WarehouseRow = new StackLayout
             {

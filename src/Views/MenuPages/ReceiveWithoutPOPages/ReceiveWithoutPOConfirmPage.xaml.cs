@@ -190,7 +190,7 @@ public class ReceiveWithoutPOConfirmPage : ContentView
         receipt.datedelivered = DateTime.UtcNow;
         receipt.invlocationid = ReceiveWithoutPOGeneralPage.ReceiveLocationId;
         receipt.supplierid = supplier.SupplierID;
-        receipt.warehouseid = App.LoggedInUser.whid;
+        receipt.warehouseid = ReceiveWithoutPOGeneralPage.WarehouseId;
         receipt.ponumber = ReceiveWithoutPOGeneralPage.Receipt.Text;
 
         if(receipt.ponumber == null)
