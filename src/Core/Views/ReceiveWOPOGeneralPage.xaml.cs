@@ -31,6 +31,7 @@ public class ReceiveWOPOGeneralPage : ContentPage
     private ReceiveWOPOModel pageModel;
     private int currentIndex;
     private bool pageLoaded;
+    private Action registerHandlers;
     
     public ReceiveWOPOGeneralPage()
     {
@@ -78,6 +79,8 @@ public class ReceiveWOPOGeneralPage : ContentPage
             carouselView.BindingContext = this;
             carouselView.SetBinding(ItemsView.ItemsSourceProperty, "CarouselPages");
 
+            registerHandlers = () =>
+            {
             WeakReferenceMessenger.Default.Register<MessageHelper<SimpleMessage>>(this, (r, m) =>
             {
                 if (m.Value.Message == "ReceiveWOPOMissingSupplier")
@@ -105,6 +108,8 @@ public class ReceiveWOPOGeneralPage : ContentPage
                     pageModel.Location = m.Value.Data;
                 }
             });
+            };
+            registerHandlers();
         
             var navigationPanel = new Grid()
             {
@@ -208,11 +213,20 @@ public class ReceiveWOPOGeneralPage : ContentPage
         }
     }
     
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        if (!WeakReferenceMessenger.Default.IsRegistered<MessageHelper<SimpleMessage>>(this))
+        {
+            registerHandlers();
+        }
+    }
+
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
         WeakReferenceMessenger.Default.Unregister<MessageHelper<SimpleMessage>>(this);
         WeakReferenceMessenger.Default.Unregister<MessageHelper<ComplexMessage<InvLocation>>>(this);
-        WeakReferenceMessenger.Default.Reset();
+        WeakReferenceMessenger.Default.Cleanup();
     }
 }
