@@ -110,7 +110,9 @@ namespace Core.Views
                 catch (Exception)
                 {
                     
+                    App.LoggedInUser.whid = oldWhid;
                     await new ZenAlert("", "Could not change warehouse", "OK").DisplayZenAlert();
+                    return;
 
                 }
                 
