@@ -224,6 +224,8 @@ namespace Core
                 try
                 {
                     await RestManager.ProcessInvDb(invdata, md5);
+                    InventoryDataAccess.PurgeChanges();
+                    SyncManager.Messager.SendMessage(SyncMessager.ProcessInventorySuccess);
                 }
                 catch (OfflineException)
                 {
@@ -233,8 +235,6 @@ namespace Core
                 {
                     SyncManager.Messager.SendMessage(SyncMessager.ProcessInventoryFailure);
                 }
-                InventoryDataAccess.PurgeChanges();
-                SyncManager.Messager.SendMessage(SyncMessager.ProcessInventorySuccess);
             }
             else
             {
