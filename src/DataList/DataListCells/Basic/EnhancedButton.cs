@@ -11,7 +11,8 @@ namespace Core.Elements {
                     typeof(Thickness),
                     typeof(EnhancedButton),
                     default(Thickness),
-                    BindingMode.OneWay);
+                    BindingMode.OneWay,
+                    propertyChanged: (bindable, oldValue, newValue) => ((Button)bindable).Padding = (Thickness)newValue);
 
         new public Thickness Padding
         {
