@@ -108,6 +108,8 @@ namespace Core.Elements
                     this.colTwo.Text = string.Format("{0:MM/dd/yyyy}", cc.DateStarted);
             });
 
+            if (cc == null)
+                return;
             _AsyncAction = RestManager.GetCycleCountLocationsByIdAsync(cc.CycleCountId);
             Task.Run(() => LoadItemDataListAsync(cc.CycleCountId));
         }
@@ -134,6 +136,11 @@ namespace Core.Elements
             catch (OfflineException)
             {
                 _CycleCountLocations = OfflineManager.GetCycleCountLocationsById(ccId, 0);
+                List<CycleCountLocation> offlineLocations = _CycleCountLocations;
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    this.colThree.Text = string.Join(", ", offlineLocations.ConvertAll(location => location.Location.Name));
+                });
             }
             catch (Exception)
             {
