@@ -298,6 +298,15 @@ public class PickDataListLoadable : DataListLoadable<Order>
 
                 _Modified = true;
             }
+            else if (_Modified)
+            {
+                await this.Dispatcher.DispatchAsync(() =>
+                {
+                    _Table.ItemsSource = _Orders;
+                });
+
+                _Modified = false;
+            }
 
 
         }
