@@ -93,9 +93,13 @@ public class PickerEntry : Entry
 
         if (entry.Text.Contains("."))
         {
-            string value = includeDecimal ? string.Format("{0:0.00}", entry.Text) : entry.Text.Split(".")[0];
-            entry.Text = value;
-            return;
+            string[] parts = entry.Text.Split(".");
+            string value = includeDecimal ? (parts[1].Length > 2 ? parts[0] + "." + parts[1].Substring(0, 2) : entry.Text) : parts[0];
+            if (value != entry.Text)
+            {
+                entry.Text = value;
+                return;
+            }
         }
 
         try
