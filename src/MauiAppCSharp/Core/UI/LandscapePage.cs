@@ -7,6 +7,12 @@ public class LandscapePage : ContentPage
         MessagingCenter.Send(this, "LockLandscapeMode");
     }
 
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        MessagingCenter.Send(this, "LockLandscapeMode");
+    }
+
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
