@@ -387,6 +387,7 @@ public class ReceivePOViewModel : INotifyPropertyChanged
         _colorIndex = 0;
         _imasterid = poViewModel.imasterid; 
         _polocation = poViewModel.polocation;
+        _polocationid = poViewModel.LocationId;
 
         Data.ItemMaster item = Data.ItemMasterDataAccess.GetItemMasterById(poViewModel.imasterid);
         _userfield1 = item.userfield1;
