@@ -197,7 +197,7 @@ namespace Core.Templates.ReceiveWOPO
             locationComboBox = new ComboBox<ComboBoxListData>(comboBoxData, comboBoxActions, true);
             locationComboBox.DropDown.SelectedItem = defaultLoc;
 
-            InvLocation invLocation = LocationDataAccess.GetInvLocation(defaultLoc.Id);
+            InvLocation invLocation = defaultLoc == null ? LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid) : LocationDataAccess.GetInvLocation(defaultLoc.Id);
             ComplexMessage<InvLocation> complexMessage = new("ReceiveWOPOUpdateGeneralLocation", invLocation);
             WeakReferenceMessenger.Default.Send(new MessageHelper<ComplexMessage<InvLocation>>(complexMessage));
         }
