@@ -166,6 +166,7 @@ namespace Core {
         /// Mimics OnPropertyChanged interface.
         /// </summary>
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null) {
+            base.OnPropertyChanged(propertyName);
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         void Setup() {
@@ -379,8 +380,7 @@ namespace Core {
                     selectedWarehouseId = toReceive is not null ? toReceive.OriginWarehouse.WarehouseId : toRequest.OriginWarehouse.WarehouseId;
                 }
                 cancelPressed = true;
-                string reqBy = string.Format("{0} {1}", datePicker.Date.ToString("MM/dd/yyyy"), timePicker.Time.ToString());
-                DateTime requiredBy = DateTime.Parse(reqBy);
+                DateTime requiredBy = DateTime.SpecifyKind(datePicker.Date.Date.Add(timePicker.Time), DateTimeKind.Unspecified);
 
                 await Navigation.PopModalAsync();
                 TransferOrderRequestDetailPage torDetail = new TransferOrderRequestDetailPage(selectedWarehouseId, autoSelected, requiredBy, toReceive, toRequest);
@@ -599,6 +599,7 @@ namespace Core {
                 //cancel both offline and online
                 if (item.isRequest) {
                     TransferOrderRequestDataAccess.DeleteTransferOrderRequestById(item.offlineId);
+                    await ReloadList();
                 }
                 else {
                     offlineReceive = TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceive(0, App.Settings.lastcompanyid, item.offlineId);
