@@ -30,29 +30,32 @@ public class EntryStepper : ContentView
         BindableProperty.Create(nameof(IsInteger), typeof(bool), typeof(EntryStepper), true, BindingMode.OneWay);
 
     public static readonly BindableProperty PlaceholderProperty =
-        BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(EntryStepper), "0", BindingMode.OneWay);
+        BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(EntryStepper), "0", BindingMode.OneWay,
+            propertyChanged: OnPlaceholderChanged);
 
     public static readonly BindableProperty FormatProperty =
         BindableProperty.Create(nameof(Format), typeof(string), typeof(EntryStepper), "G", BindingMode.OneWay);
 
     // visuals
     public static readonly BindableProperty CornerRadiusProperty =
-        BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(EntryStepper), 12f, BindingMode.OneWay);
+        BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(EntryStepper), 12f, BindingMode.OneWay,
+            propertyChanged: OnCornerRadiusChanged);
 
     public static readonly BindableProperty ButtonWidthProperty =
         BindableProperty.Create(nameof(ButtonWidth), typeof(double), typeof(EntryStepper), 75.0,
-            BindingMode.OneWay);
+            BindingMode.OneWay, propertyChanged: OnButtonWidthChanged);
     
     public static readonly BindableProperty EntryWidthProperty =
         BindableProperty.Create(nameof(EntryWidth), typeof(double), typeof(EntryStepper), 100.0,
-            BindingMode.OneWay);
+            BindingMode.OneWay, propertyChanged: OnEntryWidthChanged);
 
     public static readonly BindableProperty ButtonHeightProperty =
         BindableProperty.Create(nameof(ButtonHeight), typeof(double), typeof(EntryStepper), 75.0,
-            BindingMode.OneWay);
+            BindingMode.OneWay, propertyChanged: OnButtonHeightChanged);
 
     public static readonly BindableProperty FontSizeProperty =
-        BindableProperty.Create(nameof(FontSize), typeof(double), typeof(EntryStepper), 24.0, BindingMode.OneWay);
+        BindableProperty.Create(nameof(FontSize), typeof(double), typeof(EntryStepper), 24.0, BindingMode.OneWay,
+            propertyChanged: OnFontSizeChanged);
 
     public static readonly BindableProperty EnabledProperty =
         BindableProperty.Create(nameof(Enabled), typeof(bool), typeof(EntryStepper), true, BindingMode.OneWay,
@@ -109,6 +112,15 @@ public class EntryStepper : ContentView
     private static void OnPlaceholderChanged(BindableObject b, object o, object n)
     {
         var s = (EntryStepper)b; s._entry.Placeholder = (string)n;
+    }
+
+    private static void OnFontSizeChanged(BindableObject b, object o, object n)
+    {
+        var s = (EntryStepper)b;
+        var d = (double)n;
+        s._minusBtn.FontSize = d;
+        s._plusBtn.FontSize = d;
+        s._entry.FontSize = d;
     }
 
     private static void OnEnabledChanged(BindableObject b, object o, object n)
