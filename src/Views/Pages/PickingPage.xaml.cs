@@ -358,7 +358,7 @@ public partial class PickingPage : ContentPage
                             else
                             {
                                 // If user claimed, or reclaimed, this order
-                                if (claimer != null)
+                                if (claimer != null && items.Count != 0)
                                 {
                                     await Navigation.PushAsync(
                                         new PickTOPage(
@@ -392,6 +392,7 @@ public partial class PickingPage : ContentPage
                     }
                     else
                     {
+                        itemClicked = false;
                         CustomerOrderList.Table.SelectedItem = null;
                     }
                 }
