@@ -1442,18 +1442,18 @@ public class PickCOPage : ContentPage
             
             if (item.Serialized)
             {
-                if (PickSerials.Count > amountToPick + PickedItems[dictKey].Quantity)
+                if (PickSerials.Count > amountToPick)
                 {
-                    double overscanned = (PickSerials.Count + PickedItems[dictKey].Quantity) - amountToPick;
+                    double overscanned = PickSerials.Count - amountToPick;
                     await new ZenAlert("", string.Format(mOverScanned, overscanned.ToString()), mOk).DisplayZenAlert();
                     ToggleDialogButtons();
                     item.SerialsQtyMatchPickedQty = false;
                     return;
                 }
 
-                if (PickSerials.Count < amountToPick + PickedItems[dictKey].Quantity)
+                if (PickSerials.Count < amountToPick)
                 {
-                    double underscanned = (amountToPick + PickedItems[dictKey].Quantity) - PickSerials.Count;
+                    double underscanned = amountToPick - PickSerials.Count;
                     await new ZenAlert("", string.Format(mUnderScanned, underscanned.ToString()), mOk).DisplayZenAlert();
                     ToggleDialogButtons();
                     item.SerialsQtyMatchPickedQty = false;
