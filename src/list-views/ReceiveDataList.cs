@@ -40,6 +40,11 @@ public class ReceiveDataList : DataList<Receivable>
                 _Table.ItemsSource = filteredOrders;
                 _Modified = true;
             }
+            else if (_Modified)
+            {
+                _Table.ItemsSource = _Orders;
+                _Modified = false;
+            }
 
         }
     }
