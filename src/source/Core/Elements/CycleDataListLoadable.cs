@@ -94,8 +94,10 @@ namespace Core.Elements
                     {
                         this._CycleCounts = OfflineManager.GetCycleCounts();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        this._CycleCounts = new List<CycleCount>();
+                        await Application.Current.MainPage.DisplayAlert(string.Empty, ex.Message, "OK");
                     }
                     try
                     {
