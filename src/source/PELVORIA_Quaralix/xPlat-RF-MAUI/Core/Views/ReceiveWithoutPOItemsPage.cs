@@ -302,17 +302,20 @@ namespace Core {
                                 timerCurrentlyDismissed = false;
 
                                 Task.Run(() => { Device.BeginInvokeOnMainThread(() => { PlayAudioAlert(mItemNotFound); }); });
+                                return;
                             }
                         } catch (Exception) {
                             timerCurrentlyDismissed = false;
 
                             Task.Run(() => { Device.BeginInvokeOnMainThread(() => { PlayAudioAlert(mItemNotFound); }); });
+                            return;
                         }
                     } else {
                         timerCurrentlyDismissed = false;
 
                         // display item not found
                         Task.Run(() => { Device.BeginInvokeOnMainThread(() => { PlayAudioAlert(mItemNotFound); }); });
+                        return;
                     }
                     itemSearchBar.SearchBar.Text = "";
                 }
@@ -479,6 +482,7 @@ namespace Core {
 
                 //display item not found
                 Task.Run(() => { Device.BeginInvokeOnMainThread(() => { PlayAudioAlert(mItemNotFound); }); });
+                return;
             }
 
             // defensive text-clear; allow searches
@@ -1507,7 +1511,7 @@ namespace Core {
 
                     foreach (var item2 in ReceiveWithoutPOGeneralPage.receivedItems) {
                         if (item2.imasterid == imasterid && item2.delivereduom == uomName) {
-                            item2.deliveredquantity += 1;
+                            item2.deliveredquantity = item.deliveredquantity;
                             if (App.LoggedInUser.specifyputaway == 1) {
                                 item2.invlocationid = PutawayLocationId;
                             } else if (ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID != 0) {
@@ -1578,7 +1582,7 @@ namespace Core {
                         // remove the line from the list
                         List<ReceiveNoPOViewModel> UomList = new List<ReceiveNoPOViewModel>();
                         foreach (ReceiveNoPOViewModel item in (List<ReceiveNoPOViewModel>)ItemsList.Table.ItemsSource) {
-                            if (item != itemCard && item.UomName != uomName) {
+                            if (item != itemCard || item.UomName != uomName) {
                                 UomList.Add(item);
                             } else {
                                 item.polqty = 0;
