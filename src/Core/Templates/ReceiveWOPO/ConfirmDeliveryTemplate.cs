@@ -2,6 +2,7 @@ using Core.Data;
 using Core.Elements;
 using Core.Views;
 using Core.Views.Elements;
+using System.Globalization;
 
 namespace Core.Templates.ReceiveWOPO
 {
@@ -143,7 +144,7 @@ namespace Core.Templates.ReceiveWOPO
                     }
                     else
                     {
-                        DateTime expdate = DateTime.Parse(item.expirydate);
+                        DateTime expdate = DateTime.ParseExact(item.expirydate, "MM/dd/yyyy", CultureInfo.CurrentCulture);
                         item.expirydate = expdate.ToString("yyyy-MM-dd HH:mm:ss");
                     }
 
