@@ -89,6 +89,10 @@ public class NewCycleCountCell : ContentView
         base.OnBindingContextChanged();
 
         loc = (InvLocation)BindingContext;
+        if (loc == null)
+        {
+            return;
+        }
 
         if (loc.AlreadyInCycleCount)
         {
