@@ -1475,18 +1475,18 @@ public partial class PickTOPage : ContentPage
             //check current serial counts
             if (item.Serialized)
             {
-                if (PickSerials.Count > numToAdd + PickedItems[itemDecomposition].Quantity)
+                if (PickSerials.Count > numToAdd)
                 {
-                    double numSerialsOver = numToAdd + PickedItems[itemDecomposition].Quantity - PickSerials.Count;
+                    double numSerialsOver = PickSerials.Count - numToAdd;
                     await new ZenAlert("", string.Format(mOverScanned, numSerialsOver), mOk, String.Empty, true).DisplayZenAlert();
                     ToggleDialogButtons();
                     item.SerialsQtyMatchPickedQty = false;
                     return;
                 }
 
-                if (PickSerials.Count < (numToAdd + PickedItems[itemDecomposition].Quantity))
+                if (PickSerials.Count < numToAdd)
                 {
-                    double numSerialsunder = numToAdd + PickedItems[itemDecomposition].Quantity - PickSerials.Count;
+                    double numSerialsunder = numToAdd - PickSerials.Count;
                     await new ZenAlert("", string.Format(mUnderScanned, numSerialsunder), mOk, String.Empty, true).DisplayZenAlert();
                     item.SerialsQtyMatchPickedQty = false;
                     ToggleDialogButtons();
