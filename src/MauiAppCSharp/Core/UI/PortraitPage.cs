@@ -8,6 +8,12 @@ public class PortraitPage : ContentPage
         BackgroundColor = Colors.Green;
     }
 
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        MessagingCenter.Send(this, "LockPortraitMode");
+    }
+
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
