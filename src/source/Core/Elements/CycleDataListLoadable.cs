@@ -238,6 +238,11 @@ namespace Core.Elements
                         _Table.ItemsSource = filteredCycleCounts;
                         this._Modified = true;
                     }
+                    else if (this._Modified)
+                    {
+                        _Table.ItemsSource = _CycleCounts;
+                        this._Modified = false;
+                    }
                 }
             }
         }
