@@ -73,6 +73,22 @@ public class InventoryTests : AppSession
     }
 
     [Fact]
+    public void AnAdjustmentTheServerRefusesIsShownAndNotTakenAsDone()
+    {
+        Store.Exec("DELETE FROM cyclecountlocation WHERE invlocid = 3");
+        OpenFromMenu("View inventory");
+        Phone.WaitFor("WID-100");
+        Phone.Do("tap WID-100");
+        Phone.Do("tap A-02");
+        Store.Exec("DELETE FROM itemmaster WHERE imasterid = 1"); // the server no longer knows the item
+        Phone.Do("type 2 25");
+        Assert.Contains("Stock adjustment error", Phone.Do("tap Submit"));
+        Phone.Do("tap OK");
+        Assert.Contains("QTY: 20", Phone.Render()); // the line as it was, still open
+        Assert.Equal(20, Stock(1, 3));
+    }
+
+    [Fact]
     public void RefusesALocationInACountAndADuplicateThenAddsAnUnexpectedItem()
     {
         OpenFromMenu("View inventory");

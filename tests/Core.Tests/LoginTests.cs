@@ -32,6 +32,17 @@ public class LoginTests : AppSession
     }
 
     [Fact]
+    public void TakesAServerAddressWithoutItsScheme()
+    {
+        string address = Server.Urls.First().Replace("http://", "");
+        Phone.Do("tap Web server URL");
+        Phone.Do("type Web server URL Field " + address);
+        Phone.Do("tap Save");
+        Assert.Equal("https://" + address, App.Settings.webserviceurl);
+        Assert.Contains("(LoginPage)", Phone.Render());
+    }
+
+    [Fact]
     public void LogsOutRemembersTheUserAndLogsInOffline()
     {
         Phone.Do("toggle Remember username");

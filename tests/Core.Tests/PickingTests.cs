@@ -103,6 +103,27 @@ public class PickingTests : AppSession
     }
 
     [Fact]
+    public void PicksASerializedLineInTwoParts()
+    {
+        Store.Exec("UPDATE orderitem SET quantity = 2 WHERE orderitemid = 4");
+        Store.Exec("UPDATE allocation SET allocated = 2 WHERE orderitemid = 4");
+        OpenOrder("CO-5002");
+        TapAndWait("Claim", "Remove claim");
+        foreach (var (serial, shown) in new[] { ("SN-0002", "A-01 | 1/2 | SCN-400"), ("SN-0003", "A-01 | 2/2 | SCN-400") })
+        {
+            TapAndWait("SCN-400", "Qty to Pick");
+            Phone.Do("type Count 1");
+            TapAndWait("Scan Serial Numbers", "Scan Serial #");
+            Phone.Do("type Scan Serial " + serial);
+            Phone.Do("enter Scan Serial");
+            TapAndWait("Close", "Qty to Pick");
+            TapAndWait("Save", shown); // the serial scanned now is enough for the one picked now
+        }
+        TapAndWait("Confirm pick", "(PickingPage)");
+        Assert.Equal(2, Picked(4));
+    }
+
+    [Fact]
     public void OnlyTheClaimerPicksAnOrderAndCanRemoveTheClaim()
     {
         Store.Exec("UPDATE custorder SET claimerid = 2 WHERE orderid = 5001");

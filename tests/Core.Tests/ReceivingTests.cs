@@ -151,6 +151,10 @@ public class ReceivingTests : AppSession
         Phone.Do("enter Search");
         Phone.Do("type Count 7");
         Phone.Do("tap Save");
+        Phone.Do("type Search WID-100");
+        Phone.Do("enter Search");
+        Phone.Do("type Count 3");
+        Phone.Do("tap Save"); // the same item again: added to its line
         Phone.Do("type Search MLK-300");
         Phone.Do("enter Search");
         Phone.Do("type Count 6");
@@ -177,13 +181,44 @@ public class ReceivingTests : AppSession
         Phone.Do("tap Save");
         string screen = Phone.Do("tap Next");
         Assert.Contains("R-77", screen);
+        Assert.Contains("| QTY: 10 | WID-100", screen);
         Assert.Contains("B-01 | QTY: 6 | MLK-300 | Long-life milk 1L | EXP. 05/31/2027 | Lot number: L300", screen);
         Phone.Do("tap Accept delivery");
         Phone.WaitFor("(ReceivePage)");
 
-        Assert.Equal(50 + 7, Stock(1, 2));
+        Assert.Equal(50 + 10, Stock(1, 2));
         Assert.Equal(6, Stock(3, 4, "L300"));
         Assert.Equal(5 + 1, Stock(4, 2));
         Assert.NotNull(Store.One("SELECT * FROM serials WHERE serialno = 'SN-7001' AND whid = 1 AND invlocationid = 2"));
+    }
+
+    [Fact]
+    public void AReceiptTheServerCannotTakeStaysOnThePhone()
+    {
+        OpenFromMenu("Receiving");
+        Phone.Do("tap PO-1001");
+        Phone.Do("tap Quick Receive");
+        Phone.Do("tap OK");
+        Server.StopAsync().Wait(); // the phone still believes it is online
+        Phone.Do("tap Accept Delivery");
+        Phone.WaitFor("(ReceivePage)");
+        Phone.Settle();
+        Assert.True(InventoryDataAccess.GetChangesCount() > 0);
+    }
+
+    [Fact]
+    public void LeavingReceiveWithoutPOKeepsTheOtherPagesMessages()
+    {
+        OpenFromMenu("Receiving");
+        Phone.Do("tap Receive Without PO");
+        Phone.Do("back");
+        Phone.Do("back");
+        Phone.Do("tap Side menu");
+        Phone.Do("tap View inventory");
+        Phone.Do("tap Change Warehouse");
+        Phone.Do("tap " + Phone.Lines().Last(l => l.Text == "North Depot").Number);
+        Phone.Do("tap Ok");
+        Phone.Do("back");
+        Assert.Contains("North Depot", Phone.WaitFor("North Depot")); // the home page heard of the change
     }
 }
