@@ -4,6 +4,7 @@
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
@@ -57,6 +58,7 @@ public sealed class PhoneDriver : IDisposable
         PhoneHost.Noticed += OnNotice;
         PhoneHost.UnhandledException += OnError;
         PhoneHost.StartUiThread();
+        WeakReferenceMessenger.Default.Reset(); // a new app: none of the recipients of an app the phone ran before
         App = OnUi(() => PhoneHost.StartApp(Core.MauiProgram.CreateMauiApp()));
         Settle();
     }

@@ -138,9 +138,11 @@ public static class PhoneHost
     }
 
     // ---- the app ----
-    /// <summary>Creates the app's Application (on the UI thread), runs its start (OnStart) and shows its MainPage.</summary>
+    /// <summary>Creates the app's Application (on the UI thread), runs its start (OnStart) and shows its MainPage.
+    /// Like a new process, it starts with no message subscriptions left by an app the phone ran before.</summary>
     public static Application StartApp(MauiApp app) => InvokeAsync(() =>
     {
+        MessagingCenter.Clear();
         var application = app.CreateApplication();
         application.SendStart();
         return application;

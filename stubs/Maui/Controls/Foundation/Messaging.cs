@@ -35,6 +35,12 @@ public static class MessagingCenter
         lock (subscriptions) subscriptions.Add(new(subscriber, message, senderType, argsType, source, callback));
     }
 
+    /// <summary>A new app starts as a new process would: with no subscriptions of an app before it.</summary>
+    internal static void Clear()
+    {
+        lock (subscriptions) subscriptions.Clear();
+    }
+
     static void Remove(object subscriber, string message, Type senderType, Type argsType)
     {
         lock (subscriptions)
