@@ -509,7 +509,7 @@ public class PickCOPage : ContentPage
         {
             ComboBoxListData? selectedItem = (ComboBoxListData)orderSearchBar.DropDown.SelectedItem;
             await Dispatcher.DispatchAsync(() => { orderSearchBar.SearchBar.Text = string.Empty; });
-            CheckItemsPicked(0, CustomerOrderItemList._Items, "ID", null, (int)selectedItem.Id);
+            CheckItemsPicked(0, CustomerOrderItemList._Items, "ID", null, selectedItem.Id);
         }
         catch (Exception ex)
         {

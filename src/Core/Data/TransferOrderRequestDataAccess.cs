@@ -19,7 +19,7 @@ public class TransferOrderRequestDataAccess : BaseDataAccess {
             lock (locker) {
                 foreach (var item in orderRequest.offlineItems) {
                     item.offlineTransferOrderRequestId = offlineRequestId;
-                    item.companyId = (int)App.Settings.lastcompanyid;
+                    item.companyId = App.Settings.lastcompanyid;
                     BaseConn.Insert(item);
                 }
             }
@@ -42,7 +42,7 @@ public class TransferOrderRequestDataAccess : BaseDataAccess {
         offlineOrder.destinationWarehouseId = orderRequest.destinationWarehouseId;
         offlineOrder.destinationWarehouseName = orderRequest.destinationWarehouseName;
         offlineOrder.transferOrderId = orderRequest.TransferOrderId;
-        offlineOrder.companyId = (int)App.Settings.lastcompanyid;
+        offlineOrder.companyId = App.Settings.lastcompanyid;
         offlineOrder.note = orderRequest.notes;
 
         return offlineOrder;
@@ -58,7 +58,7 @@ public class TransferOrderRequestDataAccess : BaseDataAccess {
                 imasterid = item.itemId,
                 sku = item.sku,
                 requestCount = item.quantity,
-                companyId = (int)App.Settings.lastcompanyid,
+                companyId = App.Settings.lastcompanyid,
                 offlineTransferOrderRequestId = offlineOrderRequestId,
                 stock = item.instock,
                 stockAtRequestedWarehouse = item.originwarehousestock,

@@ -1041,7 +1041,7 @@ namespace Core
             var itemMaster = ItemMasterDataAccess.GetItemMasterById(toi == null ? item.polimasterid : toi.ItemId);
 
             decimal unitCost = Convert.ToDecimal(CostEntry.Text);
-            double quantity = Convert.ToDouble(1);
+            double quantity = 1;
             if (quantity < 1)
             {
                 var alert = new ZenAlert("", mNoQuantityError, mOk, "", true);
@@ -1935,7 +1935,7 @@ namespace Core
                 if (itemMaster.serialized == 1)
                 {
                     string uom = toi == null ? item.poluom : toi.UOM;
-                    double multiplier = Convert.ToDouble(quantity * ItemMasterUOMDataAccess.GetMultiplerForBaseUOM(itemMaster.imasterid, uom));
+                    double multiplier = quantity * ItemMasterUOMDataAccess.GetMultiplerForBaseUOM(itemMaster.imasterid, uom);
                     if (Serials.Count > multiplier)
                     {
                         double amount = Serials.Count - multiplier;

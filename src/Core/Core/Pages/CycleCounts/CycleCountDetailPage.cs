@@ -756,7 +756,7 @@ namespace Core
                         {
                             unexpectedItem = new ItemMaster();
                             unexpectedItem.Description = foundItem.imasterdesc;
-                            unexpectedItem.IMasterId = (int)foundItem.imasterid;
+                            unexpectedItem.IMasterId = foundItem.imasterid;
                             unexpectedItem.UOM = foundItem.imasteruom;
                             unexpectedItem.SKU = foundItem.imastersku;
                             unexpectedItem.Expected = 0;
@@ -844,7 +844,7 @@ namespace Core
                         {
                             unexpectedItem = new ItemMaster();
                             unexpectedItem.Description = newItem.imasterdesc;
-                            unexpectedItem.IMasterId = (int)newItem.imasterid;
+                            unexpectedItem.IMasterId = newItem.imasterid;
                             unexpectedItem.UOM = newItem.imasteruom;
                             unexpectedItem.SKU = newItem.imastersku;
                             unexpectedItem.Expected = 0;
@@ -911,7 +911,7 @@ namespace Core
                             {
                                 unexpectedItem = new ItemMaster();
                                 unexpectedItem.Description = selectedItem.imasterdesc;
-                                unexpectedItem.IMasterId = (int)selectedItem.imasterid;
+                                unexpectedItem.IMasterId = selectedItem.imasterid;
                                 unexpectedItem.UOM = selectedItem.imasteruom;
                                 unexpectedItem.SKU = selectedItem.imastersku;
                                 unexpectedItem.Expected = 0;
@@ -919,7 +919,7 @@ namespace Core
                             }
 
                             Description.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-                            ItemIMasterId = (int)selectedItem.imasterid;
+                            ItemIMasterId = selectedItem.imasterid;
                             Sku.Text = selectedItem.imastersku;
                             Sku.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
                         }
