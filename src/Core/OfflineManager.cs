@@ -249,13 +249,11 @@ namespace Core
 
         public static List<CustomerOrderItemAllocation> GetCustomerOrderItemsAllocationById(int customerOrderId)
         {
-            List<CustomerOrderItemAllocation> customerOrderItems = CustomerOrderPickDataAccess.GetOfflineCustomerOrderItems(customerOrderId);
-            return customerOrderItems;
+            return CustomerOrderPickDataAccess.GetOfflineCustomerOrderItems(customerOrderId);
         }
         public static List<TransferOrderItemAllocation> GetTransferOrderItemsAllocationById(int transferOrderId)
         {
-            List<TransferOrderItemAllocation> customerOrderItems = CustomerOrderPickDataAccess.GetOfflineTransferOrderItems(transferOrderId);
-            return customerOrderItems;
+            return CustomerOrderPickDataAccess.GetOfflineTransferOrderItems(transferOrderId);
         }
 
         public static UserMini GetClaimer(Order order)
@@ -360,20 +358,17 @@ namespace Core
 
         public static List<InventoryItemLocation> GetInvetoryItemLocations(int imasterid)
         {
-            List<InventoryItemLocation> locs = InventoryDataAccess.GetInventoryItemLocations(imasterid);
-            return locs;
+            return InventoryDataAccess.GetInventoryItemLocations(imasterid);
         }
 
         public static List<InventoryItem> GetInvetoryItems()
         {
-            List<InventoryItem> items = InventoryDataAccess.GetInventoryItems();
-            return items;
+            return InventoryDataAccess.GetInventoryItems();
         }
 
         public static List<InventoryStockAdjustItem> GetSplitInventoryStockAdjustItems(int imasterid)
         {
-            List<InventoryStockAdjustItem> items = InventoryDataAccess.GetSplitLocationInvItems(imasterid);
-            return items;
+            return InventoryDataAccess.GetSplitLocationInvItems(imasterid);
         }
 
         public static List<StockAdjustment> GetStockAdjustments()

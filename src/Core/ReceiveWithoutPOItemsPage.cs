@@ -1468,9 +1468,8 @@ namespace Core {
 
         private void SetDefaultLocationForComboBox(ComboBoxListData lastSelectedlocation, string itemID, ReceiveNoPOViewModel? itemModel = null) {
             foreach (ComboBoxListData location in itemLevelLocationComboBox.ListItems) {
-                var theone = ItemMasterDataAccess.GetItemMasterBySKU(itemID).First().imasterid;
-                var whidd = App.LoggedInUser.whid;
-                var firstId = ItemMasterWarehouseDataAccess.GetItemsWarehouseLocationID(theone, whidd);
+                var itemMasterId = ItemMasterDataAccess.GetItemMasterBySKU(itemID).First().imasterid;
+                var firstId = ItemMasterWarehouseDataAccess.GetItemsWarehouseLocationID(itemMasterId, App.LoggedInUser.whid);
                 var secondId = (firstId > 0) ? firstId : ReceiveWithoutPOGeneralPage.ReceiveLocationId;
                 if (location.Id == secondId && itemModel.LocationId == 0) {
                     ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID = location.Id;

@@ -10,9 +10,9 @@ namespace Core.Data
 
             lock (locker)
             {
-                List<AlroRel.Models.CycleCount> conner = InventoryConn.Query<AlroRel.Models.CycleCount>("select * from cyclecount");
+                List<AlroRel.Models.CycleCount> cycleCounts = InventoryConn.Query<AlroRel.Models.CycleCount>("select * from cyclecount");
 
-                foreach (AlroRel.Models.CycleCount item in conner)
+                foreach (AlroRel.Models.CycleCount item in cycleCounts)
                 {
                     conv.Add(ConvertOfflineCycleCountToRest(item));
                 }

@@ -223,8 +223,7 @@ namespace Core.Data
 
                        List<InvItem> items = InventoryConn.Query<InvItem>(sql,
                                App.LoggedInUser.whid, "%" + text + "%", lastSku);
-                       var invItemscol = new ZenObservableCollection<InvItem>(items);
-                       invItems = invItemscol;
+                       invItems = new ZenObservableCollection<InvItem>(items);
                        return invItems;
                    }
                });

@@ -194,8 +194,7 @@ public class PickDataListCell : ViewCell
     {
         try
         {
-            var action = await _AsyncAction.ConfigureAwait(false);
-		    var counts = action;
+            var counts = await _AsyncAction.ConfigureAwait(false);
 
             MainThread.BeginInvokeOnMainThread(() =>
             {

@@ -90,8 +90,7 @@ public class ZenSearchBar : Grid
 
     private async void handleEntryCompletedEvent(object sender, EventArgs e)
     {
-        var dispatcher = Dispatcher;
-        await dispatcher.DispatchAsync(() => { entry.Unfocus(); });
+        await Dispatcher.DispatchAsync(() => { entry.Unfocus(); });
     }
 
     private void handleScanButtonClickEvent(object sender, EventArgs e)

@@ -266,8 +266,7 @@ namespace Core
                 {
                     if (locationSearchSelected) //If they selected the location button at the top then filter the locations listview with the search text
                     {
-                        var locations = this.locations;
-                        filteredInvList =  locations.FindAll(loc => (loc.ilname.ToLower().Contains(textToLower) || loc.ildescription.ToLower().Contains(textToLower)));
+                        filteredInvList =  this.locations.FindAll(loc => (loc.ilname.ToLower().Contains(textToLower) || loc.ildescription.ToLower().Contains(textToLower)));
 
                         await Dispatcher.DispatchAsync(() =>
                         {

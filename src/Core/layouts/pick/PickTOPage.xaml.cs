@@ -471,15 +471,12 @@ public partial class PickTOPage : ContentPage
         };
         popupGrid.Children.Add(addLine);
 
-        int HighestRequired = Convert.ToInt32(remaining);
-        int IMaxPick = HighestRequired;
-
         pickerView = new ItemPicker(false, false);
         pickerView.PickerEntry.AutomationId = "PickCOItemPicker";
         pickerView.PickerEntry.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
         pickerView.IncrementButton.AutomationId = "PickCOIncrement";
         pickerView.DecrementButton.AutomationId = "PickCODecrement";
-        pickerView.PickerEntry.Max = IMaxPick;
+        pickerView.PickerEntry.Max = Convert.ToInt32(remaining);
 
         if (!isAltUoM)
         {
@@ -1259,8 +1256,7 @@ public partial class PickTOPage : ContentPage
         UserMini user = null;
         try
         {
-            var userResult = await RestManager.ClaimTransferOrderByIdAsync(_TransferOrderId, LoggedInUser.userid);
-            user = userResult;
+            user = await RestManager.ClaimTransferOrderByIdAsync(_TransferOrderId, LoggedInUser.userid);
             OfflineManager.UpdateClaimOnOfflineOrder(RestOrder, LoggedInUser.userid);
 
         }
@@ -1327,8 +1323,7 @@ public partial class PickTOPage : ContentPage
 
         try
         {
-            var result = await RestManager.UnClaimTransferorderByIdAsync(_TransferOrderId);
-            user = result;
+            user = await RestManager.UnClaimTransferorderByIdAsync(_TransferOrderId);
             if (CustomerOrderPickDataAccess.IsTransferOrderSavedOffline(RestOrder.TransferOrderId))
             {
                 OfflineManager.UpdateClaimOnOfflineOrder(RestOrder, 0);
