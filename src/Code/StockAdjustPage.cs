@@ -1498,7 +1498,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
                 lotnumber = ii.lotNumber,
                 picked = 0,
                 pickedbyuserid = 0,
-                datelost = DateTime.Parse("0001-01-01 00:00:00"),
+                datelost = DateTime.MinValue,
                 temp = 1
             });
         }

@@ -365,7 +365,7 @@ namespace Core
                 Text = isTransferOrder ? Lexicon.GetConcept("WAREHOUSE") + ": " + TransferOrder.OriginWarehouse.WarehouseName : Lexicon.GetConcept("SUPPLIER") + ": " + PurchaseOrder.suppliername,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             };
-            supplierLabel.SetAppThemeColor(Label.TextColorProperty, Color.FromArgb("333333"), Colors.White);
+            supplierLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, Colors.White);
             supplierLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
             header = new StackLayout { Padding = new Thickness(5, 5, 0, 5), Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.Fill, Children = { supplierLabel } };
             header.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);

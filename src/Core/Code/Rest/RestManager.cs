@@ -783,7 +783,7 @@ namespace Core.Rest
                         lotnumber = itemFromApi.LotNumber,
                         picked = 0,
                         pickedbyuserid = 0,
-                        datelost = DateTime.Parse("0001-01-01 00:00:00"),
+                        datelost = DateTime.MinValue,
                         temp = 1
                     };
                     var offlineInvItemId = InventoryDataAccess.InsertNewInvItem(item);

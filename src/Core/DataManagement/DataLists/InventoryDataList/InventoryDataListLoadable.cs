@@ -25,7 +25,7 @@ namespace Core.Elements
         private string _lastSku = "";
         public const int maxPartialListAmount = 50;
 
-        public static int endList = 50;
+        public static int endList = maxPartialListAmount;
         public static int startList = 0;
         public static bool ExecutedInit = false;
         public static bool PressedOnce = false;
