@@ -1,7 +1,6 @@
 namespace Core;
 
 using Core.Classes;
-using sds = System.Diagnostics;
 using Core.Data;
 using Core.Elements;
 using Core.Lang;

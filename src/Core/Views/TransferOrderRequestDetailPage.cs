@@ -8,7 +8,6 @@ using Core.Views.Elements.DataLists.Cells;
 using Sentry;
 using System.ComponentModel;
 using ZXing.Net.Maui;
-using Color = Microsoft.Maui.Graphics.Colors;
 
 namespace Core.Views
 {
@@ -88,7 +87,7 @@ namespace Core.Views
             {
                 var label = new Label();
                 label.SetBinding(Label.TextProperty, path, stringFormat: format);
-                label.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+                label.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
                 return label;
             }
             ReplenishItemsView = new CollectionView { SelectionMode = SelectionMode.Single, ItemsSource = toRequestItems };
@@ -101,8 +100,8 @@ namespace Core.Views
             ReplenishItemsView.SelectionChanged += ReplenishItemsView_SelectionChanged;
 
             notes = new Editor { Placeholder = TelriLia.ZenStrings.NotesWithColon, HeightRequest = 80, Text = toReceive != null ? toReceive.Notes : toRequest?.notes };
-            notes.SetAppThemeColor(Editor.TextColorProperty, Color.Black, Color.White);
-            pageCancelButton = new EnhancedButton { Text = mCancel, TextColor = Color.White, BackgroundColor = EvteDex.CancelButtonBackground };
+            notes.SetAppThemeColor(Editor.TextColorProperty, Colors.Black, Colors.White);
+            pageCancelButton = new EnhancedButton { Text = mCancel, TextColor = Colors.White, BackgroundColor = EvteDex.CancelButtonBackground };
             pageCancelButton.Clicked += async (s, e) =>
             {
                 if (pageButtonTapped)
@@ -110,7 +109,7 @@ namespace Core.Views
                 pageButtonTapped = true;
                 await Navigation.PopAsync();
             };
-            pageSaveButton = new EnhancedButton { Text = mSubmit, TextColor = Color.White, BackgroundColor = EvteDex.SaveButtonBackground };
+            pageSaveButton = new EnhancedButton { Text = mSubmit, TextColor = Colors.White, BackgroundColor = EvteDex.SaveButtonBackground };
             pageSaveButton.Clicked += PageSaveButton_Clicked;
             activityIndicator = new ActivityIndicator { Color = EvteDex.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
@@ -278,7 +277,7 @@ namespace Core.Views
 
             var buttonPressed = false;
             var adjustRequestTitle = new Label { Text = string.Format(mAdjustExpectedValueForSku, item.sku), FontSize = 20,  HorizontalOptions = LayoutOptions.Center};
-            adjustRequestTitle.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+            adjustRequestTitle.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
             var itemPicker = new ItemPicker(false, false);
             itemPicker.PickerEntry.Max = 1000000;
             itemPicker.PickerEntry.Text = item.requestCount.ToString();
@@ -286,7 +285,7 @@ namespace Core.Views
             {
                 BackgroundColor = EvteDex.CancelButtonBackground,
                 Text = mCancel,
-                TextColor = Color.Black,
+                TextColor = Colors.Black,
                 HorizontalOptions = LayoutOptions.Fill
 
             };
@@ -304,7 +303,7 @@ namespace Core.Views
             {
                 BackgroundColor = EvteDex.SaveButtonBackground,
                 Text = mSave,
-                TextColor = Color.White,
+                TextColor = Colors.White,
                 HorizontalOptions = LayoutOptions.Fill
             };
             

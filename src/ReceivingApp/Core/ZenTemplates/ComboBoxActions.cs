@@ -1,4 +1,4 @@
-using Core.TelriLia;namespace Core.Views;
+namespace Core.Views;
 public class ComboBoxActions
 {
     bool listAbove = false;
