@@ -135,8 +135,8 @@ namespace Core
             {
                 MainPage = new NavigationPage(loginPage)
                 {
-                    BarBackgroundColor = EvteDex.NavBarBackground,         // Navigation bar background color
-                    BarTextColor = EvteDex.NavBarText                      // Text and icon color in the navigation bar
+                    BarBackgroundColor = AppColors.NavBarBackground,         // Navigation bar background color
+                    BarTextColor = AppColors.NavBarText                      // Text and icon color in the navigation bar
                 };
             }
             else
@@ -149,13 +149,13 @@ namespace Core
                 Lexicon.Build();
                 MainPage = new NavigationPage(new HomePage())
                 {
-                    BarBackgroundColor = EvteDex.NavBarBackground,         // Navigation bar background color
-                    BarTextColor = EvteDex.NavBarText                      // Text and icon color in the navigation bar
+                    BarBackgroundColor = AppColors.NavBarBackground,         // Navigation bar background color
+                    BarTextColor = AppColors.NavBarText                      // Text and icon color in the navigation bar
                 };
                 
                 MainPage.Behaviors.Add(new StatusBarBehavior
                 {
-                    StatusBarColor = EvteDex.NavBarBackground,
+                    StatusBarColor = AppColors.NavBarBackground,
                     StatusBarStyle = CommunityToolkit.Maui.Core.StatusBarStyle.LightContent
                 });
             }

@@ -535,7 +535,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
 
         this.contents.Padding = new Thickness(10);
 
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         this.Content = this.contents;
 
@@ -623,7 +623,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
                     }
             };
 
-            this.grid.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.grid.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         }
         else
         {
@@ -649,7 +649,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
                     }
             };
 
-            this.grid.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.grid.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         }
 
         this.editorContent = new Grid
@@ -668,7 +668,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             RowSpacing = 20
         };
 
-        this.editorContent.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.editorContent.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
     }
 
     /// <summary>
@@ -685,14 +685,14 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             FontAttributes = FontAttributes.Bold
         };
 
-        this.header.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.header.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 
         this.skuLabel = new Label
         {
             Text = this.mSku + this.sai.Sku
         };
 
-        this.skuLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.skuLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.skuLabel.FontSize = 16;
         this.skuLabel.FontAttributes = FontAttributes.Bold;
         this.skuLabel.LineBreakMode = LineBreakMode.MiddleTruncation;
@@ -705,7 +705,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
                 Text = ZenStrings.QTYWithColonAndTrialingSpace + this.sai.Expected.Split(" ")[1]
             };
 
-            this.expectedLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            this.expectedLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             this.expectedLabel.FontSize = 16;
             this.expectedLabel.FontAttributes = FontAttributes.Bold;
             this.expectedLabel.HorizontalOptions = LayoutOptions.End;
@@ -732,7 +732,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             };
 
             this.locationLabel.SetBinding(Label.TextProperty, "StockAdjustItem.Location");
-            this.locationLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            this.locationLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             this.locationLabel.FontSize = 16;
             this.locationLabel.MaxLines = 1;
             this.locationLabel.LineBreakMode = LineBreakMode.HeadTruncation;
@@ -748,7 +748,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         };
 
         this.lotLabel.SetBinding(Label.TextProperty, "StockAdjustItem.LotNo");
-        this.lotLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.lotLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.lotLabel.FontSize = 16;
         this.lotLabel.FontAttributes = FontAttributes.Bold;
 
@@ -758,7 +758,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         };
 
         this.expiryLabel.SetBinding(Label.TextProperty, "StockAdjustItem.Date");
-        this.expiryLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.expiryLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.expiryLabel.FontSize = 16;
         this.expiryLabel.FontAttributes = FontAttributes.Bold;
         this.expiryLabel.HorizontalOptions = LayoutOptions.End;
@@ -769,7 +769,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         };
 
         this.serialLabel.SetBinding(Label.TextProperty, "StockAdjustItem.SerialNo");
-        this.serialLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.serialLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.serialLabel.FontSize = 16;
         this.serialLabel.FontAttributes = FontAttributes.Bold;
 
@@ -778,7 +778,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             Text = this.mFound
         };
 
-        this.foundLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.foundLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.foundLabel.FontSize = 20;
 
         this.damagedLabel = new Label()
@@ -786,7 +786,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             Text = this.mDamaged
         };
 
-        this.damagedLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.damagedLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.damagedLabel.FontSize = 20;
 
         this.editorLabel = new Label
@@ -794,7 +794,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             Text = this.mNotes
         };
 
-        this.editorLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        this.editorLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         this.editorLabel.FontSize = 20;
     }
 
@@ -811,11 +811,11 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         this.dateGrid.RowDefinitions.Add(new RowDefinition());
         this.dateGrid.RowDefinitions.Add(new RowDefinition { Height = 15 });
         this.dateGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.1) });
-        this.dateGrid.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.dateGrid.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         this.datePicker = new DatePicker();
         this.datePicker.SetAppThemeColor(DatePicker.TextColorProperty, Colors.Black, Colors.White);
-        this.datePicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.datePicker.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
 
         Label expLabel = new Label
         {
@@ -825,9 +825,9 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             FontSize = 20
         };
 
-        expLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        expLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 
-        var boxView = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
+        var boxView = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
 
         this.dateGrid.Add(expLabel, 0, 0);
         this.dateGrid.Add(this.datePicker, 1, 0);
@@ -864,7 +864,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         this.lotOrSerialGrid.RowDefinitions.Add(new RowDefinition { Height = 50 });
         this.lotOrSerialGrid.RowDefinitions.Add(new RowDefinition { Height = 15 });
         this.lotOrSerialGrid.RowDefinitions.Add(new RowDefinition { Height = 1 });
-        this.lotOrSerialGrid.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.lotOrSerialGrid.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         this.lotOrSerialEntry = new ZenSearchBar(sai.Serialized ? "Enter/Scan Serial#" : "Enter/Scan Lot#", true);
         this.lotOrSerialEntry.Entry.AutomationId = "lotOrSerialEntry";
@@ -882,7 +882,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         this.lotEditLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
         this.lotEditLabel.VerticalTextAlignment = TextAlignment.Center;
 
-        var boxView = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
+        var boxView = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
 
         this.removeLotOrSerial.HeightRequest = 25;
         this.removeLotOrSerial.WidthRequest = 25;
@@ -919,7 +919,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
                 }
         };
 
-        this.SAYTGrid.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SAYTGrid.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         // Current Implementation (New API) gets warehouse from designation / selected warehouses.  Keeping with that logic.
         this.Location = LocationDataAccess.GetInvLocation(this.sai.InvId);
@@ -937,7 +937,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             {
                 Grid grid = new Grid();
                 Label locName = new Label();
-                locName.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+                locName.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
                 locName.SetBinding(Label.TextProperty, "ilname");
                 locName.VerticalTextAlignment = TextAlignment.Center;
                 locName.HorizontalTextAlignment = TextAlignment.Center;
@@ -953,7 +953,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         locs.BindingContext = this;
         locs.SetBinding(IsVisibleProperty, "SAYTVisibility");
         locs.SetBinding(ListView.ItemsSourceProperty, "SaytLocs");
-        locs.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+        locs.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
         locs.ItemTapped += new EventHandler<ItemTappedEventArgs>(this.Locations_ItemTapped);
 
         Image locationImage = new Image
@@ -1178,7 +1178,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         };
 
         this.noteEditor.SetAppThemeColor(Microsoft.Maui.Controls.Editor.TextColorProperty, Colors.Black, Colors.White);
-        this.noteEditor.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.noteEditor.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
     }
 
     /// <summary>
@@ -1189,7 +1189,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         this.saveBtn = new EnhancedButton
         {
             Text = ZenStrings.Submit,
-            BackgroundColor = EvteDex.SaveButtonBackground
+            BackgroundColor = AppColors.SaveButtonBackground
         };
 
         this.saveBtn.SetAppThemeColor(Microsoft.Maui.Controls.Button.TextColorProperty, Colors.Black, Colors.White);
@@ -1200,7 +1200,7 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
         };
 
         this.cancelBtn.SetAppThemeColor(Microsoft.Maui.Controls.Button.TextColorProperty, Colors.Black, Colors.White);
-        this.cancelBtn.SetAppThemeColor(BackgroundColorProperty, EvteDex.PopupCancelBackground, EvteDex.PopupCancelBackgroundDark);
+        this.cancelBtn.SetAppThemeColor(BackgroundColorProperty, AppColors.PopupCancelBackground, AppColors.PopupCancelBackgroundDark);
 
         this.cancelBtn.Pressed += this.CancelBtn_Pressed;
         this.saveBtn.Pressed += this.SaveBtn_Pressed;
@@ -1585,9 +1585,9 @@ internal class StockAdjustPage : ContentPage, INotifyPropertyChanged
             Grid.SetColumnSpan(this.SAYTGrid, 2);
         }
 
-        var boxView1 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
-        var boxView2 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
-        var boxView3 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
+        var boxView1 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
+        var boxView2 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
+        var boxView3 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
 
         this.grid.Add(boxView1, 0, 2);
         this.grid.Add(boxView2, 0, 4);

@@ -61,8 +61,8 @@ public class AdminPage : ContentPage
         changeWarehouseBtn = new Elements.EnhancedButton
         {
             Text = "Change Warehouse",
-            BackgroundColor = EvteDex.SaveButtonBackground,
-            TextColor = EvteDex.SaveButtonText
+            BackgroundColor = AppColors.SaveButtonBackground,
+            TextColor = AppColors.SaveButtonText
         };
         changeWarehouseBtn.Clicked += (sender, e) => Warehouse_Clicked(page);
         changeWarehouseBtn.HorizontalOptions = LayoutOptions.Center;
@@ -76,8 +76,8 @@ public class AdminPage : ContentPage
         SyncButton = new Elements.EnhancedButton
         {
             Text = ZenStrings.FullSync,
-            BackgroundColor = EvteDex.SaveButtonBackground,
-            TextColor = EvteDex.SaveButtonText
+            BackgroundColor = AppColors.SaveButtonBackground,
+            TextColor = AppColors.SaveButtonText
         };
         SyncButton.Clicked += StartSync;
         SyncButton.HorizontalOptions = LayoutOptions.Center;
@@ -85,8 +85,8 @@ public class AdminPage : ContentPage
         emailSupportButton = new Elements.EnhancedButton
         {
             Text = $"Send Support Request",
-            BackgroundColor = EvteDex.SaveButtonBackground,
-            TextColor = EvteDex.SaveButtonText
+            BackgroundColor = AppColors.SaveButtonBackground,
+            TextColor = AppColors.SaveButtonText
         };
         emailSupportButton.BindingContext = App.Settings;
         emailSupportButton.SetBinding(IsVisibleProperty, "newerrordata");
@@ -206,11 +206,11 @@ public class AdminPage : ContentPage
         VersionNumber = new Label { Text = "v" + App.VersionNumber };
 
         IPhoneManager.SetSafeZoneArea(this);
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-        enableBarcodeLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-        enableOneToOneLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-        enablePartialOrdersLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-        VersionNumber.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+        enableBarcodeLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+        enableOneToOneLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+        enablePartialOrdersLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+        VersionNumber.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
 
         var horizontalBarcodeLayout = new VerticalStackLayout
         {

@@ -107,7 +107,7 @@ namespace Core
             IPhoneManager.SetSafeZoneArea(this);
             InitLexicon();
             Title = mTitle;
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             
             setupAddCycleView();
 
@@ -233,8 +233,8 @@ namespace Core
             null);
 
             CancelBtn = new DialogButton(mCancel);
-            CancelBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
-            CancelBtn.TextColor = EvteDex.ButtonText;
+            CancelBtn.BackgroundColor = AppColors.ZenCharcoalGray;
+            CancelBtn.TextColor = AppColors.ButtonText;
             CancelBtn.VerticalOptions = LayoutOptions.End;
             CancelBtn.Clicked += async (object sender, EventArgs e) =>
             {
@@ -273,7 +273,7 @@ namespace Core
 
             addCycleCountBtn = new EnhancedButton();
             addCycleCountBtn.Text = mAddNewCycleCount;
-            addCycleCountBtn.BackgroundColor = EvteDex.SaveButtonBackground;
+            addCycleCountBtn.BackgroundColor = AppColors.SaveButtonBackground;
             addCycleCountBtn.TextColor = Colors.White;
             addCycleCountBtn.Clicked += AddCycleCountBtn_Clicked;
 
@@ -285,8 +285,8 @@ namespace Core
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 20
             };
-            noCycleCounts.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-            noCycleCounts.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            noCycleCounts.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+            noCycleCounts.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 
             if (ccList == null || ccList.Count > 0)
             {
@@ -458,9 +458,9 @@ namespace Core
                             content1.Add(cycleCountLocationSearchBar, 0, 0);
                             content1.Add(locationList, 0, 1);
                             CancelBtn.HorizontalOptions = LayoutOptions.Fill;
-                            CancelBtn.TextColor = EvteDex.ButtonText;
+                            CancelBtn.TextColor = AppColors.ButtonText;
                             content1.Add(CancelBtn, 0, 2);
-                            content1.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                            content1.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                             popupPage = new PopupElement(content1);
                             popupPage.SetBackgroundFade = false;

@@ -38,7 +38,7 @@ public class PickCOPage : ContentPage
 
         _Claimed = claimed;
         Title = _Claimed ? mTitle2 : mTitle;        
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         _CustomerOrderId = customerOrderId;
         PickedItems = new Dictionary<Tuple<int, int, string, DateTime?>, CustomerOrderItemPick>();
@@ -57,9 +57,9 @@ public class PickCOPage : ContentPage
         settingsMenu.AddSettingsToolBar(this); 
 
         PageHeaderLabel lblOrderNoTag = new PageHeaderLabel(Lexicon.GetField("CUSTOMERORDER", "COFORDERNO", true)+":");
-        lblOrderNoTag.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        lblOrderNoTag.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         PageHeaderLabel lblOrderNo = new PageHeaderLabel(customerOrderNumber);
-        lblOrderNo.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        lblOrderNo.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         lblOrderNo.HorizontalTextAlignment = TextAlignment.Start;
         ClaimBtn = new SaveDialogButton(_Claimed ? mRemoveClaim : mClaim);
         ClaimBtn.Clicked += async (sender, e) =>
@@ -97,7 +97,7 @@ public class PickCOPage : ContentPage
         CancelBtn = new CancelDialogButton(mCancel);
         CancelBtn.HorizontalOptions = LayoutOptions.Fill;
         CancelBtn.Clicked += NavBack;
-        CancelBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
+        CancelBtn.BackgroundColor = AppColors.ZenCharcoalGray;
         CancelBtn.TextColor = Colors.White;
         ConfirmPickBtn = new SaveDialogButton(mConfirmPick);
         ConfirmPickBtn.HorizontalOptions = LayoutOptions.Fill;
@@ -184,7 +184,7 @@ public class PickCOPage : ContentPage
         // Here we are creating first button from
         // bottom layout of popup.
         PickAllBtn = new PopupAllButton(mPickAll);
-        PickAllBtn.SetAppThemeColor(BackgroundColorProperty, EvteDex.ZenCharcoalGray, EvteDex.ZenBlueGray);
+        PickAllBtn.SetAppThemeColor(BackgroundColorProperty, AppColors.ZenCharcoalGray, AppColors.ZenBlueGray);
         PickAllBtn.TextColor = Colors.White;
         PickAllBtn.Clicked += (sender, e) =>
         {
@@ -981,10 +981,10 @@ public class PickCOPage : ContentPage
         StackLayout insider = new StackLayout();
         List<int> test = new List<int> { 4, 6 };
         PickerInputLabel headerSku = new PickerInputLabel(Lexicon.GetField("ITEMMASTER", "IMFSKU"));
-        headerSku.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        headerSku.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         PickerInputLabel itemSku = new PickerInputLabel(item.ItemMaster.SKU);
         itemSku.HorizontalOptions = LayoutOptions.End;
-        itemSku.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        itemSku.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         insider.Children.Add(new InputGrid(new List<View> { headerSku, itemSku }, test));
 
         if (!string.IsNullOrEmpty(item.LotNumber))
@@ -999,34 +999,34 @@ public class PickCOPage : ContentPage
         if (item.ExpirationDate != null)
         {
             PickerInputLabel lbl1_4 = new PickerInputLabel(mExpiryDate);
-            lbl1_4.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            lbl1_4.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             PickerInputLabel lbl2_4 = new PickerInputLabel(String.Format("{0:MM/dd/yyyy}",
                 item.ExpirationDate));
-            lbl2_4.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            lbl2_4.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             lbl2_4.HorizontalOptions = LayoutOptions.End;
             insider.Children.Add(new InputGrid(new List<View> { lbl1_4, lbl2_4 }, test));
         }
 
         PickerInputLabel lbl1_5 = new PickerInputLabel(string.Format("{0} to Pick",
             Lexicon.GetField("ITEMMASTER", "IMFQTY", true)));
-        lbl1_5.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        lbl1_5.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         PickerInputLabel lbl2_5 = new PickerInputLabel(available.ToString());
         lbl2_5.HorizontalOptions = LayoutOptions.End;
-        lbl2_5.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        lbl2_5.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         insider.Children.Add(new InputGrid(new List<View> { lbl1_5, lbl2_5 }, test));
 
         PickerInputLabel lbl1_6 =
             new PickerInputLabel(string.Format("Total {0} Ordered", Lexicon.GetField("ITEMMASTER", "IMFQTY", true)));
-        lbl1_6.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        lbl1_6.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         lbl1_6.HorizontalTextAlignment = TextAlignment.Start;
         PickerInputLabel lbl2_6 = new PickerInputLabel(item.Quantity.ToString());
         lbl2_6.HorizontalOptions = LayoutOptions.End;
-        lbl2_6.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        lbl2_6.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         insider.Children.Add(new InputGrid(new List<View> { lbl1_6, lbl2_6 }, test));
 
         BoxView line = new BoxView
         {
-            Color = EvteDex.PopupLineSeperator,
+            Color = AppColors.PopupLineSeperator,
             HeightRequest = 1
         };
         line.HorizontalOptions = LayoutOptions.Fill;
@@ -1141,29 +1141,29 @@ public class PickCOPage : ContentPage
         Label itemSku = new Label();
         itemSku.BindingContext = itemMaster;
         itemSku.SetBinding(Label.TextProperty, "imastersku");
-        itemSku.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText,
-            EvteDex.LabelTextDark);
-        itemSku.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground,
-            EvteDex.PageBackgroundDark);
+        itemSku.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText,
+            AppColors.LabelTextDark);
+        itemSku.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground,
+            AppColors.PageBackgroundDark);
         Grid.SetColumnSpan(itemSku, 2);
 
         Label itemDesc = new Label();
         itemDesc.BindingContext = itemMaster;
         itemDesc.SetBinding(Label.TextProperty, "imasterdesc");
-        itemDesc.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText,
-            EvteDex.LabelTextDark);
-        itemDesc.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground,
-            EvteDex.PageBackgroundDark);
+        itemDesc.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText,
+            AppColors.LabelTextDark);
+        itemDesc.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground,
+            AppColors.PageBackgroundDark);
         Grid.SetColumnSpan(itemDesc, 2);
 
         Label currentAllocation = new Label
         {
             Text = string.Format("Allocated Quantity: {0}", totalAllocated)
         };
-        currentAllocation.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText,
-            EvteDex.LabelTextDark);
-        currentAllocation.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground,
-            EvteDex.PageBackgroundDark);
+        currentAllocation.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText,
+            AppColors.LabelTextDark);
+        currentAllocation.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground,
+            AppColors.PageBackgroundDark);
         Grid.SetColumnSpan(currentAllocation, 2);
 
         ItemPicker uomPicker = new ItemPicker(false, false);
@@ -1174,8 +1174,8 @@ public class PickCOPage : ContentPage
         EnhancedButton saveButton = new EnhancedButton
         {
             Text = mSave,
-            BackgroundColor = EvteDex.SaveButtonBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.SaveButtonBackground,
+            TextColor = AppColors.ButtonText,
             HeightRequest = 50,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.End
@@ -1184,8 +1184,8 @@ public class PickCOPage : ContentPage
         EnhancedButton cancelButton = new EnhancedButton
         {
             Text = mCancel,
-            BackgroundColor = EvteDex.CancelButtonBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.CancelButtonBackground,
+            TextColor = AppColors.ButtonText,
             HeightRequest = 50,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.End
@@ -1194,12 +1194,12 @@ public class PickCOPage : ContentPage
         EnhancedButton allButton = new EnhancedButton
         {
             Text = mPickAll,
-            TextColor = EvteDex.ButtonText,
+            TextColor = AppColors.ButtonText,
             HeightRequest = 50,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.End
         };
-        allButton.SetAppThemeColor(BackgroundColorProperty, EvteDex.ZenCharcoalGray, EvteDex.ZenBlueGray);
+        allButton.SetAppThemeColor(BackgroundColorProperty, AppColors.ZenCharcoalGray, AppColors.ZenBlueGray);
 
         Grid modalLayout = new Grid
         {

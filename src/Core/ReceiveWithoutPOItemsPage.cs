@@ -191,7 +191,7 @@ namespace Core {
 
                                 // if item has been found
                                 IEnumerable curlist = ItemsList.Table.ItemsSource;
-                                ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                                ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
                                 foundQuantityIncreased = false;
                                 List<ReceiveNoPOViewModel> tempList = new List<ReceiveNoPOViewModel>();
                                 foreach (ReceiveNoPOViewModel line in curlist) {
@@ -498,7 +498,7 @@ namespace Core {
 
                 // if item has been found
                 IEnumerable curlist = ItemsList.Table.ItemsSource;
-                ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
                 foundQuantityIncreased = false;
 
                 List<ReceiveNoPOViewModel> tempItemList = new List<ReceiveNoPOViewModel>();
@@ -745,7 +745,7 @@ namespace Core {
         public ReceiveWithoutPOItemsPage() {
             new Core.Views.SettingsToolBarMenu();
             InitLexicon();
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             popupDisplayed = false;
 
             Command<Type> navigationNextCommand = new Command<Type>((pageType) => {
@@ -758,8 +758,8 @@ namespace Core {
 
             EnhancedButton navigationBackBtn = new EnhancedButton {
                 Text = mPrevious,
-                BackgroundColor = EvteDex.PickerLabelBackground,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = AppColors.PickerLabelBackground,
+                TextColor = AppColors.ButtonText,
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.Start,
                 WidthRequest = 125
@@ -768,22 +768,22 @@ namespace Core {
 
             EnhancedButton navigationNextBtn = new EnhancedButton {
                 Text = mNext,
-                BackgroundColor = EvteDex.PickerLabelBackground,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = AppColors.PickerLabelBackground,
+                TextColor = AppColors.ButtonText,
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.End
             };
             navigationNextBtn.Command = navigationNextCommand;
 
             SupplierLabel = new DialogInputLabel(mSupplier + ":");
-            SupplierLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SupplierLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             Supplier = new DialogInputLabel(((SupplierListData)ReceiveWithoutPOGeneralPage.Supplier.SelectedItem).SupplierName);
-            Supplier.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            Supplier.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             ItemsModelList = new ZenObservableCollection<ReceiveNoPOViewModel>();
             ItemsList = new DataList<ReceiveNoPOViewModel>(ItemsModelList, DataListType.ReceiveNoPODataList);
-            ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             ItemsList.Table.ItemTapped += EditQuantity;
 
             focusTimer = new System.Timers.Timer(1000);
@@ -816,30 +816,30 @@ namespace Core {
             LotNumberEntry.SetAppThemeColor(Label.TextColorProperty,
                 Colors.Black,
                 Colors.White);
-            LotNumberEntry.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            LotNumberEntry.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
 
             ExpiryEntry = new InputDatePicker { ClassId = "Expiry Entry" };
             ExpiryEntry.SetAppThemeColor(DatePicker.TextColorProperty,
                 Colors.Black,
                 Colors.White);
-            ExpiryEntry.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            ExpiryEntry.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             ExpiryEntry.MinimumDate = DateTime.MinValue;
 
             Serials = new ObservableList<SerialViewModelContainer>();
 
             CancelBtn = new DialogButton(mCancel);
-            CancelBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
+            CancelBtn.BackgroundColor = AppColors.ZenCharcoalGray;
             CancelBtn.TextColor = Colors.White;
             CancelBtn.VerticalOptions = LayoutOptions.End;
 
             RemoveBtn = new DialogButton("Remove");
-            RemoveBtn.SetAppThemeColor(BackgroundColorProperty, EvteDex.PopupCancelBackground, EvteDex.PopupCancelBackgroundDark);
-            RemoveBtn.SetAppThemeColor(Button.TextColorProperty, EvteDex.PopupCancelText, EvteDex.PopupCancelTextDark);
+            RemoveBtn.SetAppThemeColor(BackgroundColorProperty, AppColors.PopupCancelBackground, AppColors.PopupCancelBackgroundDark);
+            RemoveBtn.SetAppThemeColor(Button.TextColorProperty, AppColors.PopupCancelText, AppColors.PopupCancelTextDark);
             RemoveBtn.VerticalOptions = LayoutOptions.End;
 
             SaveBtn = new DialogButton(mSave);
-            SaveBtn.BackgroundColor = EvteDex.PopupSaveBackground;
-            SaveBtn.TextColor = EvteDex.PopupSaveText;
+            SaveBtn.BackgroundColor = AppColors.PopupSaveBackground;
+            SaveBtn.TextColor = AppColors.PopupSaveText;
             SaveBtn.VerticalOptions = LayoutOptions.End;
             SaveBtn.Clicked += async (sender, e) => SaveReceiveItem(Convert.ToInt32(IMasterId.Text), string.IsNullOrEmpty(DeliveredPicker.PickerEntry.Text) ? 0 : Convert.ToInt32(DeliveredPicker.PickerEntry.Text));
 
@@ -851,7 +851,7 @@ namespace Core {
             barcodeContent.Children.Add(SupplierLabel);
             barcodeContent.Children.Add(Supplier);
 
-            barcodeContent.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            barcodeContent.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             //Main Content
             allContent = new StackLayout
@@ -876,7 +876,7 @@ namespace Core {
                 }
             };
 
-            allContent.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            allContent.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             Popup = new PopupLayout(true) { Content = allContent };
             Content = allContent;
 
@@ -918,7 +918,7 @@ namespace Core {
             
                 Device.BeginInvokeOnMainThread(() => {
                     ItemsList.Table.ItemsSource = newCurrentList;
-                    ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+                    ItemsList.Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
                 });
                 ReceiveWithoutPOConfirmPage.ItemsList.Table.ItemsSource = newCurrentList;
 
@@ -989,8 +989,8 @@ namespace Core {
 
             PickerInputLabel skuLabel = new PickerInputLabel(Lexicon.GetField("ITEMMASTER", "IMFSKU"));
             PickerInputLabel skuLabelValue = new PickerInputLabel(itemModel.polvitemno);
-            skuLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, BackgroundColor);
-            skuLabelValue.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, BackgroundColor);
+            skuLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, BackgroundColor);
+            skuLabelValue.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, BackgroundColor);
             skuLabelValue.HorizontalOptions = LayoutOptions.End;
 
             List<View> productInfo = new List<View>();
@@ -1003,16 +1003,16 @@ namespace Core {
                 PutawayLocations = LocationDataAccess.GetLocationsForWarehouse(ReceiveWithoutPOGeneralPage.WarehouseId);
 
                 PutawayLocationPicker = new Picker();
-                PutawayLocationPicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogFrameBackgroundDark);
+                PutawayLocationPicker.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogFrameBackgroundDark);
                 PutawayLocationPicker.MinimumWidthRequest = 100;
                 PutawayLocationPicker.Title = mSelectLocation;
 
                 PutawayLocations.ForEach(loc => PutawayLocationPicker.Items.Add(loc.ilname));
 
                 PutawayLocationRow = new InputRowPicker(mLocation, PutawayLocationPicker);
-                PutawayLocationRow.RowLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogFrameBackgroundDark);
-                PutawayLocationRow.RowPicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogFrameBackgroundDark);
-                PutawayLocationRow.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogFrameBackgroundDark);
+                PutawayLocationRow.RowLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogFrameBackgroundDark);
+                PutawayLocationRow.RowPicker.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogFrameBackgroundDark);
+                PutawayLocationRow.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogFrameBackgroundDark);
                 PutawayLocationRow.RowPicker.SetAppThemeColor(Picker.TextColorProperty,
                     Colors.Black,
                     Colors.White);
@@ -1039,18 +1039,18 @@ namespace Core {
             };
 
             itemLevelLocationComboBox = new ComboBox<ComboBoxListData>(comboBoxData, boxActions, false);
-            itemLevelLocationComboBox.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            itemLevelLocationComboBox.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             itemLevelLocationComboBox.SearchBar.HorizontalTextAlignment = TextAlignment.Center;
             itemLevelLocationComboBox.SearchBar.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            itemLevelLocationComboBox.SearchBar.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            itemLevelLocationComboBox.SearchBar.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
 
-            itemLevelLocationComboBox.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            itemLevelLocationComboBox.DropDown.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            itemLevelLocationComboBox.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            itemLevelLocationComboBox.DropDown.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             SetDefaultLocationForComboBox(previousLocationSelected, foundItemMaster.imastersku, itemModel);
 
             transparentEntryRows.Children.Add(itemLevelLocationComboBox);
 
-            BoxView hlineView = new BoxView { Color = EvteDex.PopupLineSeperator };
+            BoxView hlineView = new BoxView { Color = AppColors.PopupLineSeperator };
             hlineView.HeightRequest = 1;
             hlineView.WidthRequest = 800;
             transparentEntryRows.Children.Add(hlineView);
@@ -1076,7 +1076,7 @@ namespace Core {
                 }
 
                 DialogInputLabel lotNumberLabel = new DialogInputLabel($"{Lexicon.GetField("ITEMMASTER", "IMFLOTNO")}:");
-                lotNumberLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                lotNumberLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 List<View> lotInfo = new List<View>();
                 lotInfo.Add(lotNumberLabel);
@@ -1095,7 +1095,7 @@ namespace Core {
 
                 DialogInputLabel expiryLabel = new DialogInputLabel(mExpiryDate + ":");
 
-                expiryLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                expiryLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 List<View> expiryInfo = new List<View>();
                 expiryInfo.Add(expiryLabel);
@@ -1353,7 +1353,7 @@ namespace Core {
                 }
                 // get selected item from dropdown
                 ComboBoxListData selectedLocation = (ComboBoxListData)itemLevelLocationComboBox.DropDown.SelectedItem;
-                selectedLocation.BackgroundColor = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.ZenBlueGray;
+                selectedLocation.BackgroundColor = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.ZenBlueGray;
                 itemLevelLocationComboBox.SearchBar.Placeholder = "Location: " + selectedLocation.RowText;
                 itemLevelLocationComboBox.SearchBar.Text = string.Empty;
                 ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID = selectedLocation.Id;
@@ -1453,7 +1453,7 @@ namespace Core {
                         foreach (ComboBoxListData c in comboBoxData) {
                             if (c == ble) {
                                 itemLevelLocationComboBox.DropDown.SelectedItem = c;
-                                c.BackgroundColor = EvteDex.SaveButtonBackground;
+                                c.BackgroundColor = AppColors.SaveButtonBackground;
                                 bar.Text = string.Empty;
                                 bar.Placeholder = "Location: " + c.RowText;
                             } else { c.BackgroundColor = BackgroundColor; }
@@ -1473,14 +1473,14 @@ namespace Core {
                 var secondId = (firstId > 0) ? firstId : ReceiveWithoutPOGeneralPage.ReceiveLocationId;
                 if (location.Id == secondId && itemModel.LocationId == 0) {
                     ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID = location.Id;
-                    location.BackgroundColor = EvteDex.SaveButtonBackground;
+                    location.BackgroundColor = AppColors.SaveButtonBackground;
                     lastSelectedlocation = location;
                     itemLevelLocationComboBox.DropDown.SelectedItem = location;
                     itemLevelLocationComboBox.SearchBar.Placeholder = "Location: " + location.RowText;
                     return;
                 } else if (location.Id == itemModel.LocationId) {
                     ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID = location.Id;
-                    location.BackgroundColor = EvteDex.SaveButtonBackground;
+                    location.BackgroundColor = AppColors.SaveButtonBackground;
                     lastSelectedlocation = location;
                     itemLevelLocationComboBox.DropDown.SelectedItem = location;
                     itemLevelLocationComboBox.SearchBar.Placeholder = "Location: " + location.RowText;

@@ -4,7 +4,7 @@ namespace Core;
 
 class SimpleItemCard : Grid {
 	public SimpleItemCard() {
-		this.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+		this.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
 		HorizontalOptions = LayoutOptions.Fill;
 		Padding = new Thickness(0, 5, 0, 0);
 		HeightRequest = 120;

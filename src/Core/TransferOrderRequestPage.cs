@@ -66,7 +66,7 @@ namespace Core {
         string mTransferOrderRequestErrorHeader;
         string mTransferOrderRequestErrorBody;
 
-        ActivityIndicator activityIndicator = new ActivityIndicator { Color = EvteDex.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+        ActivityIndicator activityIndicator = new ActivityIndicator { Color = AppColors.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
         private CancellationTokenSource? _cts;
         public ZenObservableCollection<TransferOrderRequest> ExistingRequests {
@@ -119,7 +119,7 @@ namespace Core {
 
             new SettingsToolBarMenu().AddSettingsToolBar(this);
 
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             content = new Microsoft.Maui.Controls.Grid {
                 VerticalOptions = LayoutOptions.Fill,
@@ -136,7 +136,7 @@ namespace Core {
 
             var rv = new RefreshView {
                 Content = requests,
-                RefreshColor = EvteDex.SaveButtonBackground,
+                RefreshColor = AppColors.SaveButtonBackground,
                 IsRefreshing = false
             };
             rv.Command = new Command(async () => {
@@ -203,27 +203,27 @@ namespace Core {
             requestTransferInEmptyList = new EnhancedButton {
                 TextColor = Colors.White,
                 Text = mRequestTransfer,
-                BackgroundColor = EvteDex.SaveButtonBackground
+                BackgroundColor = AppColors.SaveButtonBackground
             };
 
             requestTransfer = new EnhancedButton {
                 TextColor = Colors.White,
                 Text = mRequestTransfer,
-                BackgroundColor = EvteDex.SaveButtonBackground
+                BackgroundColor = AppColors.SaveButtonBackground
             };
 
             autoAdjust = new EnhancedButton {
                 AutomationId = "auto",
                 Text = mAuto,
                 TextColor = Colors.White,
-                BackgroundColor = EvteDex.SaveButtonBackground
+                BackgroundColor = AppColors.SaveButtonBackground
             };
 
             manuallyAdust = new EnhancedButton {
                 AutomationId = "manual",
                 Text = mManually,
                 TextColor = Colors.White,
-                BackgroundColor = EvteDex.CancelButtonBackground
+                BackgroundColor = AppColors.CancelButtonBackground
             };
 
             requestTransfer.Clicked += RequestTransfer_Clicked;
@@ -237,13 +237,13 @@ namespace Core {
 
             if (button.AutomationId == "manual") {
                 autoSelected = false;
-                button.BackgroundColor = EvteDex.SaveButtonBackground;
-                autoAdjust.BackgroundColor = EvteDex.CancelButtonBackground;
+                button.BackgroundColor = AppColors.SaveButtonBackground;
+                autoAdjust.BackgroundColor = AppColors.CancelButtonBackground;
             }
             else {
                 autoSelected = true;
-                button.BackgroundColor = EvteDex.SaveButtonBackground;
-                manuallyAdust.BackgroundColor = EvteDex.CancelButtonBackground;
+                button.BackgroundColor = AppColors.SaveButtonBackground;
+                manuallyAdust.BackgroundColor = AppColors.CancelButtonBackground;
             }
         }
 
@@ -306,7 +306,7 @@ namespace Core {
             selectWHLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
 
             BoxView topLineSeperator = new BoxView {
-                Color = EvteDex.PopupLineSeperator,
+                Color = AppColors.PopupLineSeperator,
                 HeightRequest = 1,
                 WidthRequest = 800,
             };
@@ -317,7 +317,7 @@ namespace Core {
                 HorizontalOptions = LayoutOptions.Start,
                 Padding = new Thickness(0, 0, 0, 10)
             };
-            replenishmentTypeLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            replenishmentTypeLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             replenishmentTypeLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
 
             Microsoft.Maui.Controls.Grid selectType = new Microsoft.Maui.Controls.Grid {
@@ -329,13 +329,13 @@ namespace Core {
             selectType.Add(manuallyAdust, 1, 1);
 
             BoxView bottom = new BoxView {
-                Color = EvteDex.PopupLineSeperator,
+                Color = AppColors.PopupLineSeperator,
                 HeightRequest = 1,
                 WidthRequest = 800,
             };
 
             BoxView mSeperator2 = new BoxView {
-                Color = EvteDex.PopupLineSeperator,
+                Color = AppColors.PopupLineSeperator,
                 HeightRequest = 1,
                 WidthRequest = 800,
             };
@@ -344,7 +344,7 @@ namespace Core {
             bool cancelPressed = false;
 
             EnhancedButton cancel = new EnhancedButton {
-                BackgroundColor = EvteDex.CancelButtonBackground,
+                BackgroundColor = AppColors.CancelButtonBackground,
                 TextColor = Colors.White,
                 Text = mCancel,
                 HorizontalOptions = LayoutOptions.Fill,
@@ -359,7 +359,7 @@ namespace Core {
             };
 
             EnhancedButton close = new EnhancedButton {
-                BackgroundColor = EvteDex.SaveButtonBackground,
+                BackgroundColor = AppColors.SaveButtonBackground,
                 TextColor = Colors.White,
                 Text = mSubmit,
                 HorizontalOptions = LayoutOptions.Fill,
@@ -402,7 +402,7 @@ namespace Core {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Fill,
             };
-            requiredByLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            requiredByLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             requiredByLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
 
             datePicker = new DatePicker {
@@ -475,8 +475,8 @@ namespace Core {
                 FontSize = 20
             };
 
-            headerLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
-            headerLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
+            headerLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
+            headerLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
         }
 
         void SetupStacks() {
@@ -488,13 +488,13 @@ namespace Core {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Fill
             };
-            headerStack.SetAppThemeColor(Microsoft.Maui.Controls.StackLayout.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            headerStack.SetAppThemeColor(Microsoft.Maui.Controls.StackLayout.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
         }
 
         SwipeItems SetupSwipeItems(string bindingPath) {
             Border swipeToEdit = new Border {
                 StrokeThickness = 2,
-                BackgroundColor = EvteDex.SaveButtonBackground,
+                BackgroundColor = AppColors.SaveButtonBackground,
                 Padding = new Thickness(5, 5),
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
@@ -512,7 +512,7 @@ namespace Core {
                             HorizontalOptions = LayoutOptions.Center,
                             VerticalOptions = LayoutOptions.Center,
                             FontSize = 30,
-                            BackgroundColor = EvteDex.SaveButtonBackground,
+                            BackgroundColor = AppColors.SaveButtonBackground,
                             TextColor = Colors.White
                         },
                         new Microsoft.Maui.Controls.Label{
@@ -521,18 +521,18 @@ namespace Core {
                             VerticalOptions = LayoutOptions.End,
                             FontAttributes = FontAttributes.Bold,
                             FontSize = 15,
-                            BackgroundColor = EvteDex.SaveButtonBackground,
+                            BackgroundColor = AppColors.SaveButtonBackground,
                             TextColor = Colors.White
                         }
                     },
-                    BackgroundColor = EvteDex.SaveButtonBackground
+                    BackgroundColor = AppColors.SaveButtonBackground
                 }
             };
-            swipeToEdit.SetAppThemeColor(Microsoft.Maui.Controls.Border.StrokeProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            swipeToEdit.SetAppThemeColor(Microsoft.Maui.Controls.Border.StrokeProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             Border swipeToCancel = new Border {
                 StrokeThickness = 2,
-                BackgroundColor = EvteDex.CancelButtonBackground,
+                BackgroundColor = AppColors.CancelButtonBackground,
                 Padding = new Thickness(5, 5),
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
@@ -550,7 +550,7 @@ namespace Core {
                             HorizontalOptions = LayoutOptions.Center,
                             VerticalOptions = LayoutOptions.Center,
                             FontSize = 30,
-                            BackgroundColor = EvteDex.CancelButtonBackground,
+                            BackgroundColor = AppColors.CancelButtonBackground,
                             TextColor = Colors.White
                         },
                         new Microsoft.Maui.Controls.Label{
@@ -559,14 +559,14 @@ namespace Core {
                             VerticalOptions = LayoutOptions.End,
                             FontAttributes = FontAttributes.Bold,
                             FontSize = 15,
-                            BackgroundColor = EvteDex.CancelButtonBackground,
+                            BackgroundColor = AppColors.CancelButtonBackground,
                             TextColor = Colors.White
                         }
                     },
-                    BackgroundColor = EvteDex.CancelButtonBackground
+                    BackgroundColor = AppColors.CancelButtonBackground
                 }
             };
-            swipeToCancel.SetAppThemeColor(Microsoft.Maui.Controls.Border.StrokeProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            swipeToCancel.SetAppThemeColor(Microsoft.Maui.Controls.Border.StrokeProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             SwipeItemView editSwipeView = new SwipeItemView {
                 Content = swipeToEdit
@@ -700,7 +700,7 @@ namespace Core {
                 };
                 origin.Text = mRequiredBy;
                 origin.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
-                origin.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                origin.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Microsoft.Maui.Controls.Label reqBy = new Microsoft.Maui.Controls.Label {
                     HorizontalOptions = LayoutOptions.Start,
@@ -710,7 +710,7 @@ namespace Core {
                 };
                 reqBy.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "RequiredBy");
                 reqBy.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
-                reqBy.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                reqBy.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Microsoft.Maui.Controls.Label originTitle = new Microsoft.Maui.Controls.Label {
                     HorizontalOptions = LayoutOptions.Start,
@@ -720,7 +720,7 @@ namespace Core {
                 };
                 originTitle.Text = mOrigin;
                 originTitle.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
-                originTitle.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                originTitle.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Microsoft.Maui.Controls.Label dest = new Microsoft.Maui.Controls.Label {
                     HorizontalOptions = LayoutOptions.Start,
@@ -732,7 +732,7 @@ namespace Core {
                 };
                 dest.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "OriginWarehouse.WarehouseName");
                 dest.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
-                dest.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                dest.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Microsoft.Maui.Controls.Label transferOrderLabel = new Microsoft.Maui.Controls.Label {
                     HorizontalOptions = LayoutOptions.Start,
@@ -742,7 +742,7 @@ namespace Core {
                 };
                 transferOrderLabel.Text = string.Format("{0}:", Lexicon.GetField("TRANSFERORDER", "COFTRANSFERNO"));
                 transferOrderLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
-                transferOrderLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                transferOrderLabel.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Microsoft.Maui.Controls.Label transferOrderId = new Microsoft.Maui.Controls.Label {
                     HorizontalOptions = LayoutOptions.Start,
@@ -752,7 +752,7 @@ namespace Core {
                 };
                 transferOrderId.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "TransferOrderId");
                 transferOrderId.SetAppThemeColor(Microsoft.Maui.Controls.Label.TextColorProperty, Colors.Black, Colors.White);
-                transferOrderId.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                transferOrderId.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Microsoft.Maui.Controls.Label arrow = new Microsoft.Maui.Controls.Label {
                     FontFamily = "GoogleIcons",
@@ -760,9 +760,9 @@ namespace Core {
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center,
                     FontSize = 40,
-                    TextColor = EvteDex.SaveButtonBackground
+                    TextColor = AppColors.SaveButtonBackground
                 };
-                arrow.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                arrow.SetAppThemeColor(Microsoft.Maui.Controls.Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 sGrid.Add(transferOrderLabel, 0, 0);
                 sGrid.Add(transferOrderId, 1, 0);
@@ -771,19 +771,19 @@ namespace Core {
                 sGrid.Add(originTitle, 0, 2);
                 sGrid.Add(dest, 1, 2);
                 sGrid.AddWithSpan(arrow, 0, 2, 3, 1);
-                sGrid.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                sGrid.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 Border border = new Border {
                     StrokeThickness = 2,
-                    BackgroundColor = EvteDex.SaveButtonBackground,
+                    BackgroundColor = AppColors.SaveButtonBackground,
                     Padding = new Thickness(5, 5),
                     HorizontalOptions = LayoutOptions.Fill,
                     VerticalOptions = LayoutOptions.Fill,
                     Content = sGrid,
-                    Stroke = EvteDex.CancelButtonBackground,
+                    Stroke = AppColors.CancelButtonBackground,
                 };
-                border.SetAppThemeColor(Microsoft.Maui.Controls.Border.StrokeProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
-                border.SetAppThemeColor(Microsoft.Maui.Controls.Border.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                border.SetAppThemeColor(Microsoft.Maui.Controls.Border.StrokeProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
+                border.SetAppThemeColor(Microsoft.Maui.Controls.Border.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
                 arrow.BindingContext = sv;
                 sv.Content = border;
@@ -791,7 +791,7 @@ namespace Core {
                 return sv;
             });
 
-            requests.SetAppThemeColor(Microsoft.Maui.Controls.Grid.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            requests.SetAppThemeColor(Microsoft.Maui.Controls.Grid.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             requests.BindingContext = this;
             requests.SetBinding(ItemsView.ItemsSourceProperty, "ExistingRequests");
             requests.SelectionMode = SelectionMode.Single;

@@ -4,8 +4,8 @@ public class DataListCellEntry : Entry
 {
     public DataListCellEntry() : base()
     {
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
         VerticalOptions = LayoutOptions.Fill;
-        this.SetAppThemeColor(TextColorProperty, EvteDex.InputPickerText, EvteDex.InputPickerTextDark);
+        this.SetAppThemeColor(TextColorProperty, AppColors.InputPickerText, AppColors.InputPickerTextDark);
     }
 }

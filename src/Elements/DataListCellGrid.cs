@@ -4,7 +4,7 @@ public class DataListCellGrid : Grid
 {
     public DataListCellGrid() : base()
     {
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
         RowDefinitions.Add(new RowDefinition());

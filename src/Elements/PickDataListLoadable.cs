@@ -34,28 +34,28 @@ public class PickDataListLoadable : DataListLoadable<Order>
 
         ColumnSpacing = 10;
         var headerOne = new DataListCellLabel();
-        headerOne.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-        headerOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+        headerOne.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+        headerOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
         var headerTwo = new DataListCellLabel();
-        headerTwo.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-        headerTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+        headerTwo.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+        headerTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
         var headerThree = new DataListCellLabel();
-        headerThree.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-        headerThree.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+        headerThree.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+        headerThree.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
         var headerFour = new DataListCellLabel();
-        headerFour.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-        headerFour.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+        headerFour.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+        headerFour.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
         var headerFive = new DataListCellLabel();
-        headerFive.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-        headerFive.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+        headerFive.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+        headerFive.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
         var headerSix = new DataListCellLabel();
-        headerSix.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-        headerSix.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+        headerSix.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+        headerSix.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
         headerOne.Text = ZenStrings.Order;
         headerTwo.Text = ZenStrings.Date;
@@ -73,7 +73,7 @@ public class PickDataListLoadable : DataListLoadable<Order>
 
 
         var headerOneCont = new ContentView();
-        headerOneCont.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.PageBackgroundDark);
+        headerOneCont.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.PageBackgroundDark);
         headerOneCont.Content = headerOne;
         headerOneCont.Padding = new Thickness(10, 0, 0, 0);
 

@@ -41,8 +41,8 @@ public class PickItemDataListLoadable : DataListLoadable<CustomerOrderItemAlloca
         _Table.RowHeight = 150;
         _Table.ItemTemplate = new DataTemplate(typeof(PickItemDataListCell));
 
-        _Table.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
-        _Table.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        _Table.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
+        _Table.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         Children.Remove(_Header);
     }

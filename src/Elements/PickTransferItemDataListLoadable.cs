@@ -35,7 +35,7 @@ public class PickTransferItemDataListLoadable : DataListLoadable<TransferOrderIt
         _AsyncSerialAction = RestManager.GetAvailableSerialsForTransferOrder(transferOrderId);
         _Table.RowHeight = 150;
         _Table.ItemTemplate = new DataTemplate(typeof(PickTransferItemDataListCell));
-        _Table.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
+        _Table.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
         Children.Remove(_Header);
     }
 

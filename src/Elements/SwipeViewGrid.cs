@@ -5,7 +5,7 @@ internal class SwipeViewGrid : ZenGrid
     #region Constructor
     public SwipeViewGrid() : base()
     {
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         Padding = 5;
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
@@ -26,7 +26,7 @@ internal class SwipeViewGrid : ZenGrid
         arrow.SetFontFamily("GoogleIcons");
         arrow.SetFontSize(fontSize);
         arrow.SetTextAlignment(TextAlignment.Center, TextAlignment.Center);
-        arrow.SetTextColor(EvteDex.SaveButtonBackground);
+        arrow.SetTextColor(AppColors.SaveButtonBackground);
         AddLabel(arrow, row, column, columnSpan, rowSpan);
     }
 

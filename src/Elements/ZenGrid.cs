@@ -13,7 +13,7 @@ public class ZenGrid : Grid
     {
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
     }
     #endregion
 

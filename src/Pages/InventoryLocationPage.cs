@@ -24,7 +24,7 @@ namespace Core
         {
             HideSoftInputOnTapped = true;
             Title = ZenStrings.Inventory;
-            SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             InitLexicon();
            

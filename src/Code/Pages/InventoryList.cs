@@ -82,11 +82,11 @@ namespace Core
             HideSoftInputOnTapped = true;
             Title = ZenStrings.Inventory;
             IPhoneManager.SetSafeZoneArea(this);
-            SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             BindingContext = this;
 
             Spinner = new ActivityIndicator { IsRunning = false, IsVisible = false };
-            Spinner.Color = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.SaveButtonBackground;
+            Spinner.Color = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.SaveButtonBackground;
 
             InitLexicon();
 
@@ -169,7 +169,7 @@ namespace Core
             Content = InventoryListView;
 
             CancelBtn = new DialogButton("Close");
-            CancelBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
+            CancelBtn.BackgroundColor = AppColors.ZenCharcoalGray;
             CancelBtn.TextColor = Colors.White;
             CancelBtn.VerticalOptions = LayoutOptions.End;
 
@@ -284,8 +284,8 @@ namespace Core
             };
             
             stockList.SetBinding(ListView.ItemsSourceProperty, "InventoryItem.Children");
-            stockList.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-            stockList.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
+            stockList.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+            stockList.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
 
             stockList.ItemSelected += StockList_ItemSelected;
 
@@ -313,7 +313,7 @@ namespace Core
 
                 EnhancedButton unexpectedBtn = new EnhancedButton
                 {
-                    BackgroundColor = EvteDex.SaveButtonBackground,
+                    BackgroundColor = AppColors.SaveButtonBackground,
                     Text = "Add Unexpected Item",
                     HorizontalOptions = LayoutOptions.Fill
                 };

@@ -16,13 +16,13 @@ public class BackgroundImageInputRow : Grid
     {
         _RowEntry = new ZenSearchEntry(ClearButtonVisibility.WhileEditing, ReturnType.Done)
         {
-            BackgroundColor = EvteDex.BackgroundImageInputBackground,
+            BackgroundColor = AppColors.BackgroundImageInputBackground,
             ClassId = labelText
         };
         _RowEntry.IsPassword = isPassword;
         _RowEntry.WidthRequest = 185;
-        _RowEntry.TextColor = EvteDex.BackgroundImageInputText;
-        _RowEntry.PlaceholderColor = EvteDex.BackgroundImageInputPlaceholder;
+        _RowEntry.TextColor = AppColors.BackgroundImageInputText;
+        _RowEntry.PlaceholderColor = AppColors.BackgroundImageInputPlaceholder;
 
         //one off change
         if (App.QuaralixMode)

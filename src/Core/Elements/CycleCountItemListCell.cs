@@ -226,47 +226,47 @@ public class CycleCountItemListCell : ViewCell
 
         colOne = new ItemCardLabel();
         colOne.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         colOne.LineBreakMode = LineBreakMode.TailTruncation;
 
         colTwo = new ItemCardLabel();
         colTwo.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         colTwo.LineBreakMode = LineBreakMode.WordWrap;
         colTwo.MaxLines = 1;
 
         colThree = new ItemCardLabel();
         colThree.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colThree.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colThree.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         colFour = new ItemCardLabel();
         colFour.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colFour.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colFour.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         colFive = new ItemCardLabel();
         colFive.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colFive.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colFive.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         colSix = new ItemCardLabel();
         colSix.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colSix.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colSix.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         colSeven = new ItemCardLabel();
         colSeven.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colSeven.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colSeven.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         expected = new ItemCardLabel();
         expected.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        expected.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        expected.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         foundLabel = new ItemCardLabel();
-        foundLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        foundLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         foundLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
         foundLabel.Text = string.Format("{0}:", Lexicon.GetField("CYCLECOUNT", "CCFFOUND"));
 
         cv = new ContentView();
         cv.Content = colOne;
-        cv.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        cv.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         cv.Padding = new Thickness(5, 0, -2, 0);
 
         colOne.SetBinding(Label.TextProperty, "SKU");
@@ -279,19 +279,19 @@ public class CycleCountItemListCell : ViewCell
 
         serialLabel = new ItemCardLabel();
         serialLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        serialLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        serialLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         expiryLabel = new ItemCardLabel();
         expiryLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        expiryLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        expiryLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         lotLabel = new ItemCardLabel();
         lotLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         parLevelLabel = new ItemCardLabel();
         parLevelLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        parLevelLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        parLevelLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
 
         #region ItemImage
 
@@ -372,44 +372,44 @@ public class CycleCountItemListCell : ViewCell
 
     private void SetAnomalyColors()
     {
-        grid.BackgroundColor = EvteDex.CycleCountAnomaly;
-        colOne.BackgroundColor = EvteDex.CycleCountAnomaly;
-        colOne.TextColor = EvteDex.LabelTextDark;
-        colTwo.BackgroundColor = EvteDex.CycleCountAnomaly;
-        colTwo.TextColor = EvteDex.LabelTextDark;
-        foundLabel.BackgroundColor = EvteDex.CycleCountAnomaly;
-        foundLabel.TextColor = EvteDex.LabelTextDark;
-        expected.BackgroundColor = EvteDex.CycleCountAnomaly;
-        expected.TextColor = EvteDex.LabelTextDark;
-        lotLabel.BackgroundColor = EvteDex.CycleCountAnomaly;
-        lotLabel.TextColor = EvteDex.LabelTextDark;
-        expiryLabel.BackgroundColor = EvteDex.CycleCountAnomaly;
-        expiryLabel.TextColor = EvteDex.LabelTextDark;
-        serialLabel.BackgroundColor = EvteDex.CycleCountAnomaly;
-        serialLabel.TextColor = EvteDex.LabelTextDark;
-        parLevelLabel.BackgroundColor = EvteDex.CycleCountAnomaly;
-        parLevelLabel.TextColor = EvteDex.LabelTextDark;
+        grid.BackgroundColor = AppColors.CycleCountAnomaly;
+        colOne.BackgroundColor = AppColors.CycleCountAnomaly;
+        colOne.TextColor = AppColors.LabelTextDark;
+        colTwo.BackgroundColor = AppColors.CycleCountAnomaly;
+        colTwo.TextColor = AppColors.LabelTextDark;
+        foundLabel.BackgroundColor = AppColors.CycleCountAnomaly;
+        foundLabel.TextColor = AppColors.LabelTextDark;
+        expected.BackgroundColor = AppColors.CycleCountAnomaly;
+        expected.TextColor = AppColors.LabelTextDark;
+        lotLabel.BackgroundColor = AppColors.CycleCountAnomaly;
+        lotLabel.TextColor = AppColors.LabelTextDark;
+        expiryLabel.BackgroundColor = AppColors.CycleCountAnomaly;
+        expiryLabel.TextColor = AppColors.LabelTextDark;
+        serialLabel.BackgroundColor = AppColors.CycleCountAnomaly;
+        serialLabel.TextColor = AppColors.LabelTextDark;
+        parLevelLabel.BackgroundColor = AppColors.CycleCountAnomaly;
+        parLevelLabel.TextColor = AppColors.LabelTextDark;
     }
 
     private void resetColor()
     {
-        grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+        grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
         colOne.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         colTwo.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        colTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        colTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         expected.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        expected.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
-        foundLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        expected.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
+        foundLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         foundLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
         lotLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         expiryLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        expiryLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        expiryLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         serialLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        serialLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        serialLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
         parLevelLabel.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-        parLevelLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.ListCellBackgroundEvenDark);
+        parLevelLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.ListCellBackgroundEvenDark);
     }
 
     protected override void OnDisappearing()

@@ -146,19 +146,19 @@ namespace Core.Elements
             grid.RowSpacing = -1;
 
             colOneHeader = new DataListCellLabel { Text = mSerial };
-            colOneHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colOneHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             colOneHeader.FontAttributes = FontAttributes.Bold;
 
             colTwoHeader = new DataListCellLabel { Text = mLotNumber };
             colTwoHeader.FontAttributes = FontAttributes.Bold;
-            colTwoHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colTwoHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             colThreeHeader = new DataListCellLabel { Text = mExp };
             colThreeHeader.FontAttributes = FontAttributes.Bold;
-            colThreeHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colThreeHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             colFourHeader = new DataListCellLabel { Text = mExpected};
-            colFourHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex. ListCellBackgroundEvenDark);
+            colFourHeader.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors. ListCellBackgroundEvenDark);
             colFourHeader.FontAttributes = FontAttributes.Bold;
 
             cvHeader = new ContentView { Content = colOneHeader };
@@ -168,16 +168,16 @@ namespace Core.Elements
             colOne = new DataListCellLabel();
             colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
-            colOne.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colOne.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             colTwo = new DataListCellLabel();
             colTwo.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            colTwo.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colTwo.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             colThree = new DataListCellLabel();
             colThree.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            colThree.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colThree.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             colFour = new DataListCellLabel();
             colFour.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            colFour.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            colFour.SetAppThemeColor(ContentView.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             cv = new ContentView { Content = colOne };
             cv.Padding = new Thickness(5, 0, -2, 0);

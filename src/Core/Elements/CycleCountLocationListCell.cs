@@ -23,16 +23,16 @@ namespace Core.Elements
             };
             colOne = new DataListCellLabel();
             colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            colOne.SetAppThemeColor(ContentView.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            colOne.SetAppThemeColor(ContentView.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             cv = new ContentView { Content = colOne };
             cv.Padding = new Thickness(10, 0, -2, 0);
 
-            cv.SetAppThemeColor(ContentView.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            cv.SetAppThemeColor(ContentView.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             grid.ColumnSpacing = 0;
             grid.RowSpacing = 0;
             colOne.SetBinding(Label.TextProperty, new Binding("Location.Name"));
             grid.Add(cv, 0, 0);
-            grid.SetAppThemeColor(ContentView.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            grid.SetAppThemeColor(ContentView.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
 
             this.View = grid;

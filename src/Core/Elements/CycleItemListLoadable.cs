@@ -36,10 +36,10 @@ namespace Core.Elements
             ListViewCachingStrategy.RecycleElement, false)
         {
             _Table.RowHeight = 175;
-            _Table.SetAppThemeColor(ListView.BackgroundColorProperty, EvteDex.PageBackground,
-                EvteDex.PageBackgroundDark);
-            _Table.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.PageBackgroundDark,
-                EvteDex.ListSeperatorDark);
+            _Table.SetAppThemeColor(ListView.BackgroundColorProperty, AppColors.PageBackground,
+                AppColors.PageBackgroundDark);
+            _Table.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.PageBackgroundDark,
+                AppColors.ListSeperatorDark);
             _Table.ItemTemplate = new DataTemplate(typeof(CycleCountItemListCell));
             locationId = cycleCountLocation.Location.Id;
 

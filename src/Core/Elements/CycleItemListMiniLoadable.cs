@@ -25,31 +25,31 @@ namespace Core.Elements
                 };
 
                 var headerOne = new DataListCellLabel();
-                headerOne.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText,
-                    EvteDex.ListHeaderTextDark);
-                headerOne.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                    EvteDex.ListHeaderBackgroundDark);
+                headerOne.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText,
+                    AppColors.ListHeaderTextDark);
+                headerOne.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                    AppColors.ListHeaderBackgroundDark);
 
                 var headerTwo = new DataListCellLabel();
-                headerTwo.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText,
-                    EvteDex.ListHeaderTextDark);
-                headerTwo.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                    EvteDex.ListHeaderBackgroundDark);
+                headerTwo.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText,
+                    AppColors.ListHeaderTextDark);
+                headerTwo.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                    AppColors.ListHeaderBackgroundDark);
 
                 headerOne.Text = "";
                 headerTwo.Text = "";
 
-                headerOne.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText,
-                    EvteDex.ListHeaderTextDark);
-                headerTwo.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText,
-                    EvteDex.ListHeaderTextDark);
+                headerOne.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText,
+                    AppColors.ListHeaderTextDark);
+                headerTwo.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText,
+                    AppColors.ListHeaderTextDark);
 
                 var cont = new ContentView();
-                cont.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                    EvteDex.PageBackgroundDark);
+                cont.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                    AppColors.PageBackgroundDark);
                 cont.Content = headerOne;
-                cont.Content.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                    EvteDex.PageBackgroundDark);
+                cont.Content.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                    AppColors.PageBackgroundDark);
                 cont.Padding = new(5, 0, 0, 0);
                 _Header.Add(cont, 0, 0);
                 _Header.Add(headerTwo, 1, 0);
@@ -114,8 +114,8 @@ namespace Core.Elements
 
                 // build details list
                 _Table.RowHeight = 40;
-                _Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground,
-                    EvteDex.ListCellBackgroundEvenDark);
+                _Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground,
+                    AppColors.ListCellBackgroundEvenDark);
                 _Table.ItemTemplate = new DataTemplate(typeof(CycleCountItemListMiniCell));
                 _Table.EndRefresh();
 

@@ -25,20 +25,20 @@ namespace Core.Elements
             };
 
             DataListCellLabel label = new DataListCellLabel();
-            label.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-            label.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            label.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+            label.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
             label.Text = string.Format(ZenStrings.SelectLocation, Lexicon.GetConcept("LOCATION"));
 
             ContentView labelWrapper = new ContentView();
-            labelWrapper.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            labelWrapper.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
             labelWrapper.Content = label;
             labelWrapper.Padding = new Thickness(10, 0, 0, 0);
 
             _Header.Add(labelWrapper, 0, 0);
 
             _Table.ItemTemplate = new DataTemplate(typeof(CycleCountLocationListCell));
-            _Table.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.PageBackgroundDark, EvteDex.ListSeperatorDark);
-            this.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            _Table.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.PageBackgroundDark, AppColors.ListSeperatorDark);
+            this.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         }
 
         public override async Task LoadDataListAsync()

@@ -22,8 +22,8 @@ namespace Core.Elements {
 		public DataList (ZenObservableCollection<T> data, DataListType type) {
 			_Table.ItemsSource = data;
 
-			_Table.SetAppThemeColor (ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
-			_Table.SetAppThemeColor (ListView.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+			_Table.SetAppThemeColor (ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
+			_Table.SetAppThemeColor (ListView.BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 			_Table.SeparatorVisibility = SeparatorVisibility.None;
 
 			Header = new DataListCellGrid ();
@@ -37,7 +37,7 @@ namespace Core.Elements {
 
 			ConfigColumns (type);
 
-			this.Header.SetAppThemeColor(View.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+			this.Header.SetAppThemeColor(View.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 		}
 
 		private void ConfigColumns (DataListType type) {
@@ -49,18 +49,18 @@ namespace Core.Elements {
 					};
 
 					DataListCellLabel itemlabel = new DataListCellLabel ();
-					itemlabel.SetAppThemeColor (Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-					itemlabel.SetAppThemeColor (VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+					itemlabel.SetAppThemeColor (Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+					itemlabel.SetAppThemeColor (VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 					DataListCellLabel itemlabel2 = new DataListCellLabel ();
-					itemlabel2.SetAppThemeColor (Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-					itemlabel2.SetAppThemeColor (VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+					itemlabel2.SetAppThemeColor (Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+					itemlabel2.SetAppThemeColor (VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 					itemlabel2.HorizontalOptions = LayoutOptions.Center;
 					itemlabel2.HorizontalTextAlignment = TextAlignment.Center;
 					itemlabel.Text = Lexicon.GetConcept ("ORDERS", false);
 					itemlabel2.Text = Lexicon.GetConcept ("SUPPLIER", false);
 
 					ContentView firstColWrapper = new ContentView();
-					firstColWrapper.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+					firstColWrapper.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 					firstColWrapper.Content = itemlabel;
 					firstColWrapper.Padding = new Thickness(10, 0, 0, 0);
 
@@ -81,7 +81,7 @@ namespace Core.Elements {
 					Header.IsVisible = false;
 
 					this._Table.RowHeight = 150;
-					this._Table.SetAppThemeColor (ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
+					this._Table.SetAppThemeColor (ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
 					this._Table.HasUnevenRows = true;
 					this._Table.ItemTemplate = new DataTemplate (typeof (ReceiveNoPODataListCell));
 					break;

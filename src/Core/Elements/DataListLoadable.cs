@@ -30,12 +30,12 @@ namespace Core.Elements
 			_Table.VerticalOptions = LayoutOptions.Fill;
 			_Table.SeparatorVisibility = SeparatorVisibility.None;
 
-			_Table.SetAppThemeColor (ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
-			_Table.SetAppThemeColor (ListView.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+			_Table.SetAppThemeColor (ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
+			_Table.SetAppThemeColor (ListView.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
-			_Header.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+			_Header.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
-			this.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+			this.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
 			if (includeHeader) {
 				this.Add (_Header, 0, 0);

@@ -25,7 +25,7 @@ public class InputRow : Grid
             IsPassword = isPassword
         };
 
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.InputRowBackground, EvteDex.InputRowBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.InputRowBackground, AppColors.InputRowBackgroundDark);
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
         RowDefinitions = new RowDefinitionCollection { new RowDefinition {Height = GridLength.Auto}  };

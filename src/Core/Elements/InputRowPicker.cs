@@ -11,16 +11,16 @@ public class InputRowPicker : Grid
     public InputRowPicker(string labelText, Picker picker, int labelColWidth, int pickerColWidth)
     {
         _RowLabel = new InputLabel(labelText);
-        _RowLabel.TextColor = EvteDex.InputPickerText;
-        _RowLabel.BackgroundColor = EvteDex.InputPickerBackground;
+        _RowLabel.TextColor = AppColors.InputPickerText;
+        _RowLabel.BackgroundColor = AppColors.InputPickerBackground;
         _RowLabel.HorizontalOptions = LayoutOptions.Start;
 
         _RowPicker = picker;
         _RowPicker.HorizontalOptions = LayoutOptions.Start;
         _RowPicker.VerticalOptions = LayoutOptions.Center;
-        _RowPicker.BackgroundColor = EvteDex.InputPickerBackground;
+        _RowPicker.BackgroundColor = AppColors.InputPickerBackground;
 
-        BackgroundColor = EvteDex.InputPickerBackground;
+        BackgroundColor = AppColors.InputPickerBackground;
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
         RowDefinitions = new RowDefinitionCollection { new RowDefinition {Height = GridLength.Auto}  };

@@ -19,7 +19,7 @@ public class InputRowSwitch : Grid
             VerticalOptions = LayoutOptions.Center
         };
 
-        BackgroundColor = EvteDex.SwitchBackground;
+        BackgroundColor = AppColors.SwitchBackground;
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
         RowDefinitions = new RowDefinitionCollection { new RowDefinition {Height = GridLength.Auto}  };

@@ -47,8 +47,8 @@ namespace Core.Elements
             var ii = (InventoryItemLocation)this.BindingContext;
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-                colTwo.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
+                colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+                colTwo.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
             });
         }
     }

@@ -17,11 +17,11 @@ public class LoginInputRowSwitch : Grid
         Color color;
         if (App.QuaralixMode)
         {
-            color = EvteDex.LoginSwitchText;
+            color = AppColors.LoginSwitchText;
         }
         else
         {
-            color = EvteDex.ButtonText;
+            color = AppColors.ButtonText;
         }
 
 

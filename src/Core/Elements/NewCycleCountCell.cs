@@ -40,7 +40,7 @@ public class NewCycleCountCell : ContentView
 			LineBreakMode = LineBreakMode.TailTruncation,
 			MaxLines = 1
 		};
-		cellLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+		cellLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 		cellLabel.SetBinding(Label.TextProperty, "ilname");
 
 		dateLabel = new Label
@@ -51,7 +51,7 @@ public class NewCycleCountCell : ContentView
 			LineBreakMode = LineBreakMode.TailTruncation,
 			MaxLines = 1
 		};
-        dateLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        dateLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 		dateLabel.SetBinding(Label.TextProperty, "LastCompletedDate", converter: new DateTimeToStringConverter());
 
 		locationImage = new Image
@@ -66,7 +66,7 @@ public class NewCycleCountCell : ContentView
 		addOrRemoveBtn = new EnhancedButton()
 		{
 			FontAttributes = FontAttributes.Bold,
-			TextColor = EvteDex.ButtonText,
+			TextColor = AppColors.ButtonText,
 			WidthRequest = 60,
 			HeightRequest = 40,
 			CornerRadius = 8,
@@ -79,7 +79,7 @@ public class NewCycleCountCell : ContentView
 		cellGrid.Add(cellLabel, 1, 0);
 		cellGrid.AddWithSpan(dateLabel, 1, 0, 1, 2);
 		cellGrid.AddWithSpan(addOrRemoveBtn, 0, 2, 2, 1);
-		cellGrid.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+		cellGrid.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
 
         Content = cellGrid;
     }
@@ -108,7 +108,7 @@ public class NewCycleCountCell : ContentView
 			cellGrid.Opacity = 1;
 		}
 
-		addOrRemoveBtn.BackgroundColor = loc.AddedToCycleCount == false ? EvteDex.SaveButtonBackground : EvteDex.CancelButtonBackground;
+		addOrRemoveBtn.BackgroundColor = loc.AddedToCycleCount == false ? AppColors.SaveButtonBackground : AppColors.CancelButtonBackground;
 		addOrRemoveBtn.Text = loc.AddedToCycleCount == false ? "+" : "-";
     }
 
@@ -117,13 +117,13 @@ public class NewCycleCountCell : ContentView
         if (addOrRemoveBtn.Text == "+")
         {
 			addOrRemoveBtn.Text = "-";
-            await ZenAnimation.ChangeButtonBackgroundColorTo(addOrRemoveBtn, EvteDex.CancelButtonBackground);
+            await ZenAnimation.ChangeButtonBackgroundColorTo(addOrRemoveBtn, AppColors.CancelButtonBackground);
 			loc.AddedToCycleCount = true;
 		}
         else
         {
 			addOrRemoveBtn.Text = "+";
-            await ZenAnimation.ChangeButtonBackgroundColorTo(addOrRemoveBtn, EvteDex.SaveButtonBackground);
+            await ZenAnimation.ChangeButtonBackgroundColorTo(addOrRemoveBtn, AppColors.SaveButtonBackground);
             loc.AddedToCycleCount = false;
 		}
     }

@@ -35,7 +35,7 @@ public class PickDataListCell : ViewCell
             }
         };
 
-        grid.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+        grid.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
         colOne = new DataListCellLabel();
         colTwo = new DataListCellLabel();
@@ -43,7 +43,7 @@ public class PickDataListCell : ViewCell
         colFour = new DataListCellLabel();
         colFive = new DataListCellLabel();
         colSeven = new Image{IsVisible = false, Source = "partialAllocationerrororange.png"};
-        colSix = new ColorProgressBar{ ProgressColor = EvteDex.ListProgressBar };
+        colSix = new ColorProgressBar{ ProgressColor = AppColors.ListProgressBar };
 
         colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
         colTwo.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
@@ -51,11 +51,11 @@ public class PickDataListCell : ViewCell
         colFour.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
         colFive.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
-        colOne.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-        colTwo.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-        colThree.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-        colFour.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-        colFive.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+        colOne.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+        colTwo.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+        colThree.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+        colFour.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+        colFive.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
         if(PickingPage.ScreenMode != null && PickingPage.ScreenMode == "PickListPortrait")
         {

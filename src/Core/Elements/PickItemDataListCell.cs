@@ -72,7 +72,7 @@ namespace Core.Elements
 
             LocationLabel = new ItemCardLabel();
             LocationLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            LocationLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            LocationLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
             DescLabel = new ItemCardLabel();
             DescLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
@@ -83,20 +83,20 @@ namespace Core.Elements
 
             SkuLabel.SetBinding(Label.TextProperty, "ItemMaster.SKU");
             SkuLabel.LineBreakMode = LineBreakMode.MiddleTruncation;
-            SkuLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            SkuLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             SkuLabel.FontAttributes = FontAttributes.Bold;
 
             ExpLabel = new ItemCardLabel();
             ExpLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            ExpLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            ExpLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
             LotLabel = new ItemCardLabel();
             LotLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            LotLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            LotLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
             LocationLabel.SetBinding(Label.TextProperty, "Location.Name");
             DescLabel.SetBinding(Label.TextProperty, "ItemMaster.Description");
-            DescLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            DescLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
 
             checkmark = new Image() { HorizontalOptions = LayoutOptions.Center, Source = "orangecheck.png" };
@@ -132,7 +132,7 @@ namespace Core.Elements
 
             QtyLabel.TextColor = Colors.Red;
 
-            itemCard.SetAppThemeColor(BackgroundColorProperty, EvteDex.PopupCancelBackground, EvteDex.PopupCancelBackgroundDark);
+            itemCard.SetAppThemeColor(BackgroundColorProperty, AppColors.PopupCancelBackground, AppColors.PopupCancelBackgroundDark);
         }
 
         protected override void OnAppearing()
@@ -213,7 +213,7 @@ namespace Core.Elements
             CheckPickedItemsLessThanQty(item.PickedQuantity, itemQTY, serialQtyNotSameAsPickQty);
 
             QtyLabel.FontAttributes = FontAttributes.Bold;
-            QtyLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            QtyLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
             var context = new ItemCardDetail()
             {
@@ -243,7 +243,7 @@ namespace Core.Elements
                 // not fully picked yet - aka pickqty is less than itemqty
 
                 QtyLabel.TextColor = Colors.Red;
-                itemCard.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+                itemCard.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
                 ItemImage.Opacity = 1;
                 DescLabel.Opacity = 1;
                 QtyLabel.Opacity = 1;

@@ -45,20 +45,20 @@ namespace Core.Elements
             QtyLabel = new ItemCardLabel();
             LocationLabel = new ItemCardLabel() { };
             LocationLabel.SetAppThemeColor(ItemCardLabel.TextColorProperty, Colors.Black, Colors.White);
-            LocationLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            LocationLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             DescLabel = new ItemCardLabel() { };
             DescLabel.SetAppThemeColor(ItemCardLabel.TextColorProperty, Colors.Black, Colors.White);
-            DescLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            DescLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             SkuLabel.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "ItemMaster.SKU");
             SkuLabel.LineBreakMode = LineBreakMode.TailTruncation;
-            SkuLabel.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            SkuLabel.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             SkuLabel.FontAttributes = FontAttributes.Bold;
             ExpLabel = new ItemCardLabel();
             ExpLabel.SetAppThemeColor(ItemCardLabel.TextColorProperty, Colors.Black, Colors.White);
-            ExpLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            ExpLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             LotLabel = new ItemCardLabel();
             LotLabel.SetAppThemeColor(ItemCardLabel.TextColorProperty, Colors.Black, Colors.White);
-            LotLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            LotLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             LocationLabel.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "Location.Name");
             DescLabel.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "ItemMaster.Description");
 
@@ -103,7 +103,7 @@ namespace Core.Elements
             }
             catch (Exception) { }
             QtyLabel.TextColor = Colors.Red;
-            itemCard.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, EvteDex.PopupCancelBackground, EvteDex.PopupCancelBackgroundDark);
+            itemCard.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, AppColors.PopupCancelBackground, AppColors.PopupCancelBackgroundDark);
         }
 
         protected override void OnAppearing()
@@ -169,7 +169,7 @@ namespace Core.Elements
             QuantityLabelUtility.AdjustQtyLabelAfterPicking(QtyLabel, item.PickedQuantity, itemQTY);
             CheckPickedItemsLessThanQty(item.PickedQuantity, itemQTY, serialQtyNotSameAsPickQty);
             QtyLabel.FontAttributes = FontAttributes.Bold;
-            QtyLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            QtyLabel.SetAppThemeColor(ItemCardLabel.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
 
             var itemCardDetail = new ItemCardDetail
@@ -202,7 +202,7 @@ namespace Core.Elements
             {
                 checkmark.IsVisible = false;
                 QtyLabel.TextColor = Colors.Red;
-                itemCard.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+                itemCard.SetAppThemeColor(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
                 ItemImage.Opacity = 1;
                 DescLabel.Opacity = 1;
                 QtyLabel.Opacity = 1;

@@ -12,7 +12,7 @@ namespace Core.Elements
         public ReceiveDataListCell()
         {
             var grid = new DataListCellGrid();
-            grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             grid.ColumnDefinitions = new ColumnDefinitionCollection {
                 new ColumnDefinition {Width = new GridLength(1,GridUnitType.Star)},
                 new ColumnDefinition {Width = new GridLength(.5,GridUnitType.Star)},
@@ -30,11 +30,11 @@ namespace Core.Elements
 
 
             numberLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            numberLabel.SetAppThemeColor(Label.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            numberLabel.SetAppThemeColor(Label.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             materialIcon.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            materialIcon.SetAppThemeColor(Label.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            materialIcon.SetAppThemeColor(Label.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             supplierLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            supplierLabel.SetAppThemeColor(Label.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            supplierLabel.SetAppThemeColor(Label.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
             cv = new ContentView();
             cv.Content = numberLabel;

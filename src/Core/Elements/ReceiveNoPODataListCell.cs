@@ -15,29 +15,29 @@ namespace Core.Elements {
         public ReceiveNoPODataListCell() {
 
             SkuLabel = new();
-            SkuLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            SkuLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
 
             QtyLabel = new();
-            QtyLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            QtyLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
 
             LocationLabel = new();
-            LocationLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            LocationLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             LocationLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             DescLabel = new();
-            DescLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            DescLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             DescLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             UomLabel = new();
-            UomLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            UomLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             UomLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             ExpiryLabel = new();
-            ExpiryLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            ExpiryLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             ExpiryLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             LotLabel = new();
-            LotLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            LotLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             LotLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             SkuLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);

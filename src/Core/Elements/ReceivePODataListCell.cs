@@ -67,35 +67,35 @@ namespace Core.Elements {
             }
             polId = 0;
             SkuLabel = new ItemCardLabel();
-            SkuLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-            SkuLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            SkuLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+            SkuLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             SkuLabel.SetBinding(OpacityProperty, "GridOpacity");
 
             QtyLabel = new ItemCardLabel();
-            QtyLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            QtyLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             qtyFontFamily = QtyLabel.FontFamily;
             QtyLabel.SetBinding(Label.TextProperty, "PercentageComplete");
             QtyLabel.SetBinding(OpacityProperty, "GridOpacity");
             QtyLabel.SetBinding(Label.TextColorProperty, "TextColor");
 
             LocationLabel = new ItemCardLabel();
-            LocationLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-            LocationLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            LocationLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+            LocationLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             LocationLabel.SetBinding(OpacityProperty, "GridOpacity");
 
             DescLabel = new ItemCardLabel();
-            DescLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-            DescLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            DescLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+            DescLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             DescLabel.SetBinding(OpacityProperty, "GridOpacity");
 
             UomLabel = new ItemCardLabel();
-            UomLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-            UomLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            UomLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+            UomLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             UomLabel.SetBinding(OpacityProperty, "GridOpacity");
 
             ExpiryHolder = new ItemCardLabel();
-            ExpiryHolder.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
-            ExpiryHolder.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+            ExpiryHolder.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
+            ExpiryHolder.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
             ExpiryHolder.SetBinding(OpacityProperty, "GridOpacity");
 
             //Bind
@@ -160,7 +160,7 @@ namespace Core.Elements {
 
             ReceivePOViewModel rpovm = (ReceivePOViewModel)BindingContext;
             if (rpovm.Completed) {
-                rpovm.TextColor = Microsoft.Maui.Controls.Application.Current.RequestedTheme == Microsoft.Maui.ApplicationModel.AppTheme.Dark ? EvteDex.ListHeaderTextDark : Colors.Black;
+                rpovm.TextColor = Microsoft.Maui.Controls.Application.Current.RequestedTheme == Microsoft.Maui.ApplicationModel.AppTheme.Dark ? AppColors.ListHeaderTextDark : Colors.Black;
             } else {
                 rpovm.TextColor = Colors.Red;
             }
@@ -253,7 +253,7 @@ namespace Core.Elements {
                 }
                 QtyLabel.TextColor = Colors.Red;
 
-                itemCard.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+                itemCard.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
                 ItemImage.Opacity = 1;
                 DescLabel.Opacity = 1;
                 QtyLabel.Opacity = 1;

@@ -54,7 +54,7 @@ namespace Core.Elements
                             new RowDefinition { Height = 400 },
                             new RowDefinition { Height = 50 }
                        };
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.DialogFrameBackground, EvteDex.ListCellBackgroundEvenDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.DialogFrameBackground, AppColors.ListCellBackgroundEvenDark);
             VerticalOptions = LayoutOptions.Fill;
             HorizontalOptions = LayoutOptions.Fill;
             Padding = new Thickness(5, 5, 5, 5); //(Left, Top, Right, Bottom);
@@ -72,7 +72,7 @@ namespace Core.Elements
             };
 
             DialogInputLabel SerialScanInput = new DialogInputLabel(mScanSerial);
-            SerialScanInput.SetAppThemeColor(BackgroundColorProperty, EvteDex.DialogFrameBackground, EvteDex.ListCellBackgroundEvenDark);
+            SerialScanInput.SetAppThemeColor(BackgroundColorProperty, AppColors.DialogFrameBackground, AppColors.ListCellBackgroundEvenDark);
             List<View> AddSerialRow = new List<View> { SerialScanInput, SerialScan };
             Label ScannedLabel = new Label
             {
@@ -83,11 +83,11 @@ namespace Core.Elements
             ResultLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             SerialListView = new ListView();
-            SerialListView.SetAppThemeColor(BackgroundColorProperty, EvteDex.DialogFrameBackground, EvteDex.ListCellBackgroundEvenDark);
+            SerialListView.SetAppThemeColor(BackgroundColorProperty, AppColors.DialogFrameBackground, AppColors.ListCellBackgroundEvenDark);
 
             _CloseButton = new DialogButton(mClose);
-            _CloseButton.TextColor = EvteDex.ButtonText;
-            _CloseButton.BackgroundColor = EvteDex.CancelButtonBackground;
+            _CloseButton.TextColor = AppColors.ButtonText;
+            _CloseButton.BackgroundColor = AppColors.CancelButtonBackground;
 
 
             Add(SerialScan, 0, 0);
@@ -386,7 +386,7 @@ namespace Core.Elements
     {
         public SwipeCollectionView(SelectionMode selectionMode)
         {
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             SelectionMode = selectionMode;
         }
     }

@@ -59,7 +59,7 @@ public class ZenSearchBar : Grid
         scanButton.VerticalOptions = LayoutOptions.Fill;
         scanButton.CornerRadius = 0;
         scanButton.FontSize = 32;
-        scanButton.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        scanButton.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
         scanButton.Clicked += (sender, e) =>
         {
             entry.Focus();
@@ -71,7 +71,7 @@ public class ZenSearchBar : Grid
         clearButton.VerticalOptions = LayoutOptions.Fill;
         clearButton.CornerRadius = 0;
         clearButton.FontSize = 32;
-        clearButton.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        clearButton.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
         clearButton.Clicked += (sender, e) =>
         {
             entry.Focus();

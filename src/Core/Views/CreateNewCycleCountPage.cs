@@ -49,7 +49,7 @@ namespace Core
             HideSoftInputOnTapped = true;
             this.locations = locations;
 
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             InitLexicon();
             createSearchByButtons();
@@ -347,15 +347,15 @@ namespace Core
             searchByItem = new EnhancedButton();
             searchByItem.AutomationId = mItem;
             searchByItem.Text = mItem;
-            searchByItem.BackgroundColor = EvteDex.SaveButtonBackground;
-            searchByItem.TextColor = EvteDex.ButtonText;
+            searchByItem.BackgroundColor = AppColors.SaveButtonBackground;
+            searchByItem.TextColor = AppColors.ButtonText;
             searchByItem.Clicked += Button_Clicked;
 
             searchByLocation = new EnhancedButton();
             searchByLocation.AutomationId = mLocation;
             searchByLocation.Text = mLocation;
-            searchByLocation.BackgroundColor = EvteDex.CancelButtonBackground;
-            searchByLocation.TextColor = EvteDex.ButtonText;
+            searchByLocation.BackgroundColor = AppColors.CancelButtonBackground;
+            searchByLocation.TextColor = AppColors.ButtonText;
             searchByLocation.Clicked += Button_Clicked;
 
             var grid = new Grid
@@ -379,8 +379,8 @@ namespace Core
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 24,
             };
-            searchByLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-            searchByLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            searchByLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+            searchByLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 
             searchByBtnStack = new StackLayout
             {
@@ -398,15 +398,15 @@ namespace Core
             saveButton = new EnhancedButton();
             saveButton.AutomationId = mSave;
             saveButton.Text = mSave;
-            saveButton.BackgroundColor = EvteDex.SaveButtonBackground;
-            saveButton.TextColor = EvteDex.ButtonText;
+            saveButton.BackgroundColor = AppColors.SaveButtonBackground;
+            saveButton.TextColor = AppColors.ButtonText;
             saveButton.Clicked += Button_Clicked;
 
             cancelButton = new EnhancedButton();
             cancelButton.AutomationId = mCancel;
             cancelButton.Text = mCancel;
-            cancelButton.BackgroundColor = EvteDex.CancelButtonBackground;
-            cancelButton.TextColor = EvteDex.ButtonText;
+            cancelButton.BackgroundColor = AppColors.CancelButtonBackground;
+            cancelButton.TextColor = AppColors.ButtonText;
             cancelButton.Clicked += Button_Clicked;
 
             progressButtonGrid = new Grid
@@ -442,8 +442,8 @@ namespace Core
                 await changeComboData();
 
                 await Task.WhenAll(
-                    ZenAnimation.ChangeButtonBackgroundColorTo(btn, EvteDex.SaveButtonBackground, 400, Easing.SinIn),
-                    ZenAnimation.ChangeButtonBackgroundColorTo(searchByLocation, EvteDex.CancelButtonBackground, 250)
+                    ZenAnimation.ChangeButtonBackgroundColorTo(btn, AppColors.SaveButtonBackground, 400, Easing.SinIn),
+                    ZenAnimation.ChangeButtonBackgroundColorTo(searchByLocation, AppColors.CancelButtonBackground, 250)
                     );
             }
             else if (btn.AutomationId == mLocation)
@@ -457,8 +457,8 @@ namespace Core
                 await changeComboData();
 
                 await Task.WhenAll(
-                    ZenAnimation.ChangeButtonBackgroundColorTo(btn, EvteDex.SaveButtonBackground, 400, Easing.SinIn),
-                    ZenAnimation.ChangeButtonBackgroundColorTo(searchByItem, EvteDex.CancelButtonBackground, 250)
+                    ZenAnimation.ChangeButtonBackgroundColorTo(btn, AppColors.SaveButtonBackground, 400, Easing.SinIn),
+                    ZenAnimation.ChangeButtonBackgroundColorTo(searchByItem, AppColors.CancelButtonBackground, 250)
                     );
             }
             else if (btn.AutomationId == mSave)

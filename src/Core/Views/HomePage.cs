@@ -53,7 +53,7 @@ namespace Core
         public HomePage()
         {
             //On homepage load initialize all strings, set title, build the tiles and the side menu.
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             IPhoneManager.SetSafeZoneArea(this);
             InitLexicon();
 
@@ -89,7 +89,7 @@ namespace Core
             {
                 RowSpacing = 3,
                 ColumnSpacing = 3,
-                BackgroundColor = EvteDex.HomePageBackground,
+                BackgroundColor = AppColors.HomePageBackground,
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
                 RowDefinitions = new RowDefinitionCollection()
@@ -104,19 +104,19 @@ namespace Core
                 },
             };
 
-            warehouseName = new Label { Text = "", FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText };
-            warehouseInitials = new Label { Text = "", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText };
+            warehouseName = new Label { Text = "", FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText };
+            warehouseInitials = new Label { Text = "", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText };
 
             StackLayout warehouseTile = new StackLayout()
             {
                 Padding = new Thickness(0, 5, 0, 0),
-                BackgroundColor = EvteDex.HomeTileBackgroundOne,
+                BackgroundColor = AppColors.HomeTileBackgroundOne,
                 Children =
                 {
                     new StackLayout()
                     {
                         VerticalOptions = LayoutOptions.Center,
-                        BackgroundColor = EvteDex.HomeTileBackgroundOne,
+                        BackgroundColor = AppColors.HomeTileBackgroundOne,
                         Children =
                         {
                             new Image { Source = "WarehouseIcon.png", HeightRequest = 100 },
@@ -127,7 +127,7 @@ namespace Core
                 }
             };
 
-            deliveriesValue = new Label { Text = "", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText };
+            deliveriesValue = new Label { Text = "", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText };
 
             TapGestureRecognizer deliveriesTap = new TapGestureRecognizer();
             deliveriesTap.Tapped += (view, arg) =>
@@ -139,11 +139,11 @@ namespace Core
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center,
-                BackgroundColor = EvteDex.HomeTileBackgroundTwo,
+                BackgroundColor = AppColors.HomeTileBackgroundTwo,
                 Children =
                 {
                     new Image { Source = "DeliveriesIcon.png", HeightRequest = 100 },
-                    new Label { Text = mExpectedDeliveries, FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText },
+                    new Label { Text = mExpectedDeliveries, FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText },
                     deliveriesValue,
                 }
             };
@@ -151,7 +151,7 @@ namespace Core
             VerticalStackLayout deliveriesTile = new VerticalStackLayout()
             {
                 Padding = new Thickness(0, 5, 0, 0),
-                BackgroundColor = EvteDex.HomeTileBackgroundTwo,
+                BackgroundColor = AppColors.HomeTileBackgroundTwo,
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
                 Children =
@@ -162,7 +162,7 @@ namespace Core
             deliveriesTile.GestureRecognizers.Add(deliveriesTap);
             deliveriesContent.GestureRecognizers.Add(deliveriesTap);
 
-            cycleCountValue = new Label { Text = "", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText };
+            cycleCountValue = new Label { Text = "", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText };
 
             Task<int> cycleCountTask = RestManager.GetCycleCountsCountAsync();
             cycleCountLabel = new LabelLoadable(cycleCountValue, cycleCountTask);
@@ -176,11 +176,11 @@ namespace Core
             VerticalStackLayout cycleCountContent = new VerticalStackLayout()
             {
                 VerticalOptions = LayoutOptions.Center,
-                BackgroundColor = EvteDex.HomeTileBackgroundThree,
+                BackgroundColor = AppColors.HomeTileBackgroundThree,
                 Children =
                 {
                     new Image { Source = "CycleCountIcon.png", HeightRequest = 100 },
-                    new Label { Text = mAvailableCycleCounts, FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText },
+                    new Label { Text = mAvailableCycleCounts, FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText },
                     cycleCountLabel,
                 }
             };
@@ -188,7 +188,7 @@ namespace Core
             VerticalStackLayout cycleCountTile = new VerticalStackLayout()
             {
                 Padding = new Thickness(0, 5, 0, 0),
-                BackgroundColor = EvteDex.HomeTileBackgroundThree,
+                BackgroundColor = AppColors.HomeTileBackgroundThree,
                 Children =
                 {
                     cycleCountContent
@@ -197,7 +197,7 @@ namespace Core
             cycleCountTile.GestureRecognizers.Add(cycleCountTap);
             cycleCountContent.GestureRecognizers.Add(cycleCountTap);
 
-            ordersReadyValue = new Label { Text = "0", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText };
+            ordersReadyValue = new Label { Text = "0", FontSize = 30, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText };
 
             Task<int> ordersReadyTask = RestManager.GetOrdersCountAsync(App.Settings.enablepartialorders == 1 ? "open" : "pick");
             ordersReadyLabel = new LabelLoadable(ordersReadyValue, App.Settings.enablepartialorders == 1 ? PartialOrderManagement.GetNumberOfAllocatedOrders() : ordersReadyTask);
@@ -211,11 +211,11 @@ namespace Core
             VerticalStackLayout ordersReadyContent = new VerticalStackLayout()
             {
                 VerticalOptions = LayoutOptions.Center,
-                BackgroundColor = EvteDex.HomeTileBackgroundFour,
+                BackgroundColor = AppColors.HomeTileBackgroundFour,
                 Children =
                 {
                     new Image { Source = "PickingIcon.png", HeightRequest = 100 },
-                    new Label { Text = mOrdersReadyToPick, FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = EvteDex.HomeTileText },
+                    new Label { Text = mOrdersReadyToPick, FontSize = 14, HorizontalOptions = LayoutOptions.Center, TextColor = AppColors.HomeTileText },
                     ordersReadyLabel,
                 }
             };
@@ -223,7 +223,7 @@ namespace Core
             VerticalStackLayout ordersReadyTile = new VerticalStackLayout()
             {
                 Padding = new Thickness(0, 5, 0, 0),
-                BackgroundColor = EvteDex.HomeTileBackgroundFour,
+                BackgroundColor = AppColors.HomeTileBackgroundFour,
                 Children =
                 {
                     ordersReadyContent
@@ -259,7 +259,7 @@ namespace Core
             tileGrid.Add(cycleCountTile, 0, 1);
             tileGrid.Add(ordersReadyTile, 1, 1);
 
-            Label userNameLabel = new Label { Text = App.LoggedInUser.userloginname, FontSize = 20, FontAttributes = FontAttributes.Bold, TextColor = EvteDex.MenuText };
+            Label userNameLabel = new Label { Text = App.LoggedInUser.userloginname, FontSize = 20, FontAttributes = FontAttributes.Bold, TextColor = AppColors.MenuText };
 
             userWarehouse = null;
             if (App.LoggedInUser.whid > 0)
@@ -267,7 +267,7 @@ namespace Core
                 userWarehouse = WarehouseDataAccess.GetWarehouse(App.LoggedInUser.whid);
             }
 
-            warehouseSubHeader = new Label { FontSize = 12, FontAttributes = FontAttributes.Bold, TextColor = EvteDex.MenuText };
+            warehouseSubHeader = new Label { FontSize = 12, FontAttributes = FontAttributes.Bold, TextColor = AppColors.MenuText };
             if (userWarehouse != null && userWarehouse.whname != null)
                 ShowWarehouse(userWarehouse.whname);
 
@@ -311,7 +311,7 @@ namespace Core
 
             ListView listView = new ListView()
             {
-                BackgroundColor = EvteDex.MenuBackground,
+                BackgroundColor = AppColors.MenuBackground,
                 ItemsSource = menuItems,
                 ItemTemplate = new DataTemplate(typeof(MenuItemCell)),
             };
@@ -377,7 +377,7 @@ namespace Core
             var mainPage = new ContentPage
             {
                 Padding = new Thickness(0, 20, 0, 0),
-                BackgroundColor = EvteDex.MenuBackground,
+                BackgroundColor = AppColors.MenuBackground,
                 Title = mZenventory,
                 Opacity = 0.9,
                 Content = new StackLayout
@@ -417,7 +417,7 @@ namespace Core
                         menuButton
                     }
             };
-            Page detailPage = new ContentPage { Title = mZenventory, BackgroundColor = EvteDex.NavBarBackground, Content = grid };
+            Page detailPage = new ContentPage { Title = mZenventory, BackgroundColor = AppColors.NavBarBackground, Content = grid };
             Detail = detailPage;
         }
 

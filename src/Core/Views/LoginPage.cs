@@ -36,12 +36,12 @@ namespace Core
 
         public LoginPage()
         {
-            BackgroundColor = EvteDex.ZenLoginBackground;
+            BackgroundColor = AppColors.ZenLoginBackground;
             AutomationId = LoginPageIds.Root;
             Title = ZenStrings.Login;
 
             logo = new Image { Source = App.Settings?.siteskin, HeightRequest = 120 };
-            versionLabel = new Label { Text = "v" + App.VersionNumber, AutomationId = LoginPageIds.VersionLabel, TextColor = EvteDex.ButtonText, HorizontalOptions = LayoutOptions.Center };
+            versionLabel = new Label { Text = "v" + App.VersionNumber, AutomationId = LoginPageIds.VersionLabel, TextColor = AppColors.ButtonText, HorizontalOptions = LayoutOptions.Center };
             serverChangeButton = new Button { Text = ZenStrings.WebServerURL, AutomationId = LoginPageIds.ServerChangeButton };
             usernameRow = new BackgroundImageInputRow(ZenStrings.Username, "");
             usernameRow.RowEntry.AutomationId = LoginPageIds.UsernameEntry;
@@ -211,8 +211,8 @@ namespace Core
             {
                 Application.Current.MainPage = new NavigationPage(new HomePage())
                 {
-                    BarBackgroundColor = EvteDex.NavBarBackground,
-                    BarTextColor = EvteDex.NavBarText
+                    BarBackgroundColor = AppColors.NavBarBackground,
+                    BarTextColor = AppColors.NavBarText
                 };
             });
         }

@@ -40,7 +40,7 @@ public class MoveInventoryPage : ContentPage
         loSettingsMenu.AddSettingsToolBar(this);
         Title = "Move Inventory";
         
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         
         pageModel = new MoveInventoryModel();
         
@@ -117,8 +117,8 @@ public class MoveInventoryPage : ContentPage
         EnhancedButton prevBtn = new EnhancedButton()
         {
             Text = ZenStrings.Previous,
-            BackgroundColor = EvteDex.CancelButtonBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.CancelButtonBackground,
+            TextColor = AppColors.ButtonText,
             IsEnabled = false,
             IsVisible = false
         };
@@ -126,8 +126,8 @@ public class MoveInventoryPage : ContentPage
         EnhancedButton nextBtn = new EnhancedButton()
         {
             Text = ZenStrings.Next,
-            BackgroundColor = EvteDex.SaveButtonBackground,
-            TextColor = EvteDex.ButtonText
+            BackgroundColor = AppColors.SaveButtonBackground,
+            TextColor = AppColors.ButtonText
         };
         
         carouselView.Scrolled += (sender, e) =>

@@ -162,7 +162,7 @@ namespace Core
                 ItemsList.ClearReceiveSearch(ItemsModelList);
             }
 
-            ItemsList.Table.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            ItemsList.Table.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
@@ -197,7 +197,7 @@ namespace Core
                     FontFamily = "GoogleIcons",
                     Glyph = "\ueb9d",
                     Size = 24,
-                    Color = EvteDex.lessUrgentAlert
+                    Color = AppColors.lessUrgentAlert
                 }
             };
             viewNoteToolbarItem.Clicked += async (s, e) =>
@@ -286,7 +286,7 @@ namespace Core
             HideSoftInputOnTapped = true;
             activityIndicator = new ActivityIndicator
             {
-                Color = EvteDex.SaveButtonBackground,
+                Color = AppColors.SaveButtonBackground,
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -302,9 +302,9 @@ namespace Core
 
             CostEntry = new InputEntry("InputEntry");
             LotNumberEntry = new InputEntry("InputEntry") { ClassId = "Lot Number Entry" };
-            LotNumberEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.EntryBackgroundDark);
+            LotNumberEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.EntryBackgroundDark);
             ExpiryEntry = new InputDatePicker { ClassId = "Expiry Entry" };
-            ExpiryEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.EntryBackgroundDark);
+            ExpiryEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.EntryBackgroundDark);
             ExpiryEntry.MinimumDate = DateTime.MinValue;
 
             if (isTransferOrder)
@@ -352,7 +352,7 @@ namespace Core
 
             Title = isTransferOrder ? $"{mTransferOrderNumber}: {receivable.Id}" : ZenStrings.PONumber + " " + PurchaseOrder.pohaltid.ToString();
 
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             CellSelectedPurchaseOrderItemCommand = new Command<object>(async selectedItemId =>
             {
@@ -365,10 +365,10 @@ namespace Core
                 Text = isTransferOrder ? Lexicon.GetConcept("WAREHOUSE") + ": " + TransferOrder.OriginWarehouse.WarehouseName : Lexicon.GetConcept("SUPPLIER") + ": " + PurchaseOrder.suppliername,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             };
-            supplierLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, Colors.White);
-            supplierLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
+            supplierLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, Colors.White);
+            supplierLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.PageBackgroundDark);
             header = new StackLayout { Padding = new Thickness(5, 5, 0, 5), Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.Fill, Children = { supplierLabel } };
-            header.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
+            header.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.PageBackgroundDark);
             int PickerPosition = 0;
 
             ReceiveInLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
@@ -383,7 +383,7 @@ namespace Core
             }
 
             var LocationPicker = new Picker();
-            LocationPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
+            LocationPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, AppColors.PageBackgroundDark);
 
             LocationPicker.Title = mSelectLocation;
             int defaultIndex = 0;
@@ -399,8 +399,8 @@ namespace Core
             }
             LocationRow = new InputRowPicker(mLocation, LocationPicker);
             LocationRow.RowPicker.SelectedIndex = defaultIndex;
-            LocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
-            LocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            LocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
+            LocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             String locationName = ReceiveInLocations[LocationRow.RowPicker.SelectedIndex].ilname;
             ReceiveLocationId = ReceiveInLocations[LocationRow.RowPicker.SelectedIndex].ilid;
             LocationRow.RowPicker.SelectedIndexChanged += (sender, e) =>
@@ -415,7 +415,7 @@ namespace Core
             int putawayLocationsCount = PutawayLocations.Count;
 
             PutawayLocationPicker = new Picker();
-            PutawayLocationPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            PutawayLocationPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             PutawayLocationPicker.MinimumWidthRequest = 100;
 
             PutawayLocationPicker.Title = mSelectLocation;
@@ -426,11 +426,11 @@ namespace Core
             }
 
             PutawayLocationRow = new InputRowPicker(mLocation, PutawayLocationPicker);
-            PutawayLocationRow.RowLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogFrameBackgroundDark);
+            PutawayLocationRow.RowLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogFrameBackgroundDark);
             PutawayLocationRow.RowLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            PutawayLocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            PutawayLocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             PutawayLocationRow.RowPicker.SetAppThemeColor(Picker.TextColorProperty, Colors.Black, Colors.White);
-            PutawayLocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            PutawayLocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             PutawayLocationRow.RowPicker.SelectedIndexChanged += (sender, e) =>
             {
                 PutawayLocationId = PutawayLocations[PutawayLocationRow.RowPicker.SelectedIndex].ilid;
@@ -496,10 +496,10 @@ namespace Core
             };
 
             comboBox = new ComboBox<ComboBoxListData>(comboBoxData, comboBoxActions, false);
-            comboBox.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            comboBox.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             comboBox.SearchBar.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            comboBox.SearchBar.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
-            comboBox.DropDown.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            comboBox.SearchBar.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
+            comboBox.DropDown.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             comboBox.SearchBar.Placeholder = mScanOrSearchLocation;
 
 
@@ -508,7 +508,7 @@ namespace Core
                 Text = "Accept Delivery",
                 Margin = new Thickness(0, 5, 0, 0),
                 TextColor = Colors.White,
-                BackgroundColor = EvteDex.SaveButtonBackground
+                BackgroundColor = AppColors.SaveButtonBackground
             };
             acceptDeliveryButton.Clicked += AccpetDeliveryButton_Clicked;
 
@@ -547,7 +547,7 @@ namespace Core
 
             CancelBtn = new DialogButton(mCancel);
             CancelBtn.VerticalOptions = LayoutOptions.End;
-            CancelBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
+            CancelBtn.BackgroundColor = AppColors.ZenCharcoalGray;
             CancelBtn.TextColor = Colors.White;
             CancelBtn.HorizontalOptions = LayoutOptions.Fill;
             CancelBtn.Clicked += async (sender, e) =>
@@ -555,8 +555,8 @@ namespace Core
                 CloseReceiveItemDialog();
             };
             SaveBtn = new DialogButton(mSave);
-            SaveBtn.BackgroundColor = EvteDex.PopupSaveBackground;
-            SaveBtn.SetAppThemeColor(Button.TextColorProperty, EvteDex.PopupSaveText, Colors.White);
+            SaveBtn.BackgroundColor = AppColors.PopupSaveBackground;
+            SaveBtn.SetAppThemeColor(Button.TextColorProperty, AppColors.PopupSaveText, Colors.White);
             SaveBtn.VerticalOptions = LayoutOptions.End;
             SaveBtn.HorizontalOptions = LayoutOptions.Fill;
             SaveBtn.Clicked += SaveReceiveItem;
@@ -1233,10 +1233,10 @@ namespace Core
             int count = 0;
 
             var SkuLabel = new PickerInputLabel(Lexicon.GetField("ITEMMASTER", "IMFSKU"));
-            SkuLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SkuLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             var SkuText = new PickerInputLabel(ItemMasterDataAccess.GetItemMasterById(itemModel.imasterid).imastersku);
-            SkuText.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SkuText.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             SkuText.HorizontalOptions = LayoutOptions.End;
 
             List<View> skuViews = new List<View>()
@@ -1249,9 +1249,9 @@ namespace Core
             var receivingProgress = new Label();
             receivingProgress.BindingContext = itemModel;
             receivingProgress.SetBinding(Label.TextProperty, "PercentageComplete");
-            deliveredLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-            receivingProgress.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-            receivingProgress.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.LabelTextDark);
+            deliveredLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+            receivingProgress.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+            receivingProgress.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.LabelTextDark);
             receivingProgress.HorizontalOptions = LayoutOptions.End;
             List<View> deliveredViews = new List<View>()
             {
@@ -1274,11 +1274,11 @@ namespace Core
             };
 
             itemLevelComboBox = new ComboBox<ComboBoxListData>(comboBoxData, comboBoxActions, false);
-            itemLevelComboBox.SetAppThemeColor<Color>(VisualElement.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            itemLevelComboBox.SetAppThemeColor<Color>(VisualElement.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             itemLevelComboBox.SearchBar.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            itemLevelComboBox.SearchBar.SetAppThemeColor<Color>(VisualElement.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            itemLevelComboBox.SearchBar.SetAppThemeColor<Color>(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
-            itemLevelComboBox.DropDown.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            itemLevelComboBox.SearchBar.SetAppThemeColor<Color>(VisualElement.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            itemLevelComboBox.SearchBar.SetAppThemeColor<Color>(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
+            itemLevelComboBox.DropDown.SetAppThemeColor(VisualElement.BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
             itemLevelComboBox.Page = this;
             int locationId = GetItemsAssignedLocationId(itemMaster.imasterid);
             SetAssignedItemLocation(locationId, itemModel);
@@ -1289,7 +1289,7 @@ namespace Core
 
                 entryGrid.Add(new BoxView()
                 {
-                    Color = EvteDex.PopupLineSeperator,
+                    Color = AppColors.PopupLineSeperator,
                     HeightRequest = 1,
                     HorizontalOptions = LayoutOptions.Fill,
                 }, 0, count++);
@@ -1305,7 +1305,7 @@ namespace Core
             if (itemMaster.tracklot == 1 && !isTransferOrder)
             {
                 var lotLabel = new DialogInputLabel(Lexicon.GetField("ITEMMASTER", "IMFLOTNO") + ":");
-                lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
                 List<View> lotNumberViews = new List<View>()
                 {
                    lotLabel, LotNumberEntry
@@ -1313,12 +1313,12 @@ namespace Core
                 LotNumberEntry.HeightRequest = 50;
                 LotNumberEntry.Text = itemModel.Lot;
                 LotNumberEntry.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-                LotNumberEntry.SetAppThemeColor<Color>(VisualElement.BackgroundColorProperty, Colors.White, EvteDex.EntryBackgroundDark);
+                LotNumberEntry.SetAppThemeColor<Color>(VisualElement.BackgroundColorProperty, Colors.White, AppColors.EntryBackgroundDark);
                 entryGrid.Add(new InputGrid(lotNumberViews, inputLabelSizing), 0, count++);
             }
 
             var expiryLabel = new DialogInputLabel(mExpiryDate + ":");
-            expiryLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            expiryLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             if (itemMaster.perishable == 1 && !isTransferOrder)
             {
                 List<View> expiryDateViews = new List<View>()
@@ -1374,23 +1374,23 @@ namespace Core
             {
                 var gridHeader = new ZenGrid(true);
 
-                var expiresLabel = new Label() { Text = "Expires", TextColor = EvteDex.ListHeaderText };
-                expiresLabel.BackgroundColor = EvteDex.ListHeaderBackground;
+                var expiresLabel = new Label() { Text = "Expires", TextColor = AppColors.ListHeaderText };
+                expiresLabel.BackgroundColor = AppColors.ListHeaderBackground;
                 expiresLabel.VerticalTextAlignment = TextAlignment.Center;
                 expiresLabel.HorizontalOptions = LayoutOptions.Center;
 
-                var lotLabel = new Label() { Text = "Lot No.", TextColor = EvteDex.ListHeaderText };
-                lotLabel.BackgroundColor = EvteDex.ListHeaderBackground;
+                var lotLabel = new Label() { Text = "Lot No.", TextColor = AppColors.ListHeaderText };
+                lotLabel.BackgroundColor = AppColors.ListHeaderBackground;
                 lotLabel.VerticalTextAlignment = TextAlignment.Center;
                 lotLabel.HorizontalOptions = LayoutOptions.Center;
 
-                var serialLabel = new Label() { Text = "Serial No.", TextColor = EvteDex.ListHeaderText };
-                serialLabel.BackgroundColor = EvteDex.ListHeaderBackground;
+                var serialLabel = new Label() { Text = "Serial No.", TextColor = AppColors.ListHeaderText };
+                serialLabel.BackgroundColor = AppColors.ListHeaderBackground;
                 serialLabel.VerticalTextAlignment = TextAlignment.Center;
                 serialLabel.HorizontalOptions = LayoutOptions.Center;
 
-                var qtyLabel = new Label() { Text = "Quantity", TextColor = EvteDex.ListHeaderText };
-                qtyLabel.BackgroundColor = EvteDex.ListHeaderBackground;
+                var qtyLabel = new Label() { Text = "Quantity", TextColor = AppColors.ListHeaderText };
+                qtyLabel.BackgroundColor = AppColors.ListHeaderBackground;
                 qtyLabel.VerticalTextAlignment = TextAlignment.Center;
                 qtyLabel.HorizontalOptions = LayoutOptions.Center;
 
@@ -1428,7 +1428,7 @@ namespace Core
                     }
                 }
 
-                gridHeader.BackgroundColor = EvteDex.ListHeaderBackground;
+                gridHeader.BackgroundColor = AppColors.ListHeaderBackground;
 
                 itemsToEdit = new SwipeCollectionView(SelectionMode.Single)
                 {
@@ -1485,7 +1485,7 @@ namespace Core
                         swipeView.SetSwipeItems();
 
                         var stack = new StackLayout { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill, Children = { grid } };
-                        stack.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+                        stack.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
                         swipeView.Content = stack;
 
                         return swipeView;
@@ -1535,7 +1535,7 @@ namespace Core
 
             var editPicker = new ItemPicker(false, false);
             editPicker.PickerEntry.Max = (int)Math.Max(((isTransferOrder ? itemModel.Shipped : itemModel.polqty) - (itemModel.delivered - foundSavedItem.delivered)), 0); //Max amount less quantity already delivered to this PO;
-            var editSaveButton = new EnhancedButton { Text = ZenStrings.Save, BackgroundColor = EvteDex.SaveButtonBackground, TextColor = Colors.White };
+            var editSaveButton = new EnhancedButton { Text = ZenStrings.Save, BackgroundColor = AppColors.SaveButtonBackground, TextColor = Colors.White };
             editSaveButton.Clicked += async (editSender, editEvent) =>
             {
                 if (editButtonsTapped)
@@ -1567,7 +1567,7 @@ namespace Core
                 await Navigation.PopModalAsync();
             };
 
-            var editCancelButton = new EnhancedButton { Text = ZenStrings.Cancel, BackgroundColor = EvteDex.CancelButtonBackground, TextColor = Colors.White };
+            var editCancelButton = new EnhancedButton { Text = ZenStrings.Cancel, BackgroundColor = AppColors.CancelButtonBackground, TextColor = Colors.White };
             editCancelButton.Clicked += async (cancelSender, cancelEvent) =>
             {
                 if (editButtonsTapped)
@@ -1580,10 +1580,10 @@ namespace Core
             };
 
             var editButtons = new StackLayout() { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Center, Children = { editSaveButton, editCancelButton }, Spacing = 30 };
-            editButtons.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            editButtons.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             var editFrame = new StackLayout() { HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill, Children = { editPicker, editButtons }, Spacing = 30 };
-            editFrame.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            editFrame.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             var popupElement = new Core.Views.Elements.PopupElement(editFrame, true, true);
             await Navigation.PushModalAsync(popupElement);
         }
@@ -1619,7 +1619,7 @@ namespace Core
                 {
                     LastSelectedItem.BackgroundColor = comboBox.BackgroundColor;
                 }
-                NextSelectedItem.BackgroundColor = EvteDex.SaveButtonBackground;
+                NextSelectedItem.BackgroundColor = AppColors.SaveButtonBackground;
                 LastSelectedItem = NextSelectedItem;
 
                 comboBox.SearchBar.Placeholder = "Location: " + NextSelectedItem.RowText;
@@ -1644,7 +1644,7 @@ namespace Core
                 {
                     itemLevelLastSelected.BackgroundColor = itemLevelComboBox.BackgroundColor;
                 }
-                NextSelectedItem.BackgroundColor = EvteDex.SaveButtonBackground;
+                NextSelectedItem.BackgroundColor = AppColors.SaveButtonBackground;
                 itemLevelLastSelected = NextSelectedItem;
 
                 itemLevelComboBox.SearchBar.Placeholder = "Location: " + NextSelectedItem.RowText;
@@ -1775,7 +1775,7 @@ namespace Core
                         if (data == selectedLocation)
                         {
                             comboBox.DropDown.SelectedItem = data;
-                            data.BackgroundColor = EvteDex.SaveButtonBackground;
+                            data.BackgroundColor = AppColors.SaveButtonBackground;
                             bar.Text = string.Empty;
                             bar.Placeholder = "Location: " + data.RowText;
                         }
@@ -1861,7 +1861,7 @@ namespace Core
                         if (data == selectedLocation)
                         {
                             itemLevelComboBox.DropDown.SelectedItem = data;
-                            data.BackgroundColor = EvteDex.SaveButtonBackground;
+                            data.BackgroundColor = AppColors.SaveButtonBackground;
                             bar.Text = string.Empty;
                             bar.Placeholder = "Location: " + data.RowText;
                         }

@@ -44,7 +44,7 @@ public class ReceiveWOPOGeneralPage : ContentPage
             SettingsToolBarMenu loSettingsMenu = new SettingsToolBarMenu();
             loSettingsMenu.AddSettingsToolBar(this);
             Title = ZenStrings.Receive + " " + $"{string.Format(ZenStrings.WithoutPO, Lexicon.GetConcept("PURCHASEORDER", true, true))}";
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         
             pageModel = new ReceiveWOPOModel();
             pageModel.Receipt = new Receipt() { 
@@ -130,8 +130,8 @@ public class ReceiveWOPOGeneralPage : ContentPage
             EnhancedButton prevBtn = new EnhancedButton()
             {
                 Text = ZenStrings.Previous,
-                BackgroundColor = EvteDex.CancelButtonBackground,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = AppColors.CancelButtonBackground,
+                TextColor = AppColors.ButtonText,
                 IsEnabled = false,
                 IsVisible = false
             };
@@ -139,8 +139,8 @@ public class ReceiveWOPOGeneralPage : ContentPage
             EnhancedButton nextBtn = new EnhancedButton()
             {
                 Text = ZenStrings.Next,
-                BackgroundColor = EvteDex.SaveButtonBackground,
-                TextColor = EvteDex.ButtonText
+                BackgroundColor = AppColors.SaveButtonBackground,
+                TextColor = AppColors.ButtonText
             };
         
             carouselView.Scrolled += (sender, e) =>

@@ -193,7 +193,7 @@ namespace Core.Views
             ContentView cv = new ContentView();
             AbsoluteLayout parent = new AbsoluteLayout
             {
-                BackgroundColor = EvteDex.MenuBackground,
+                BackgroundColor = AppColors.MenuBackground,
                 Opacity = 0.9
             };
             AbsoluteLayout.SetLayoutBounds(parent, new Rect(50, 50, 100, 100));

@@ -66,7 +66,7 @@ namespace Core.Views
 
             InitLexicon();
             Title = mWarehouseTransferOrder;
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             toRequestItems = new ZenObservableCollection<OfflineTransferOrderRequestItems>();
             TransferRequestItems = new ZenObservableCollection<OfflineTransferOrderRequestItems>();
@@ -101,7 +101,7 @@ namespace Core.Views
 
             notes = new Editor { Placeholder = TelriLia.ZenStrings.NotesWithColon, HeightRequest = 80, Text = toReceive != null ? toReceive.Notes : toRequest?.notes };
             notes.SetAppThemeColor(Editor.TextColorProperty, Colors.Black, Colors.White);
-            pageCancelButton = new EnhancedButton { Text = mCancel, TextColor = Colors.White, BackgroundColor = EvteDex.CancelButtonBackground };
+            pageCancelButton = new EnhancedButton { Text = mCancel, TextColor = Colors.White, BackgroundColor = AppColors.CancelButtonBackground };
             pageCancelButton.Clicked += async (s, e) =>
             {
                 if (pageButtonTapped)
@@ -109,9 +109,9 @@ namespace Core.Views
                 pageButtonTapped = true;
                 await Navigation.PopAsync();
             };
-            pageSaveButton = new EnhancedButton { Text = mSubmit, TextColor = Colors.White, BackgroundColor = EvteDex.SaveButtonBackground };
+            pageSaveButton = new EnhancedButton { Text = mSubmit, TextColor = Colors.White, BackgroundColor = AppColors.SaveButtonBackground };
             pageSaveButton.Clicked += PageSaveButton_Clicked;
-            activityIndicator = new ActivityIndicator { Color = EvteDex.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+            activityIndicator = new ActivityIndicator { Color = AppColors.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
             var content = new Grid
             {
@@ -283,7 +283,7 @@ namespace Core.Views
             itemPicker.PickerEntry.Text = item.requestCount.ToString();
             var adjustCancelButton = new EnhancedButton
             {
-                BackgroundColor = EvteDex.CancelButtonBackground,
+                BackgroundColor = AppColors.CancelButtonBackground,
                 Text = mCancel,
                 TextColor = Colors.Black,
                 HorizontalOptions = LayoutOptions.Fill
@@ -301,7 +301,7 @@ namespace Core.Views
             };
             var adjustSaveButton = new EnhancedButton
             {
-                BackgroundColor = EvteDex.SaveButtonBackground,
+                BackgroundColor = AppColors.SaveButtonBackground,
                 Text = mSave,
                 TextColor = Colors.White,
                 HorizontalOptions = LayoutOptions.Fill

@@ -9,8 +9,8 @@ public class DialogFrame : Frame
     {
         Content = content;
         HasShadow = true;
-        BorderColor = ThemeUtility.ColorConverter(EvteDex.DialogFrameBorder, EvteDex.DialogFrameBorderDark);
-        BackgroundColor = ThemeUtility.ColorConverter(EvteDex.DialogFrameBackground, EvteDex.DialogFrameBackgroundDark);
+        BorderColor = ThemeUtility.ColorConverter(AppColors.DialogFrameBorder, AppColors.DialogFrameBorderDark);
+        BackgroundColor = ThemeUtility.ColorConverter(AppColors.DialogFrameBackground, AppColors.DialogFrameBackgroundDark);
         WidthRequest = width;
         HeightRequest = height;
     }

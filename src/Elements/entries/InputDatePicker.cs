@@ -4,6 +4,6 @@ public class InputDatePicker : DatePicker
 {
     public InputDatePicker() : base()
     {
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
     }
 }

@@ -4,7 +4,7 @@ public class InputEntry : Entry
 {
     public InputEntry(string classid = "InputEntry")
     {
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
         this.SetAppThemeColor(TextColorProperty, Colors.Black, Colors.White);
         ClassId = classid;
     }

@@ -54,7 +54,7 @@ public class PickerEntry : Entry
         HorizontalTextAlignment = TextAlignment.Center;
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
-        this.SetAppThemeColor(BackgroundColorProperty, Colors.WhiteSmoke, EvteDex.InputPickerBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, Colors.WhiteSmoke, AppColors.InputPickerBackgroundDark);
         TextChanged += (sender, args) => PickerEntry_TextChanged(sender, args, Max);
         Completed += PickerEntry_Completed;
         Unfocused += PickerEntry_Unfocused;

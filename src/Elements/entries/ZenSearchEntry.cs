@@ -7,7 +7,7 @@ public class ZenSearchEntry : Entry
     #region Constructor
     public ZenSearchEntry(ClearButtonVisibility clearButtonVisibility = ClearButtonVisibility.WhileEditing, ReturnType returnType = ReturnType.Done) : base()
     {
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
         Keyboard = Keyboard.Plain; ;
         ReturnType = returnType;
         ClearButtonVisibility = clearButtonVisibility;

@@ -45,8 +45,8 @@ namespace Core.Templates.ReceiveWOPO
                 RowSpacing = 50,
             };
 
-            this.SetAppThemeColor(Frame.BorderColorProperty, EvteDex.ZenCharcoalGray, EvteDex.CancelButtonBackground);
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(Frame.BorderColorProperty, AppColors.ZenCharcoalGray, AppColors.CancelButtonBackground);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             this.CornerRadius = 10;
             this.Margin = -10;
             this.HasShadow = true;
@@ -56,7 +56,7 @@ namespace Core.Templates.ReceiveWOPO
                 Content = contentGrid,
             };
 
-            scrollView.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            scrollView.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             Setup();
 
@@ -99,16 +99,16 @@ namespace Core.Templates.ReceiveWOPO
             {
                 Text = ZenStrings.ReceiptNo
             };
-            receiptLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            receiptLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            receiptLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            receiptLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             receiptLabel.VerticalTextAlignment = TextAlignment.Center;
 
             supplierLabel = new Label()
             {
                 Text = $"{Lexicon.GetConcept("SUPPLIER")}:"
             };
-            supplierLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            supplierLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            supplierLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            supplierLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             supplierLabel.VerticalTextAlignment = TextAlignment.Center;
         }
 
@@ -119,9 +119,9 @@ namespace Core.Templates.ReceiveWOPO
                 Placeholder = ZenStrings.ReceiptNo
             };
 
-            receiptEntry.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            receiptEntry.SetAppThemeColor(Entry.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-            receiptEntry.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
+            receiptEntry.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            receiptEntry.SetAppThemeColor(Entry.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+            receiptEntry.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
             receiptEntry.TextChanged += ReceiptEntry_TextChanged;
         }
 
@@ -130,8 +130,8 @@ namespace Core.Templates.ReceiveWOPO
             List<Supplier> suppliers = SupplierDataAccess.GetSuppliers(App.LoggedInUser.restrictsuppliers, App.LoggedInUser.userid);
 
             supplierPicker = new Picker();
-            supplierPicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            supplierPicker.SetAppThemeColor(Picker.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            supplierPicker.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            supplierPicker.SetAppThemeColor(Picker.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             supplierPicker.ItemsSource = suppliers;
             supplierPicker.ItemDisplayBinding = new Binding("suppliername");
             supplierPicker.SelectedIndexChanged += SupplierPicker_SelectedIndexChanged;
@@ -278,7 +278,7 @@ namespace Core.Templates.ReceiveWOPO
                         if (loc == result)
                         {
                             locationComboBox.DropDown.SelectedItem = loc;
-                            loc.BackgroundColor = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.ZenBlueGray;
+                            loc.BackgroundColor = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.ZenBlueGray;
                             bar.Text = string.Empty;
                             bar.Placeholder = $"Location: {loc.RowText}";
                         }

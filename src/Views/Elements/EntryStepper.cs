@@ -166,9 +166,9 @@ public class EntryStepper : ContentView
             FontSize = FontSize,
         };
         _entry.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-        _minusBtn.SetAppThemeColor(BackgroundColorProperty, EvteDex.PopupCancelBackgroundDark, EvteDex.PopupCancelBackgroundDark);
+        _minusBtn.SetAppThemeColor(BackgroundColorProperty, AppColors.PopupCancelBackgroundDark, AppColors.PopupCancelBackgroundDark);
         _minusBtn.SetAppThemeColor(Entry.TextColorProperty, Colors.White, Colors.White);
-        _plusBtn.SetAppThemeColor(BackgroundColorProperty, EvteDex.SaveButtonBackground, EvteDex.SaveButtonBackground);
+        _plusBtn.SetAppThemeColor(BackgroundColorProperty, AppColors.SaveButtonBackground, AppColors.SaveButtonBackground);
         _plusBtn.SetAppThemeColor(Entry.TextColorProperty, Colors.White, Colors.White);
 
         container = new Grid
@@ -189,7 +189,7 @@ public class EntryStepper : ContentView
             Padding = new Thickness(0),
             Content = container
         };
-        border.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        border.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         Content = border;
 

@@ -24,7 +24,7 @@ public class WarehousePopupPage : ContentPage
         Picker warehousePicker = new Picker()
         {
             Title = "Select Warehouse to Change to",
-            TextColor = EvteDex.CancelButtonBackground,
+            TextColor = AppColors.CancelButtonBackground,
         };
         var warehouses = WarehouseDataAccess.GetWarehouses();
         foreach (var warehouse in warehouses)

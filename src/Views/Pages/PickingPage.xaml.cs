@@ -112,7 +112,7 @@ public partial class PickingPage : ContentPage
         searchWidthReset = false;
 
         Title = mTitle;
-        activityIndicator = new ActivityIndicator { Color = EvteDex.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+        activityIndicator = new ActivityIndicator { Color = AppColors.SaveButtonBackground, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
         CustomerOrderList = new PickDataListLoadable();
 
@@ -124,9 +124,9 @@ public partial class PickingPage : ContentPage
             }
         });
 
-        SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
-        CustomerOrderList.Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+        CustomerOrderList.Table.SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
         // Using BatchItemSelected is causing multiple firings when a table row is tapped and EventHandler isn't
 #pragma warning disable CS1998 // Async method lacks 'await' operators and will run synchronously

@@ -496,7 +496,7 @@ namespace Core
                     },
                 };
 
-                detailContent.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                detailContent.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             }
             else
             {
@@ -525,7 +525,7 @@ namespace Core
                     RowSpacing = 10
                 };
 
-                detailContent.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                detailContent.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             }
 
             editorContent = new Grid
@@ -545,7 +545,7 @@ namespace Core
                 RowSpacing = 10
             };
 
-            editorContent.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            editorContent.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         }
         private void LabelSetup()
         {
@@ -556,11 +556,11 @@ namespace Core
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontAttributes = FontAttributes.Bold,
-            }; header.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            }; header.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 
             skuLabel = new Label();
             skuLabel.Text = mSku + ccItemMaster.SKU;
-            skuLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            skuLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             skuLabel.FontSize = 16;
             skuLabel.FontAttributes = FontAttributes.Bold;
             skuLabel.LineBreakMode = LineBreakMode.MiddleTruncation;
@@ -568,7 +568,7 @@ namespace Core
 
             expectedLabel = new Label();
             expectedLabel.Text = $"{Lexicon.GetField("CYCLECOUNT", "CCFEXPECTED")}: " + ccItemMaster.Expected;
-            expectedLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            expectedLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             expectedLabel.FontSize = 16;
             expectedLabel.FontAttributes = FontAttributes.Bold;
             expectedLabel.HorizontalOptions = LayoutOptions.End;
@@ -595,7 +595,7 @@ namespace Core
             locationLabel = new Label();
             Location = Data.LocationDataAccess.GetInvLocation(locationId);
             locationLabel.Text = Location.ilname;
-            locationLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            locationLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             locationLabel.FontSize = 16;
             locationLabel.MaxLines = 1;
             locationLabel.LineBreakMode = LineBreakMode.HeadTruncation;
@@ -608,14 +608,14 @@ namespace Core
             lotLabel = new Label();
             lotLabel.BindingContext = this;
             lotLabel.SetBinding(Label.TextProperty, "ExpectedLotOrSerial");
-            lotLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            lotLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             lotLabel.FontSize = 16;
             lotLabel.FontAttributes = FontAttributes.Bold;
             
             expiryLabel = new Label();
             expiryLabel.BindingContext = this;
             expiryLabel.SetBinding(Label.TextProperty, "ExpiryString");
-            expiryLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            expiryLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             expiryLabel.FontSize = 16;
             expiryLabel.FontAttributes = FontAttributes.Bold;
             expiryLabel.HorizontalOptions = LayoutOptions.End;
@@ -623,17 +623,17 @@ namespace Core
 
             foundLabel = new Label();
             foundLabel.Text = mFound;
-            foundLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            foundLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             foundLabel.FontSize = 20;
 
             damagedLabel = new Label();
             damagedLabel.Text = mDamaged;
-            damagedLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            damagedLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             damagedLabel.FontSize = 20;
 
             editorLabel = new Label();
             editorLabel.Text = mNotes;
-            editorLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            editorLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             editorLabel.FontSize = 20;
 
         }
@@ -658,20 +658,20 @@ namespace Core
                 },
             };
 
-            dateGrid.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            dateGrid.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             datePicker = new DatePicker();
             datePicker.SetAppThemeColor(DatePicker.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-            datePicker.SetAppThemeColor(DatePicker.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            datePicker.SetAppThemeColor(DatePicker.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
 
             Label pickerLabel = new Label();
             pickerLabel.Text = $"{Lexicon.GetField("ITEMMASTER", "IMFPERISHDATE")}: ";
             pickerLabel.HorizontalTextAlignment = TextAlignment.Start;
             pickerLabel.VerticalTextAlignment = TextAlignment.Center;
             pickerLabel.FontSize = 20;
-            pickerLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+            pickerLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
 
-            BoxView divider2 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
+            BoxView divider2 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
 
             dateGrid.Add(pickerLabel, 0, 0);
             dateGrid.Add(datePicker, 1, 0);
@@ -722,13 +722,13 @@ namespace Core
                 },
             };
 
-            lotOrSerialGrid.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            lotOrSerialGrid.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             
             lotOrSerialEntry = new ZenSearchBar("", true);
             lotOrSerialEntry.Entry.AutomationId = "lotOrSerialEntry";
-            lotOrSerialEntry.Entry.SetAppThemeColor(Entry.TextColorProperty, EvteDex.SearchBarText, EvteDex.SearchBarTextDark);
-            lotOrSerialEntry.Entry.SetAppThemeColor(Entry.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            lotOrSerialEntry.Entry.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
+            lotOrSerialEntry.Entry.SetAppThemeColor(Entry.TextColorProperty, AppColors.SearchBarText, AppColors.SearchBarTextDark);
+            lotOrSerialEntry.Entry.SetAppThemeColor(Entry.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            lotOrSerialEntry.Entry.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
             lotOrSerialEntry.Entry.Unfocused += UnfocusEvents;
 
             Label labelBindedToLotNumber = new Label();
@@ -738,7 +738,7 @@ namespace Core
             labelBindedToLotNumber.SetAppThemeColor(Label.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
             labelBindedToLotNumber.VerticalTextAlignment = TextAlignment.Center;
 
-            BoxView divider2 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
+            BoxView divider2 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
 
             //Size of the remove image for lotnumber/serialnumber
             removeLotOrSerial.HeightRequest = 25;
@@ -862,7 +862,7 @@ namespace Core
             };
 
             noteEditor.SetAppThemeColor(Editor.TextColorProperty, Microsoft.Maui.Graphics.Colors.Black, Microsoft.Maui.Graphics.Colors.White);
-            noteEditor.SetAppThemeColor(Editor.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            noteEditor.SetAppThemeColor(Editor.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
 
             if (unexpectedFromButton || unexpectedFromSearch)
             {
@@ -889,14 +889,14 @@ namespace Core
         private void ButtonSetup()
         {
             // Handle the submit / save button press
-            saveBtn = new EnhancedButton() { Text = ZenStrings.Submit, BackgroundColor = EvteDex.SaveButtonBackground };
+            saveBtn = new EnhancedButton() { Text = ZenStrings.Submit, BackgroundColor = AppColors.SaveButtonBackground };
             saveBtn.SetAppThemeColor(Button.TextColorProperty, Colors.Black, Colors.White);
             saveBtn.BindingContext = this;
             saveBtn.SetBinding(Button.IsEnabledProperty, "SaveBtnEnabled");
 
             cancelBtn = new EnhancedButton() { Text = ZenStrings.Cancel };
             cancelBtn.SetAppThemeColor(Button.TextColorProperty, Colors.Black, Colors.White);
-            cancelBtn.SetAppThemeColor(Button.BackgroundColorProperty, EvteDex.PopupCancelBackground, EvteDex.PopupCancelBackgroundDark);
+            cancelBtn.SetAppThemeColor(Button.BackgroundColorProperty, AppColors.PopupCancelBackground, AppColors.PopupCancelBackgroundDark);
             cancelBtn.Pressed += CancelBtn_Pressed;
 
             saveBtn.Pressed += SaveBtn_Pressed;
@@ -1036,9 +1036,9 @@ namespace Core
             detailContent.Add(lotLabel, 0, 3);
             detailContent.Add(expiryLabel, 1, 3);
 
-            BoxView divider1 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
-            BoxView divider2 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
-            BoxView divider3 = new BoxView { Color = EvteDex.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
+            BoxView divider1 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800, VerticalOptions = LayoutOptions.Start };
+            BoxView divider2 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
+            BoxView divider3 = new BoxView { Color = AppColors.PopupLineSeperator, HeightRequest = 1, WidthRequest = 800 };
 
             detailContent.Add(divider1, 0, 2);
             detailContent.Add(divider2, 0, 4);
@@ -1139,7 +1139,7 @@ namespace Core
                     Content = stackedStuff,
                     Padding = new Thickness(10)
                 };
-                this.SetAppThemeColor(Page.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+                this.SetAppThemeColor(Page.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
                 this.Content = scrollContent;
             }
         }

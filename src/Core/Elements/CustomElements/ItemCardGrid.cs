@@ -14,7 +14,7 @@ internal class ImprovedItemCard : Grid
     {
         this.isSimple = isSimple;
 
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark);
         HorizontalOptions = LayoutOptions.Fill;
         VerticalOptions = LayoutOptions.Fill;
         RowSpacing = 5;

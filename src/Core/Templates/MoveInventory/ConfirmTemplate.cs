@@ -190,7 +190,7 @@ public class ConfirmTemplate : Grid
             FontSize = 20,
             Padding = 5
         };
-        toConfirmLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        toConfirmLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         originLabel = new ZenGridLabel
         {
@@ -200,7 +200,7 @@ public class ConfirmTemplate : Grid
             FontSize = 20,
             Padding = 5
         };
-        originLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        originLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
     }
 
     /// <summary>
@@ -341,7 +341,7 @@ public class ConfirmTemplate : Grid
                             if (loc == locationFound)
                             {
                                 locationComboBox.DropDown.SelectedItem = loc;
-                                loc.BackgroundColor = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.ZenBlueGray;
+                                loc.BackgroundColor = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.ZenBlueGray;
                                 bar.Text = string.Empty;
                                 bar.Placeholder = $"{ZenStrings.Location} {loc.RowText}";
                             }
@@ -410,7 +410,7 @@ public class ConfirmTemplate : Grid
         header.AddRow(50, GridUnitType.Absolute);
         header.AddColumn(1, GridUnitType.Star);
         header.AddColumn(1, GridUnitType.Star);
-        header.BackgroundColor = EvteDex.ZenCharcoalGray;
+        header.BackgroundColor = AppColors.ZenCharcoalGray;
         header.Padding = 5;
 
         ItemCardLabel skuLabel = new()
@@ -419,7 +419,7 @@ public class ConfirmTemplate : Grid
             Text = Lexicon.GetField("ITEMMASTER", "IMFSKU").ToUpper(),
         };
         skuLabel.TextColor = Colors.White;
-        skuLabel.BackgroundColor = EvteDex.ZenCharcoalGray;
+        skuLabel.BackgroundColor = AppColors.ZenCharcoalGray;
 
         ItemCardLabel qtyLabel = new()
         {
@@ -427,7 +427,7 @@ public class ConfirmTemplate : Grid
             Text = ZenStrings.QTY.ToUpper(),
         };
         qtyLabel.TextColor = Colors.White;
-        qtyLabel.BackgroundColor = EvteDex.ZenCharcoalGray;
+        qtyLabel.BackgroundColor = AppColors.ZenCharcoalGray;
 
         header.Add(skuLabel, 0, 0);
         header.Add(qtyLabel, 1, 0);
@@ -485,7 +485,7 @@ public class ConfirmTemplate : Grid
         confirmationButton = new EnhancedButton()
         {
             TextColor = Colors.White,
-            BackgroundColor = EvteDex.ZenBlueGray,
+            BackgroundColor = AppColors.ZenBlueGray,
             Text = ZenStrings.ConfirmItems,
             IsEnabled = false
         };

@@ -55,21 +55,21 @@ namespace Core.Templates.MoveInventory
                     new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Auto), }
                 },
             };
-            totalLineItemsGrid.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            totalLineItemsGrid.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             totalLineItemsLabel = new ZenGridLabel()
             {
                 Text = "Total Line Items: ",
                 HorizontalTextAlignment = TextAlignment.Center,
             };
-            totalLineItemsLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            totalLineItemsLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             totalLineItemCount = new ZenGridLabel()
             {
                 Text = "0",
                 HorizontalTextAlignment = TextAlignment.Center,
             };
-            totalLineItemCount.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            totalLineItemCount.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             totalLineItemsGrid.Add(totalLineItemsLabel, 0, 0);
             totalLineItemsGrid.Add(totalLineItemCount, 1, 0);
@@ -132,7 +132,7 @@ namespace Core.Templates.MoveInventory
             this.Add(itemComboBox, 0, 0);
             this.Add(totalLineItemsGrid, 0, 1);
             this.Add(collection, 0, 2);
-            activityIndicator.Color = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.SaveButtonBackground;
+            activityIndicator.Color = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.SaveButtonBackground;
             activityIndicator.Scale = 0.5;
             this.AddWithSpan(activityIndicator, 0, 0, 3, 1);
             WeakReferenceMessenger.Default.Register<SimpleMessage>(this, (r1, m1) =>
@@ -247,7 +247,7 @@ namespace Core.Templates.MoveInventory
 
 
             ZenGrid zenGrid = new ZenGrid(false) { VerticalOptions = LayoutOptions.Fill, HorizontalOptions = LayoutOptions.Fill };
-            zenGrid.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            zenGrid.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             ItemPicker itemPicker = new ItemPicker(false, false);
             itemPicker.PickerEntry.Max = (int)moveItem.stock;
             itemPicker.PickerEntry.Text = moveItem.quantity.ToString();
@@ -255,7 +255,7 @@ namespace Core.Templates.MoveInventory
 
             EnhancedButton button1 = new EnhancedButton
             {
-                BackgroundColor = EvteDex.ZenBlueGray,
+                BackgroundColor = AppColors.ZenBlueGray,
                 Text = ZenStrings.MoveAll,
                 TextColor = Colors.White,
             };
@@ -265,11 +265,11 @@ namespace Core.Templates.MoveInventory
             };
 
             ZenGrid buttonGrid = new ZenGrid(false) { Padding = 10, ColumnSpacing = 10 };
-            buttonGrid.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            buttonGrid.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             EnhancedButton saveButton = new EnhancedButton
             {
-                BackgroundColor = EvteDex.SaveButtonBackground,
+                BackgroundColor = AppColors.SaveButtonBackground,
                 Text = ZenStrings.Save,
                 TextColor = Colors.White,
             };
@@ -324,7 +324,7 @@ namespace Core.Templates.MoveInventory
 
             EnhancedButton cancelButton = new EnhancedButton
             {
-                BackgroundColor = EvteDex.CancelButtonBackground,
+                BackgroundColor = AppColors.CancelButtonBackground,
                 Text = ZenStrings.Cancel,
                 TextColor = Colors.White,
             };
@@ -347,10 +347,10 @@ namespace Core.Templates.MoveInventory
             lpnLotGrid.AddColumn();
 
             ZenLabel lotLabel = new ZenLabel();
-            lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            lotLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             ZenLabel expiryDate = new ZenLabel();
-            expiryDate.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            expiryDate.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             lpnLotGrid.VerticalOptions = LayoutOptions.Center;
 
@@ -383,7 +383,7 @@ namespace Core.Templates.MoveInventory
                 lpnLotGrid.Add(lotLabel, 0, 0);
             }
             ZenLabel skuLabel = new ZenLabel();
-            skuLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            skuLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             skuLabel.Text = moveItem.sku;
             skuLabel.FontAttributes = FontAttributes.Bold;
             skuLabel.VerticalOptions = LayoutOptions.Start;
@@ -398,7 +398,7 @@ namespace Core.Templates.MoveInventory
             binLocation.HorizontalOptions = LayoutOptions.Center;
             binLocation.HorizontalTextAlignment = TextAlignment.Center;
             binLocation.FontSize = 22;
-            binLocation.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            binLocation.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             binLocation.SetBinding(Label.TextProperty, "qtyToMoveOutOfStock");
             zenGrid.AddRow(1, GridUnitType.Star);
@@ -423,7 +423,7 @@ namespace Core.Templates.MoveInventory
             ScrollView scrollView = new ScrollView();
             this.HorizontalOptions = LayoutOptions.Fill;
             this.VerticalOptions = LayoutOptions.Fill;
-            scrollView.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            scrollView.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             scrollView.Content = zenGrid;
 
             PopupElement popupElement = new PopupElement(scrollView, true, true);

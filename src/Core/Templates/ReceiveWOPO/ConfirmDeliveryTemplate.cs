@@ -79,7 +79,7 @@ namespace Core.Templates.ReceiveWOPO
                 ItemTemplate = new DataTemplate(typeof(ReceiveNoPODataListCell))
             };
             itemList.SetBinding(ListView.ItemsSourceProperty, "Model.ItemListView");
-            itemList.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            itemList.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             itemList.RowHeight = 150;
         }
 
@@ -88,8 +88,8 @@ namespace Core.Templates.ReceiveWOPO
             confirmDelivery = new EnhancedButton()
             {
                 Text = TelriLia.ZenStrings.AcceptDelivery,
-                BackgroundColor = EvteDex.SaveButtonBackground,
-                TextColor = EvteDex.ButtonText
+                BackgroundColor = AppColors.SaveButtonBackground,
+                TextColor = AppColors.ButtonText
             };
             confirmDelivery.Clicked += ConfirmDelivery_Clicked;
         }

@@ -52,7 +52,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
         this.RowSpacing = 10;   // Add space between elements
         this.Padding = 10;
 
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         ScrollView scrollView = new ScrollView()
         {
@@ -60,7 +60,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
         };
 
 
-        scrollView.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        scrollView.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         Setup();
 
@@ -93,8 +93,8 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
         {
             Text = $"{Core.Lang.Lexicon.GetConcept("SUPPLIER")}:",
         };
-        supplierHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-        supplierHeader.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        supplierHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+        supplierHeader.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         supplierHeader.FontSize = 20;
         supplierHeader.HorizontalOptions = LayoutOptions.Fill;
         supplierHeader.VerticalOptions = LayoutOptions.Fill;
@@ -104,8 +104,8 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
 
         this.supplierLabel = new Label();
         supplierLabel.SetBinding(Label.TextProperty, "Model.Supplier.suppliername");
-        supplierLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-        supplierLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+        supplierLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+        supplierLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
         supplierLabel.FontSize = 20;
         supplierLabel.HorizontalOptions = LayoutOptions.Fill;
         supplierLabel.VerticalOptions = LayoutOptions.Fill;
@@ -653,7 +653,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
 
         BoxView orangeLineSeparator = new BoxView()
         {
-            Color = EvteDex.PopupLineSeperator,
+            Color = AppColors.PopupLineSeperator,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Fill
         };
@@ -693,9 +693,9 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                     Text = noPoItem.lotnumber,
                     Placeholder = ZenStrings.LotNumber,
                 };
-                lotEntry.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-                lotEntry.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
-                lotEntry.SetAppThemeColor(Entry.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+                lotEntry.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+                lotEntry.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
+                lotEntry.SetAppThemeColor(Entry.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             }
             if (item.perishable == 1)
             {
@@ -708,8 +708,8 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                 {
                     datePicker.Date = DateTime.ParseExact(noPoItem.expirydate, "MM/dd/yyyy", CultureInfo.CurrentCulture);
                 }
-                datePicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-                datePicker.SetAppThemeColor(DatePicker.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
+                datePicker.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+                datePicker.SetAppThemeColor(DatePicker.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
             }
             if (item.serialized == 1)
             {
@@ -718,7 +718,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
                 serialBtn = new EnhancedButton()
                 {
                     Text = string.Format(ZenStrings.ScanSerial, Lexicon.GetField("ITEMMASTER", "IMFSERIALNO")),
-                    BackgroundColor = EvteDex.SaveButtonBackground,
+                    BackgroundColor = AppColors.SaveButtonBackground,
                     HorizontalOptions = LayoutOptions.Fill,
                     VerticalOptions = LayoutOptions.Fill,
                 };
@@ -809,7 +809,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
         EnhancedButton fillQtyBtn = new EnhancedButton()
         {
             Text = ZenStrings.Cancel,
-            BackgroundColor = EvteDex.CancelButtonBackground,
+            BackgroundColor = AppColors.CancelButtonBackground,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Fill,
         };
@@ -825,7 +825,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
         EnhancedButton mainSaveBtn = new EnhancedButton()
         {
             Text = ZenStrings.Save,
-            BackgroundColor = EvteDex.SaveButtonBackground,
+            BackgroundColor = AppColors.SaveButtonBackground,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Fill,
         };
@@ -929,7 +929,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
             EnhancedButton removeModalBtn = new EnhancedButton()
             {
                 Text = ZenStrings.Remove,
-                BackgroundColor = EvteDex.ZenCharcoalGray,
+                BackgroundColor = AppColors.ZenCharcoalGray,
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill,
             };
@@ -1051,7 +1051,7 @@ public class ItemTemplate : Grid, INotifyPropertyChanged
             ItemTemplate = new DataTemplate(typeof(ReceiveNoPODataListCell))
         };
         this.itemList.SetBinding(ListView.ItemsSourceProperty, "Model.ItemListView");
-        this.itemList.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+        this.itemList.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
         this.itemList.RowHeight = 150;
         this.itemList.ItemSelected += ItemList_ItemSelected;
     }

@@ -73,9 +73,9 @@ namespace Core.Views
             disabledDropDown = actions.DisabledDropDown;
             Content = CreateComboBox(actions, includeBarcode);
             SearchBar.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            SearchBar.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            SearchBar.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             if (!disabledDropDown) {
-                DropDown.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+                DropDown.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             }
         }
 
@@ -248,10 +248,10 @@ namespace Core.Views
             list = comboList;
             Content = CreateComboBox(actions, includeBarcode);
             SearchBar.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            SearchBar.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            SearchBar.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             if (!disabledDropDown)
             {
-                DropDown.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+                DropDown.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             }
         }
         private void InitLexicon()

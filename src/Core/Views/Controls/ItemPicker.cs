@@ -48,7 +48,7 @@ namespace Core.Views
                 FontSize = 20,
             };
             incrementer.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            incrementer.SetAppThemeColor(BackgroundColorProperty, EvteDex.CancelButtonBackground, EvteDex.PopupCancelBackgroundDark);
+            incrementer.SetAppThemeColor(BackgroundColorProperty, AppColors.CancelButtonBackground, AppColors.PopupCancelBackgroundDark);
 
             decrementer = new Label
             {
@@ -60,7 +60,7 @@ namespace Core.Views
                 FontSize = 20
             };
             decrementer.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            decrementer.SetAppThemeColor(BackgroundColorProperty, EvteDex.CancelButtonBackground, EvteDex.PopupCancelBackgroundDark);
+            decrementer.SetAppThemeColor(BackgroundColorProperty, AppColors.CancelButtonBackground, AppColors.PopupCancelBackgroundDark);
 
             pickerStack = new Grid
             {

@@ -48,7 +48,7 @@ namespace Core.Views.Elements
                 Scale = 0
             };
 
-            content.SetAppThemeColor(ContentView.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            content.SetAppThemeColor(ContentView.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             content.Content = popupView;
             view.Add(content, 0, 0);
 
@@ -103,7 +103,7 @@ namespace Core.Views.Elements
                 Scale = 0
             };
 
-            content.SetAppThemeColor(ContentView.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            content.SetAppThemeColor(ContentView.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             if (stackView == null)
                 content.Content = scrollView;

@@ -83,7 +83,7 @@ class ZenAlert : ContentPage
         {
         };
         alertGrid.GestureRecognizers.Add(tapGestureRecognizer);
-        alertGrid.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark); // Background color
+        alertGrid.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark); // Background color
 
         title = new Label
         {
@@ -95,7 +95,7 @@ class ZenAlert : ContentPage
             FontAttributes = FontAttributes.Bold,
         };
         title.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-        title.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark); // Background color
+        title.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark); // Background color
 
         // A custom seperator that can have custom margins
         customSeparator = new BoxView()
@@ -103,7 +103,7 @@ class ZenAlert : ContentPage
             HeightRequest = 0.05,
             VerticalOptions = LayoutOptions.End
         };
-        customSeparator.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListSeperatorDark, EvteDex.ListSeperator);
+        customSeparator.SetAppThemeColor(BackgroundColorProperty, AppColors.ListSeperatorDark, AppColors.ListSeperator);
 
         body = new Label
         {
@@ -114,14 +114,14 @@ class ZenAlert : ContentPage
             Padding = 25
         };
         body.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-        body.SetAppThemeColor(BackgroundColorProperty, EvteDex.GridCellBackground, EvteDex.GridCellBackgroundDark); // Background color
+        body.SetAppThemeColor(BackgroundColorProperty, AppColors.GridCellBackground, AppColors.GridCellBackgroundDark); // Background color
 
         accept = new Button
         {
             HorizontalOptions = LayoutOptions.Fill,
             Text = buttonOk,
             TextColor = Colors.White,
-            BackgroundColor = EvteDex.SaveButtonBackground,
+            BackgroundColor = AppColors.SaveButtonBackground,
             CornerRadius = 0
         };
         accept.Clicked += Accept_Clicked;
@@ -131,7 +131,7 @@ class ZenAlert : ContentPage
             HorizontalOptions = LayoutOptions.Fill,
             Text = buttonCancel,
             TextColor = Colors.White,
-            BackgroundColor = EvteDex.CancelButtonBackground,
+            BackgroundColor = AppColors.CancelButtonBackground,
             CornerRadius = 0
         };
         cancel.Clicked += Cancel_Clicked;

@@ -56,7 +56,7 @@ namespace Core
                     HorizontalTextAlignment = TextAlignment.Center
                 };
                 subdomainEntry.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-                subdomainEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+                subdomainEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
                 subdomainEntry.MaxLength = 63;
                 subdomainEntry.WidthRequest = 150;
             }
@@ -71,7 +71,7 @@ namespace Core
                     MinimumWidthRequest = 300,
                 };
                 fullUrlEntry.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-                fullUrlEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+                fullUrlEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             }
             //using ('.')Fulldomain(pelviria.com/quaralix.com) to set the preloadedSubdomain
             string[] parts = settings.webserviceurl.Split('.');//Splitting '.'

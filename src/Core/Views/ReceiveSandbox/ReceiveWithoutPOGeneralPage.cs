@@ -92,7 +92,7 @@ namespace Core
             InitLexicon();
             prevSupplierText = mSelectSupplier;
 
-            SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             receipt = new Receipt();
             receivedItems = new List<ReceivedNoPoItem>();
@@ -148,8 +148,8 @@ namespace Core
             EnhancedButton showNextBtn = new EnhancedButton()
             {
                 Text = this.mNext,
-                BackgroundColor = EvteDex.PickerLabelBackground,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = AppColors.PickerLabelBackground,
+                TextColor = AppColors.ButtonText,
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.End
             };
@@ -182,30 +182,30 @@ namespace Core
 
             locationComboBox = new ComboBox<ComboBoxListData>(comboBoxData, actions, false);
             locationComboBox.SearchBar.HorizontalTextAlignment = TextAlignment.Center;
-            locationComboBox.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
-            locationComboBox.DropDown.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            locationComboBox.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
+            locationComboBox.DropDown.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             SetDefaultLocationForComboBox(previousLocationSelected);
 
             Picker locationPicker = new Picker();
             locationPicker.Title = this.mSelectLocation;
 
             LocationRow = new InputRowPicker(mLocation, locationPicker);
-            LocationRow.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-            locationPicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.DialogLabelBackground, EvteDex.DialogLabelBackgroundDark);
-            LocationRow.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogLabelBackgroundDark);
-            LocationRow.RowLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.DialogLabelBackgroundDark);
-            LocationRow.RowPicker.BackgroundColor = EvteDex.DialogLabelBackground;
+            LocationRow.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+            locationPicker.SetAppThemeColor(BackgroundColorProperty, AppColors.DialogLabelBackground, AppColors.DialogLabelBackgroundDark);
+            LocationRow.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogLabelBackgroundDark);
+            LocationRow.RowLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.DialogLabelBackgroundDark);
+            LocationRow.RowPicker.BackgroundColor = AppColors.DialogLabelBackground;
 
             ReceiptLabel = new DialogInputLabel(this.mReceiptNo + ":");
-            ReceiptLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
+            ReceiptLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.PageBackgroundDark);
             ReceiptLabel.MinimumWidthRequest = 200;
 
             Receipt = new InputEntry("InputEntry");
             Receipt.Text = "";
             Receipt.Placeholder = "Add Custom Receipt #";
-            Receipt.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
+            Receipt.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
             Receipt.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            Receipt.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.EntryBackgroundDark);
+            Receipt.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.EntryBackgroundDark);
             Receipt.HorizontalOptions = LayoutOptions.FillAndExpand;
 
             Receipt.Unfocused += (object sender, FocusEventArgs e) =>
@@ -218,20 +218,20 @@ namespace Core
             };
 
             SupplierLabel = new DialogInputLabel(this.mSupplier + ":");
-            SupplierLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
+            SupplierLabel.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.PageBackgroundDark);
             SupplierLabel.MinimumWidthRequest = 200;
             SupplierLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
 
             WarehouseLabel = new DialogInputLabel(this.mWarehouse + ":");
             WarehouseLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            WarehouseLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            WarehouseLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             WarehouseLabel.MinimumWidthRequest = 200;
 
             Supplier = new ListView();
-            Supplier.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            Supplier.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
-            EnhancedButton cancel = new EnhancedButton() { Text = "Cancel", BackgroundColor = EvteDex.ZenCharcoalGray, TextColor = Colors.White};
-            EnhancedButton save = new EnhancedButton() { Text = "OK", BackgroundColor = EvteDex.SaveButtonBackground, TextColor = EvteDex.PopupSaveText};
+            EnhancedButton cancel = new EnhancedButton() { Text = "Cancel", BackgroundColor = AppColors.ZenCharcoalGray, TextColor = Colors.White};
+            EnhancedButton save = new EnhancedButton() { Text = "OK", BackgroundColor = AppColors.SaveButtonBackground, TextColor = AppColors.PopupSaveText};
 
             cancel.Clicked += (object sender, EventArgs e) =>
             {
@@ -317,7 +317,7 @@ namespace Core
 
             SupplierPopupStack = new StackLayout();
 
-            SupplierPopupStack.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SupplierPopupStack.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             Warehouse = new Picker();
 
@@ -338,9 +338,9 @@ namespace Core
             Supplier.ItemsSource = suppliers;
             Supplier.ItemTemplate = supplierListCell;
             Supplier.RowHeight = 75;
-            Color appColors = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.ZenBlueGray;
+            Color appColors = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.ZenBlueGray;
 
-            Supplier.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
+            Supplier.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
 
             int preSelectedWhPos = 0;
 
@@ -357,7 +357,7 @@ namespace Core
             Label selectionHeader = new Label() { Text = this.mSelectSupplier, FontSize = 36 };
             selectionHeader.SetAppThemeColor(Label.TextColorProperty, appColors, Colors.White);
             StackLayout headerStackLayout = new StackLayout() { HorizontalOptions = LayoutOptions.CenterAndExpand, Children = { selectionHeader } };
-            headerStackLayout.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            headerStackLayout.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             Supplier.Header = headerStackLayout;
 
             Warehouse.Title = this.mSelectWarehouse;
@@ -404,7 +404,7 @@ namespace Core
                     WarehouseLabel, Warehouse
                 }
             };
-            WarehouseRow.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.PageBackgroundDark);
+            WarehouseRow.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.PageBackgroundDark);
 
             if (App.LoggedInUser.usertype != "Administrator")
             {
@@ -439,7 +439,7 @@ namespace Core
                 Padding = 5,
             };
             SupplierBtn.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            SupplierBtn.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            SupplierBtn.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             TapGestureRecognizer SuppTap = new TapGestureRecognizer();
 
             supplierPopup = new PopupElement(null, SupplierPopupStack, true);
@@ -472,7 +472,7 @@ namespace Core
                     ReceiptLabel, Receipt
                 }
             };
-            receiptStack.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            receiptStack.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             StackLayout suppStack = new StackLayout
                                     {
@@ -485,7 +485,7 @@ namespace Core
                                             SupplierLabel, SupplierBtn
                                         }
                                     };
-            suppStack.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            suppStack.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             allContent = new StackLayout
             {
@@ -509,7 +509,7 @@ namespace Core
                     }
                 }
             };
-            allContent.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            allContent.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             this.Content = allContent;
         }
@@ -528,7 +528,7 @@ namespace Core
                 previousLocationSelected = selectedData;
                 comboBoxLocationString = selectedData.RowText;
 
-                selectedData.BackgroundColor = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.ZenBlueGray;
+                selectedData.BackgroundColor = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.ZenBlueGray;
                 locationComboBox.SearchBar.Placeholder = "Location: " + comboBoxLocationString;
                 locationComboBox.SearchBar.Text = String.Empty;
                 ReceiveLocationId = selectedData.Id;
@@ -654,7 +654,7 @@ namespace Core
                         if (item == foundItem)
                         {
                             locationComboBox.DropDown.SelectedItem = item;
-                            item.BackgroundColor = App.QuaralixMode ? EvteDex.QuaralixBlue : EvteDex.ZenBlueGray;
+                            item.BackgroundColor = App.QuaralixMode ? AppColors.QuaralixBlue : AppColors.ZenBlueGray;
 
                             searchBar.Text = String.Empty;
                             searchBar.Placeholder = "Location: " + item.RowText;
@@ -682,7 +682,7 @@ namespace Core
                         lastSelectedlocation = l;
                         locationComboBox.DropDown.SelectedItem = l;
                         locationComboBox.SearchBar.Placeholder = "Location: " + comboBoxLocationString;
-                        locationComboBox.SearchBar.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
+                        locationComboBox.SearchBar.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
                     }
                 }
             }
@@ -695,7 +695,7 @@ namespace Core
             ReceiveInLocations = LocationDataAccess.GetLocationsForWarehouse(whid);
             Picker locationPicker = new Picker();
             locationPicker.Title = this.mSelectLocation;
-            locationPicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            locationPicker.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             int defaultLocation = LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid).ilid;
             int selectedPos = 0;
             bool foundLoc = false;
@@ -713,9 +713,9 @@ namespace Core
             }
 
             InputRowPicker locationRow = new InputRowPicker(mLocation, locationPicker);
-            locationRow.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
-            locationRow.RowLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
-            locationRow.RowPicker.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            locationRow.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
+            locationRow.RowLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
+            locationRow.RowPicker.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             return locationRow;
         }

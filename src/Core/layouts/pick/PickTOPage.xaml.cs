@@ -79,7 +79,7 @@ public partial class PickTOPage : ContentPage
                 FontFamily = "GoogleIcons",
                 Glyph = "\uEB9D",
                 Size = 24,
-                Color = EvteDex.lessUrgentAlert
+                Color = AppColors.lessUrgentAlert
             }
         };
         noteToolbarItem.Clicked += async (s, e) =>
@@ -114,7 +114,7 @@ public partial class PickTOPage : ContentPage
 
         Title = _Claimed ? mTitle2 : mTitle;
 
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         _TransferOrderId = transferOrderId;
         PickedItems = new Dictionary<Tuple<int, int, string, DateTime?>, TransferOrderItemPick>();
@@ -127,10 +127,10 @@ public partial class PickTOPage : ContentPage
         
         //Create GridHeaderRow
         var orderNumberHeader = new PageHeaderLabel(mTransferOrderNumberHeader);
-        orderNumberHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        orderNumberHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         
         var orderNumber = new PageHeaderLabel(_TransferOrderId.ToString());
-        orderNumber.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        orderNumber.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         orderNumber.HorizontalTextAlignment = TextAlignment.Start;
 
         ClaimBtn = new SaveDialogButton(_Claimed ? mRemoveClaim : mClaim);
@@ -170,7 +170,7 @@ public partial class PickTOPage : ContentPage
 
         CancelBtn.Clicked += NavBack;
         CancelBtn.HorizontalOptions = LayoutOptions.Fill;
-        CancelBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
+        CancelBtn.BackgroundColor = AppColors.ZenCharcoalGray;
         CancelBtn.TextColor = Colors.White;
         
         ConfirmPickBtn = new SaveDialogButton(mConfirmPick);
@@ -264,7 +264,7 @@ public partial class PickTOPage : ContentPage
         CancelPickBtn = new PopupCancelButton(mCancel);
 
         CancelPickBtn.Clicked += ClosePickItemDialog;
-        CancelPickBtn.BackgroundColor = EvteDex.ZenCharcoalGray;
+        CancelPickBtn.BackgroundColor = AppColors.ZenCharcoalGray;
         CancelPickBtn.TextColor = Colors.White;
 
         PickAllBtn = new PopupAllButton(mPickAll);
@@ -414,9 +414,9 @@ public partial class PickTOPage : ContentPage
         List<int> stackInputGridColumnWidths = new List<int> { 4, 6 };
 
         PickerInputLabel inputTileIMFSKU = new PickerInputLabel(Lexicon.GetField("ITEMMASTER", "IMFSKU"));
-        inputTileIMFSKU.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        inputTileIMFSKU.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         PickerInputLabel inputValueIMFSKU = new PickerInputLabel(item.ItemMaster.SKU);
-        inputValueIMFSKU.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        inputValueIMFSKU.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         inputValueIMFSKU.HorizontalOptions = LayoutOptions.End;
 
         popupGrid.Children.Add(new InputGrid(new List<View> {
@@ -436,9 +436,9 @@ public partial class PickTOPage : ContentPage
         if (item.ExpirationDate != null)
         {
             PickerInputLabel inputTitleExpiryDate = new PickerInputLabel(mExpiryDate);
-            inputTitleExpiryDate.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            inputTitleExpiryDate.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             PickerInputLabel inputValueExpiryDate = new PickerInputLabel(String.Format("{0:MM/dd/yyyy}", item.ExpirationDate));
-            inputValueExpiryDate.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            inputValueExpiryDate.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             inputValueExpiryDate.HorizontalOptions = LayoutOptions.End;
             popupGrid.Children.Add(new InputGrid(new List<View> {
             inputTitleExpiryDate, inputValueExpiryDate}, stackInputGridColumnWidths));
@@ -446,26 +446,26 @@ public partial class PickTOPage : ContentPage
 
         // Input for Qty
         var inputTitleQty = new PickerInputLabel($"{Lexicon.GetField("ITEMMASTER", "IMFQTY", true)} to Pick");
-        inputTitleQty.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        inputTitleQty.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         var inputValueQty = new PickerInputLabel(remaining.ToString());
         inputValueQty.HorizontalOptions = LayoutOptions.End;
-        inputValueQty.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        inputValueQty.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         popupGrid.Children.Add(new InputGrid(new List<View> {
             inputTitleQty, inputValueQty}, stackInputGridColumnWidths));
 
         //Input for IT.TotRequired
         var inputTitleTotRequired = new PickerInputLabel($"Total {Lexicon.GetField("ITEMMASTER", "IMFQTY", true)} Ordered");
-        inputTitleTotRequired.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        inputTitleTotRequired.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         inputTitleTotRequired.HorizontalTextAlignment = TextAlignment.Start;
         var inputValueTotRequired = new PickerInputLabel(item.Quantity.ToString());
         inputValueTotRequired.HorizontalOptions = LayoutOptions.End;
-        inputValueTotRequired.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        inputValueTotRequired.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         popupGrid.Children.Add(new InputGrid(new List<View> {
             inputTitleTotRequired, inputValueTotRequired}, stackInputGridColumnWidths));
 
         BoxView addLine = new BoxView()
         {
-            Color = EvteDex.PopupLineSeperator,
+            Color = AppColors.PopupLineSeperator,
             HeightRequest = 1,
             HorizontalOptions = LayoutOptions.Fill
         };
@@ -575,21 +575,21 @@ public partial class PickTOPage : ContentPage
         var itemLabel = new Label();
         itemLabel.BindingContext = item;
         itemLabel.SetBinding(Label.TextProperty, "imastersku");
-        itemLabel.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-        itemLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        itemLabel.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+        itemLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         Grid.SetColumnSpan(itemLabel, 2);
 
         var itemDescText = new Label();
         itemDescText.BindingContext = item;
         itemDescText.SetBinding(Label.TextProperty, "imasterdesc");
-        itemDescText.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-        itemDescText.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        itemDescText.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+        itemDescText.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         Grid.SetColumnSpan(itemDescText, 2);
 
         var allocQty = new Label();
         allocQty.Text = $"Allocated Quantity: {totalAllocated}";
-        allocQty.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-        allocQty.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        allocQty.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+        allocQty.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         Grid.SetColumnSpan(allocQty, 2);
 
         var uomPicker = new ItemPicker(false, false);
@@ -601,8 +601,8 @@ public partial class PickTOPage : ContentPage
         var btnSave = new EnhancedButton()
         {
             Text = mSave,
-            BackgroundColor = EvteDex.SaveButtonBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.SaveButtonBackground,
+            TextColor = AppColors.ButtonText,
             HeightRequest = 50,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.End,
@@ -611,8 +611,8 @@ public partial class PickTOPage : ContentPage
         var btnCancel = new EnhancedButton()
         {
             Text = mCancel,
-            BackgroundColor = EvteDex.CancelButtonBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.CancelButtonBackground,
+            TextColor = AppColors.ButtonText,
             HeightRequest = 50,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.End,
@@ -621,12 +621,12 @@ public partial class PickTOPage : ContentPage
         var btnPickAll = new EnhancedButton()
         {
             Text = mPickAll,
-            TextColor = EvteDex.ButtonText,
+            TextColor = AppColors.ButtonText,
             HeightRequest = 50,
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.End,
         };
-        btnPickAll.SetAppThemeColor(BackgroundColorProperty, EvteDex.ZenCharcoalGray, EvteDex.ZenBlueGray);
+        btnPickAll.SetAppThemeColor(BackgroundColorProperty, AppColors.ZenCharcoalGray, AppColors.ZenBlueGray);
 
         var grid = new Grid
         {

@@ -375,7 +375,7 @@ namespace Core
                         SSOAvailable = App.subdomainSSOEnabled,
                         ImageSource = App.Settings.siteskin
                     };
-                    App.Current.MainPage = new NavigationPage(loginpage) { BarBackgroundColor = EvteDex.NavBarBackground, BarTextColor = EvteDex.NavBarText };
+                    App.Current.MainPage = new NavigationPage(loginpage) { BarBackgroundColor = AppColors.NavBarBackground, BarTextColor = AppColors.NavBarText };
                 });
 
                 return true;

@@ -4,8 +4,8 @@ namespace Core.Elements {
         public CancelDialogButton(string text) : base()
         {
             this.Text = text;
-			this.BackgroundColor = EvteDex.ZenCharcoalGray;
-			this.TextColor = EvteDex.PickerLabelTextDark;
+			this.BackgroundColor = AppColors.ZenCharcoalGray;
+			this.TextColor = AppColors.PickerLabelTextDark;
             this.Padding = new Thickness(10, 10, 10, 10);
             this.ClassId = text + "1";
         }

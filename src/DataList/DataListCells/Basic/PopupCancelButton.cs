@@ -4,7 +4,7 @@ namespace Core.Elements {
         public PopupCancelButton(string text) : base()
         {
             this.Text = text;
-			this.BackgroundColor = EvteDex.CancelButtonBackground;
+			this.BackgroundColor = AppColors.CancelButtonBackground;
 			this.TextColor = Colors.White;
 			this.HorizontalOptions = LayoutOptions.Fill;
 			this.VerticalOptions = LayoutOptions.End;

@@ -4,8 +4,8 @@ namespace Core.Elements {
         public PopupSaveButton(string text) : base()
         {
             this.Text = text;
-            this.BackgroundColor = EvteDex.PopupSaveBackground;
-			this.TextColor = EvteDex.PickerLabelTextDark;
+            this.BackgroundColor = AppColors.PopupSaveBackground;
+			this.TextColor = AppColors.PickerLabelTextDark;
 			this.HorizontalOptions = LayoutOptions.Fill;
 			this.VerticalOptions = LayoutOptions.End;
 			this.Padding = new Thickness(10, 10, 10, 10);

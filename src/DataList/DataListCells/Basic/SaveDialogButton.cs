@@ -4,8 +4,8 @@ namespace Core.Elements {
         public SaveDialogButton(string text) : base()
         {
             this.Text = text;
-			this.BackgroundColor = EvteDex.SaveButtonBackground;
-			this.TextColor = EvteDex.PickerLabelTextDark;
+			this.BackgroundColor = AppColors.SaveButtonBackground;
+			this.TextColor = AppColors.PickerLabelTextDark;
             this.Padding = new Thickness(10, 10, 10, 10);
         }
     }

@@ -4,8 +4,8 @@ namespace Core.Elements {
         public SerialScanButton(string text) : base()
         {
             this.Text = text;
-            this.BackgroundColor = EvteDex.PopupSaveBackground;
-			this.TextColor = EvteDex.PopupSaveText;
+            this.BackgroundColor = AppColors.PopupSaveBackground;
+			this.TextColor = AppColors.PopupSaveText;
 			this.Padding = new Thickness(10, 10, 10, 10);
         }
     }

@@ -53,7 +53,7 @@ namespace Core.Elements
             colThree.SetBinding(Label.TextProperty, "LocationListString");
 
 
-            grid.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+            grid.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
 
             View = grid;
 
@@ -80,26 +80,26 @@ namespace Core.Elements
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 Color color = (cc != null && cc.ColorIndex % 2 == 1)
-                    ? EvteDex.ListCellBackgroundOdd
-                    : EvteDex.ListCellBackgroundEven;
+                    ? AppColors.ListCellBackgroundOdd
+                    : AppColors.ListCellBackgroundEven;
 
                 if (App.Settings.enabledarkmode == 1)
                 {
                     color = (cc != null && cc.ColorIndex % 2 == 1)
-                        ? EvteDex.ListCellBackgroundEvenDark
-                        : EvteDex.ListCellBackgroundEvenDark;
+                        ? AppColors.ListCellBackgroundEvenDark
+                        : AppColors.ListCellBackgroundEvenDark;
                 }
-                colOne.SetAppThemeColor(ContentView.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-                colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
+                colOne.SetAppThemeColor(ContentView.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+                colOne.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
 
-                colTwo.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-                colTwo.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
+                colTwo.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+                colTwo.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
 
-                colThree.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
-                colThree.SetAppThemeColor(Label.TextColorProperty, Colors.Black, EvteDex.ListHeaderTextDark);
+                colThree.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
+                colThree.SetAppThemeColor(Label.TextColorProperty, Colors.Black, AppColors.ListHeaderTextDark);
 
 
-                cv.SetAppThemeColor(Grid.BackgroundColorProperty, EvteDex.ListCellBackgroundEven, EvteDex.ListCellBackgroundEvenDark);
+                cv.SetAppThemeColor(Grid.BackgroundColorProperty, AppColors.ListCellBackgroundEven, AppColors.ListCellBackgroundEvenDark);
             });
 
 

@@ -86,14 +86,14 @@ namespace Core.Elements
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 Color color = (cc != null && cc.ColorIndex % 2 == 1)
-                    ? EvteDex.ListCellBackgroundOdd
-                    : EvteDex.ListCellBackgroundEven;
+                    ? AppColors.ListCellBackgroundOdd
+                    : AppColors.ListCellBackgroundEven;
                 if (App.Settings.enabledarkmode == 1)
                 {
                     color = (cc != null && cc.ColorIndex % 2 == 1)
-                    ? EvteDex.ListCellBackgroundEvenDark
+                    ? AppColors.ListCellBackgroundEvenDark
 
-                    : EvteDex.ListCellBackgroundEvenDark;
+                    : AppColors.ListCellBackgroundEvenDark;
                 }
 
 

@@ -14,7 +14,7 @@ public class MenuItemCell : ViewCell
 
         var image = new Image();
         image.SetBinding(Image.SourceProperty, "Icon");
-        var labelView = new Label { VerticalTextAlignment = TextAlignment.Center, TextColor=EvteDex.MenuText };
+        var labelView = new Label { VerticalTextAlignment = TextAlignment.Center, TextColor=AppColors.MenuText };
         labelView.SetBinding(Label.TextProperty, "Name");
 
         layout.Children.Add(image);

@@ -18,7 +18,7 @@ public class NavigationMenuItem
     public Color BorderColor { get; private set; }
 
     public RoundRectangle BorderShape =>
-        BorderColor == EvteDex.SaveButtonBackground
+        BorderColor == AppColors.SaveButtonBackground
             ? new RoundRectangle
             {
                 CornerRadius = new CornerRadius(100, 100, 100, 100)

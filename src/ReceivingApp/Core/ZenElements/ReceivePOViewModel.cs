@@ -159,7 +159,7 @@ public class ReceivePOViewModel : INotifyPropertyChanged
             _delivered = value;
             PercentageComplete = string.Format("{0}/{1}", Helpers.NumberHelper.KiloFormat(value), Helpers.NumberHelper.KiloFormat(polqty));
             Completed = (_delivered >= polqty && polqty != 0);
-            TextColor = Completed ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? EvteDex.ListHeaderTextDark : Colors.Black) : Colors.Red;
+            TextColor = Completed ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? AppColors.ListHeaderTextDark : Colors.Black) : Colors.Red;
             GridOpacity = Completed ? .25 : 1.00;
             OnPropertyChanged(nameof(delivered));
         }
@@ -367,7 +367,7 @@ public class ReceivePOViewModel : INotifyPropertyChanged
         
         _itemCompleted = (_delivered >= polqty && polqty != 0);
         _gridOpacity = _itemCompleted ? .25 : 1.00;
-        _textColor = _itemCompleted ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? EvteDex.ListHeaderTextDark : Colors.Black) : Colors.Red;
+        _textColor = _itemCompleted ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? AppColors.ListHeaderTextDark : Colors.Black) : Colors.Red;
         _originalDelivered = _delivered;
         _serials = "";
         _poluom = item.poluom;
@@ -400,7 +400,7 @@ public class ReceivePOViewModel : INotifyPropertyChanged
 
         _itemCompleted = (_delivered >= polqty && polqty != 0);
         _gridOpacity = _itemCompleted ? .25 : 1.00;
-        _textColor = _itemCompleted ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? EvteDex.ListHeaderTextDark : Colors.Black) : Colors.Red;
+        _textColor = _itemCompleted ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? AppColors.ListHeaderTextDark : Colors.Black) : Colors.Red;
         _originalDelivered = poViewModel.OriginalDelivered;
         _serials = poViewModel.SerialNumbers;
         _expirydate = poViewModel.ExpiryDate;
@@ -435,7 +435,7 @@ public class ReceivePOViewModel : INotifyPropertyChanged
         
         _itemCompleted = (_delivered >= polqty && polqty != 0);
         _gridOpacity = _itemCompleted ? .25 : 1.00;
-        _textColor = _itemCompleted ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? EvteDex.ListHeaderTextDark : Colors.Black) : Colors.Red;
+        _textColor = _itemCompleted ? (Microsoft.Maui.Controls.Application.Current.RequestedTheme == AppTheme.Dark ? AppColors.ListHeaderTextDark : Colors.Black) : Colors.Red;
         _originalDelivered = _delivered;
         _serials = "";
         _poluom = item.UOM;

@@ -9,7 +9,7 @@ class ZenSwipeView : SwipeView
 
     public ZenSwipeView(string bindingId)
     {
-        this.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Fill;
         VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Fill;
@@ -25,18 +25,18 @@ class ZenSwipeView : SwipeView
 
     public void AddEditSwipeItem(EventHandler<EventArgs> eventHandler, string bindingPath)
     {
-        LeftSwipeItemGrid swipeGrid = new LeftSwipeItemGrid(EvteDex.SaveButtonBackground);
+        LeftSwipeItemGrid swipeGrid = new LeftSwipeItemGrid(AppColors.SaveButtonBackground);
         swipeGrid.AddRow(75, GridUnitType.Absolute);
         swipeGrid.AddColumn(75, GridUnitType.Absolute);
 
         GridLabel swipeicon = new GridLabel("\uE3C9");
-        swipeicon.SetBackgroundColor(EvteDex.SaveButtonBackground);
+        swipeicon.SetBackgroundColor(AppColors.SaveButtonBackground);
         swipeicon.SetFontFamily("GoogleIcons");
         swipeicon.SetFontSize(30);
         swipeicon.SetLayoutOptions(Microsoft.Maui.Controls.LayoutOptions.Center, Microsoft.Maui.Controls.LayoutOptions.Center);
 
         GridLabel swipeLabel = new GridLabel(ZenStrings.Edit.ToUpper());
-        swipeLabel.SetBackgroundColor(EvteDex.SaveButtonBackground);
+        swipeLabel.SetBackgroundColor(AppColors.SaveButtonBackground);
         swipeLabel.SetFontSize(15);
         swipeLabel.SetFontAttributes(FontAttributes.Bold);
         swipeLabel.SetLayoutOptions(Microsoft.Maui.Controls.LayoutOptions.Center, Microsoft.Maui.Controls.LayoutOptions.End); 
@@ -48,7 +48,7 @@ class ZenSwipeView : SwipeView
         stackLayout.HorizontalOptions =  Microsoft.Maui.Controls.LayoutOptions.Fill;
         stackLayout.VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Fill;
         stackLayout.Children.Add(swipeGrid);
-        stackLayout.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        stackLayout.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         SwipeItemView editItemView = new SwipeItemView
         {
@@ -62,18 +62,18 @@ class ZenSwipeView : SwipeView
 
     public void AddDeleteSwipeItem(EventHandler<EventArgs> eventHandler, string bindingPath)
     {
-         LeftSwipeItemGrid swipeGrid = new LeftSwipeItemGrid(EvteDex.CancelButtonBackground);
+         LeftSwipeItemGrid swipeGrid = new LeftSwipeItemGrid(AppColors.CancelButtonBackground);
         swipeGrid.AddRow(75, GridUnitType.Absolute);
         swipeGrid.AddColumn(75, GridUnitType.Absolute);
 
         GridLabel swipeicon = new GridLabel("\uE872");
-        swipeicon.SetBackgroundColor(EvteDex.CancelButtonBackground);
+        swipeicon.SetBackgroundColor(AppColors.CancelButtonBackground);
         swipeicon.SetFontFamily("GoogleIcons");
         swipeicon.SetFontSize(30);
         swipeicon.SetLayoutOptions(Microsoft.Maui.Controls.LayoutOptions.Center, Microsoft.Maui.Controls.LayoutOptions.Center);
 
         GridLabel swipeLabel = new GridLabel(ZenStrings.Remove.ToUpper());
-        swipeLabel.SetBackgroundColor(EvteDex.CancelButtonBackground);
+        swipeLabel.SetBackgroundColor(AppColors.CancelButtonBackground);
         swipeLabel.SetFontSize(15);
         swipeLabel.SetFontAttributes(FontAttributes.Bold);
         swipeLabel.SetLayoutOptions(Microsoft.Maui.Controls.LayoutOptions.Center, Microsoft.Maui.Controls.LayoutOptions.End); 
@@ -85,7 +85,7 @@ class ZenSwipeView : SwipeView
         stackLayout.HorizontalOptions =  Microsoft.Maui.Controls.LayoutOptions.Fill;
         stackLayout.VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Fill;
         stackLayout.Children.Add(swipeGrid);
-        stackLayout.SetAppThemeColor(VisualElement.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        stackLayout.SetAppThemeColor(VisualElement.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         SwipeItemView deleteItemView = new SwipeItemView
         {

@@ -46,7 +46,7 @@ public class ReceiveWithoutPOConfirmPage : ContentView
 	{
 		var h = new Views.SettingsToolBarMenu();
         InitLexicon();
-        this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         Command<Type> GoBackCommand = new Command<Type>((Type pageType) =>
         {
@@ -57,8 +57,8 @@ public class ReceiveWithoutPOConfirmPage : ContentView
         var mBackButton = new EnhancedButton()
         {
             Text = mPrevious,
-            BackgroundColor = EvteDex.PickerLabelBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.PickerLabelBackground,
+            TextColor = AppColors.ButtonText,
             VerticalOptions = LayoutOptions.End,
             HorizontalOptions = LayoutOptions.Start,
             WidthRequest = 125,
@@ -70,28 +70,28 @@ public class ReceiveWithoutPOConfirmPage : ContentView
         ReceiptLabel.MinimumWidthRequest = 200;
         Receipt =
         new DialogInputLabel(ReceiveWithoutPOGeneralPage.Receipt.Text);
-        ReceiptLabel.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, EvteDex.PageBackgroundDark);
+        ReceiptLabel.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, AppColors.PageBackgroundDark);
 
         SupplierLabel =
         new DialogInputLabel(mSupplier + ":");
         Supplier =
         new DialogInputLabel(((SupplierListData)ReceiveWithoutPOGeneralPage.Supplier.SelectedItem).SupplierName);
 
-        SupplierLabel.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, EvteDex.PageBackgroundDark);
-        Supplier.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, EvteDex.PageBackgroundDark);
+        SupplierLabel.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, AppColors.PageBackgroundDark);
+        Supplier.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, AppColors.PageBackgroundDark);
 
         LocationLabel =
 			new DialogInputLabel(mLocation);
-        LocationLabel.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, EvteDex.PageBackgroundDark);
+        LocationLabel.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, AppColors.PageBackgroundDark);
         LocationLabel.MinimumWidthRequest = 200;
 
-        Location.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, EvteDex.PageBackgroundDark);
+        Location.SetAppThemeColor(BackgroundColorProperty, this.BackgroundColor, AppColors.PageBackgroundDark);
 
         var mAcceptDeliveryButton = new EnhancedButton()
         {
             Text = mAcceptDelivery,
-            BackgroundColor = EvteDex.PickerLabelBackground,
-            TextColor = EvteDex.ButtonText,
+            BackgroundColor = AppColors.PickerLabelBackground,
+            TextColor = AppColors.ButtonText,
             VerticalOptions = LayoutOptions.End,
             HorizontalOptions = LayoutOptions.End,
             WidthRequest = 175
@@ -116,7 +116,7 @@ public class ReceiveWithoutPOConfirmPage : ContentView
             }
         };
 
-        he.SetAppThemeColor(StackLayout.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        he.SetAppThemeColor(StackLayout.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         StackLayout hd = new StackLayout()
         {
@@ -131,7 +131,7 @@ public class ReceiveWithoutPOConfirmPage : ContentView
             }
         };
 
-        hd.SetAppThemeColor(StackLayout.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        hd.SetAppThemeColor(StackLayout.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         StackLayout hl = new StackLayout()
         {
@@ -146,7 +146,7 @@ public class ReceiveWithoutPOConfirmPage : ContentView
             }
         };
 
-        hl.SetAppThemeColor(StackLayout.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+        hl.SetAppThemeColor(StackLayout.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
         allContent = new StackLayout()
 		{
@@ -172,7 +172,7 @@ public class ReceiveWithoutPOConfirmPage : ContentView
 			}
 		};
 
-        allContent.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.PageBackgroundDark);
+        allContent.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.PageBackgroundDark);
 
         Content = allContent;
     }

@@ -96,15 +96,15 @@ namespace Core
             iOSPage.SetUseSafeArea(On<iOS>(), true);
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                            EvteDex.PageBackground,
-                            EvteDex.PageBackgroundDark);
+                            AppColors.PageBackground,
+                            AppColors.PageBackgroundDark);
 
             /***********  LIST VIEW SETUP  ***********/
             itemList = new ListView();
             itemList.BindingContext = receivableOrders;
             itemList.ItemTemplate = new DataTemplate(typeof(ReceiveDataListCell));
             itemList.SetBinding(ListView.ItemsSourceProperty, "Receivables");
-            itemList.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            itemList.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             itemList.ItemSelected += async (sender, e) =>
             {
                 ItemClickEvent(sender, e, this);
@@ -157,8 +157,8 @@ namespace Core
             receiveWithoutPOButton = new EnhancedButton()
             {
                 Text = mReceive + " " + mWithoutPO,
-                BackgroundColor = EvteDex.PickerLabelBackground,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = AppColors.PickerLabelBackground,
+                TextColor = AppColors.ButtonText,
                 HorizontalOptions = LayoutOptions.Fill,
             };
 
@@ -191,7 +191,7 @@ namespace Core
             grid.Add(purchaseOrderSearchBar, 0, 0);
             grid.Add(itemList, 0, 1);
             grid.Add(receiveWithoutPOButton, 0, 2);
-            grid.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            grid.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             Content = grid;
         }

@@ -25,23 +25,23 @@ namespace Core.Elements
             _Header.HeightRequest = 50;
 
             DataListCellLabel headerOne = new DataListCellLabel();
-            headerOne.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-            headerOne.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            headerOne.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+            headerOne.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
             DataListCellLabel headerTwo = new DataListCellLabel();
-            headerTwo.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-            headerTwo.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            headerTwo.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+            headerTwo.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
             DataListCellLabel headerThree = new DataListCellLabel();
-            headerThree.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
-            headerThree.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            headerThree.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
+            headerThree.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
 
             headerOne.Text = Lexicon.GetField("CYCLECOUNT", "CCFNUMBER", true);
             headerTwo.Text = Lexicon.GetField("CYCLECOUNT", "CCFDATESTARTED");
             headerThree.Text = Lexicon.GetConcept("LOCATION", false);
 
             ContentView cvOne = new ContentView();
-            cvOne.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground, EvteDex.ListHeaderBackgroundDark);
+            cvOne.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground, AppColors.ListHeaderBackgroundDark);
             cvOne.Content = headerOne;
             cvOne.Padding = new Thickness(10,0,0,0);
             _Header.Add(cvOne, 0, 0);
@@ -63,8 +63,8 @@ namespace Core.Elements
 
             _Table.ItemTemplate = new DataTemplate(typeof(CycleCountDataListCell));
 
-            _Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            _Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             RowDefinitions = new RowDefinitionCollection { new RowDefinition(), new RowDefinition() };
             RowDefinitions[0].Height = 50;

@@ -28,7 +28,7 @@ namespace Core.Elements
 				VerticalOptions = LayoutOptions.Fill,
 				HorizontalOptions = LayoutOptions.Fill
             };
-			serialCol.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+			serialCol.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 			serialCol.SetBinding(ClassIdProperty, "SVM.SerialNumber");
 			serialCol.Padding = new Thickness(10, 0, 0, 0);
 			layout.Add(serialCol, 0, 0);
@@ -38,8 +38,8 @@ namespace Core.Elements
 				VerticalOptions = LayoutOptions.Fill,
 				HorizontalOptions = LayoutOptions.Fill,
 				CornerRadius = 0,
-                BackgroundColor=EvteDex.ZenBlueGray,
-                TextColor = EvteDex.ButtonText
+                BackgroundColor=AppColors.ZenBlueGray,
+                TextColor = AppColors.ButtonText
             };
 			layout.Add(removeBtn, 1, 0);
 

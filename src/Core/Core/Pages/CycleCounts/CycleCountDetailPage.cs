@@ -167,11 +167,11 @@ namespace Core
 
             SelectedItemStatic = null;
 
-            this.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             activityIndicator = new ActivityIndicator
             {
-                Color = EvteDex.SaveButtonBackground,
+                Color = AppColors.SaveButtonBackground,
                 Scale = 0.25
             };
 
@@ -186,35 +186,35 @@ namespace Core
                 MaxLength = 80
             };
 
-            emailNotificationEntry.SetAppThemeColor(Entry.BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.EntryBackgroundDark);
+            emailNotificationEntry.SetAppThemeColor(Entry.BackgroundColorProperty, AppColors.EntryBackground, AppColors.EntryBackgroundDark);
             emailNotificationEntry.SetAppThemeColor(Entry.TextColorProperty, Colors.Black, Colors.White);
-            emailNotificationEntry.SetAppThemeColor(Entry.PlaceholderColorProperty, EvteDex.SearchBarPlaceholder, EvteDex.SearchBarPlaceholderDark);
+            emailNotificationEntry.SetAppThemeColor(Entry.PlaceholderColorProperty, AppColors.SearchBarPlaceholder, AppColors.SearchBarPlaceholderDark);
             emailNotificationEntry.Margin = new Thickness(20, 0, 20, 0);
 
             Complete = new Label { Text = mComplete, VerticalTextAlignment = TextAlignment.Center, ClassId = mComplete };
-            Complete.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-            Complete.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            Complete.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+            Complete.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             Add = new Label { Text = mAdd, VerticalTextAlignment = TextAlignment.Center, ClassId = mAdd };
-            Add.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-            Add.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            Add.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+            Add.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             Remove = new Label { Text = mRemove, VerticalTextAlignment = TextAlignment.Center, ClassId = mRemove };
-            Remove.SetAppThemeColor(Label.TextColorProperty, EvteDex.LabelText, EvteDex.LabelTextDark);
-            Remove.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            Remove.SetAppThemeColor(Label.TextColorProperty, AppColors.LabelText, AppColors.LabelTextDark);
+            Remove.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             GreenCheck = new Image { Source = "greencheckmark.png", WidthRequest = 30 };
-            GreenCheck.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            GreenCheck.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             BluePlus = new Image { Source = "blueplussign.png", WidthRequest = 30 };
-            BluePlus.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            BluePlus.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             RedX = new Image { Source = "redx.png", WidthRequest = 30 };
-            RedX.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            RedX.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             CancelMenuButton = new DialogButton(mCancel)
             {
-                BackgroundColor = (Color)EvteDex.ZenCharcoalGray,
+                BackgroundColor = (Color)AppColors.ZenCharcoalGray,
                 TextColor = Colors.White,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.End,
@@ -378,10 +378,10 @@ namespace Core
                 Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
                 {
                     StackLayout pop = new StackLayout();
-                    pop.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+                    pop.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
                     DataListCellGrid popGrid = new DataListCellGrid();
-                    popGrid.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+                    popGrid.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
                     popGrid.ColumnDefinitions = new ColumnDefinitionCollection {
                         new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
@@ -446,11 +446,11 @@ namespace Core
             cancelButton = new EnhancedButton()
             {
                 Text = mCancel,
-                BackgroundColor = (Color)EvteDex.ZenCharcoalGray,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = (Color)AppColors.ZenCharcoalGray,
+                TextColor = AppColors.ButtonText,
                 HorizontalOptions = LayoutOptions.Fill,
             };
-            cancelButton.BackgroundColor = (Color)EvteDex.ZenCharcoalGray;
+            cancelButton.BackgroundColor = (Color)AppColors.ZenCharcoalGray;
             cancelButton.TextColor = Colors.White;
             cancelButton.Command = cancelCommand;
 
@@ -470,8 +470,8 @@ namespace Core
             saveButton = new EnhancedButton()
             {
                 Text = mComplete,
-                BackgroundColor = (Color)EvteDex.PickerLabelBackground,
-                TextColor = EvteDex.ButtonText,
+                BackgroundColor = (Color)AppColors.PickerLabelBackground,
+                TextColor = AppColors.ButtonText,
                 HorizontalOptions = LayoutOptions.Fill,
             };
             saveButton.Command = saveCommand;
@@ -493,7 +493,7 @@ namespace Core
             saveDraft = new EnhancedButton()
             {
                 Text = "Save Draft",
-                BackgroundColor = (Color)EvteDex.ZenBlueGray,
+                BackgroundColor = (Color)AppColors.ZenBlueGray,
                 TextColor = Colors.White,
                 HorizontalOptions = LayoutOptions.Fill
             };
@@ -515,66 +515,66 @@ namespace Core
             };
 
             Popup = new PopupLayout(true);
-            Popup.SetAppThemeColor(BackgroundColorProperty, Colors.White, EvteDex.ListCellBackgroundEvenDark);
+            Popup.SetAppThemeColor(BackgroundColorProperty, Colors.White, AppColors.ListCellBackgroundEvenDark);
 
             SkuHeader = new DataListCellLabel();
-            SkuHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            SkuHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             SkuHeader.Text = mSKU;
             SkuHeader.FontAttributes = FontAttributes.Bold;
 
             DescriptionHeader = new DataListCellLabel();
-            DescriptionHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            DescriptionHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             DescriptionHeader.Text = mDescription;
             DescriptionHeader.FontAttributes = FontAttributes.Bold;
 
             LotHeader = new DataListCellLabel();
             LotHeader.Text = mLot;
-            LotHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            LotHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             LotHeader.FontAttributes = FontAttributes.Bold;
 
             ExpirationHeader = new DataListCellLabel();
             ExpirationHeader.Text = mExpiration;
-            ExpirationHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            ExpirationHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             ExpirationHeader.FontAttributes = FontAttributes.Bold;
 
             SerialHeader = new DataListCellLabel();
             SerialHeader.Text = mSerial;
-            SerialHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            SerialHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             SerialHeader.FontAttributes = FontAttributes.Bold;
 
             FoundHeader = new DataListCellLabel();
             FoundHeader.Text = mFound;
-            FoundHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            FoundHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             FoundHeader.HorizontalOptions = LayoutOptions.Center;
             FoundHeader.FontAttributes = FontAttributes.Bold;
 
             DamagedHeader = new DataListCellLabel();
             DamagedHeader.Text = mDamaged;
-            DamagedHeader.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            DamagedHeader.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
             DamagedHeader.HorizontalOptions = LayoutOptions.Center;
             DamagedHeader.FontAttributes = FontAttributes.Bold;
 
             Sku = new DataListCellLabel();
-            Sku.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            Sku.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             Description = new DataListCellLabel();
-            Description.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            Description.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             Lot = new DataListCellLabel();
-            Lot.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            Lot.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             Expiration = new DataListCellLabel();
-            Expiration.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            Expiration.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             Serial = new DataListCellLabel();
-            Serial.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            Serial.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
             Found = new DataListCellEntry
             {
                 ClassId = "FoundEntry",
                 Keyboard = Keyboard.Numeric
             };
-            Found.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.ListCellBackgroundOddDark);
+            Found.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.ListCellBackgroundOddDark);
             Found.HorizontalOptions = LayoutOptions.Center;
             Found.WidthRequest = 60;
 
@@ -583,13 +583,13 @@ namespace Core
                 ClassId = "DamagedEntry",
                 Keyboard = Keyboard.Numeric
             };
-            Damaged.SetAppThemeColor(BackgroundColorProperty, EvteDex.EntryBackground, EvteDex.ListCellBackgroundOddDark);
+            Damaged.SetAppThemeColor(BackgroundColorProperty, AppColors.EntryBackground, AppColors.ListCellBackgroundOddDark);
             Damaged.HorizontalOptions = LayoutOptions.Center;
             Damaged.WidthRequest = 60;
 
             CancelInsideButton = new DialogButton(mCancel)
             {
-                BackgroundColor = (Color)EvteDex.ZenCharcoalGray,
+                BackgroundColor = (Color)AppColors.ZenCharcoalGray,
                 TextColor = Colors.White,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.End,
@@ -612,8 +612,8 @@ namespace Core
 
             DoneInsideButton = new DialogButton(mDone)
             {
-                BackgroundColor = (Color)EvteDex.PopupSaveBackground,
-                TextColor = (Color)EvteDex.ButtonText,
+                BackgroundColor = (Color)AppColors.PopupSaveBackground,
+                TextColor = (Color)AppColors.ButtonText,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.End
             };

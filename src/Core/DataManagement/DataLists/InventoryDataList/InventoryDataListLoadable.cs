@@ -119,9 +119,9 @@ namespace Core.Elements
             comboBox.SearchBar.Placeholder = mSearchInventoryPlaceholder;
             comboBox.Padding = new Thickness(0, 0, 0, 5);
 
-            _Table.SetAppThemeColor(ListView.SeparatorColorProperty, EvteDex.ListSeperator, EvteDex.ListSeperatorDark);
-            _Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
-            page.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            _Table.SetAppThemeColor(ListView.SeparatorColorProperty, AppColors.ListSeperator, AppColors.ListSeperatorDark);
+            _Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
+            page.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
 
             _Table.HorizontalOptions = LayoutOptions.Fill;
             _Table.VerticalOptions = LayoutOptions.Fill;

@@ -18,8 +18,8 @@ namespace Core.Elements
             IMasterId = imasterid;
             _AsyncAction = RestManager.GetItemLocationsAsync(imasterid);
 
-            SetAppThemeColor(BackgroundColorProperty, EvteDex.ListCellBackgroundEven,
-                EvteDex.ListCellBackgroundEvenDark);
+            SetAppThemeColor(BackgroundColorProperty, AppColors.ListCellBackgroundEven,
+                AppColors.ListCellBackgroundEvenDark);
 
             _Header.ColumnDefinitions = new ColumnDefinitionCollection
             {
@@ -28,26 +28,26 @@ namespace Core.Elements
             };
 
             var label = new DataListCellLabel();
-            label.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
+            label.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
 
-            label.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                EvteDex.ListHeaderBackgroundDark);
+            label.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                AppColors.ListHeaderBackgroundDark);
            
 
 
             var label2 = new DataListCellLabel();
-            label2.SetAppThemeColor(Label.TextColorProperty, EvteDex.ListHeaderText, EvteDex.ListHeaderTextDark);
+            label2.SetAppThemeColor(Label.TextColorProperty, AppColors.ListHeaderText, AppColors.ListHeaderTextDark);
 
-            label2.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                EvteDex.ListHeaderBackgroundDark);
+            label2.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                AppColors.ListHeaderBackgroundDark);
 
 
             label.Text = ZenStrings.Location;
             label2.Text = string.Format(Lexicon.GetField("ITEMMASTER", "IMFQTY"));
 
             var labelContent = new ContentView();
-            labelContent.SetAppThemeColor(BackgroundColorProperty, EvteDex.ListHeaderBackground,
-                EvteDex.PageBackgroundDark);
+            labelContent.SetAppThemeColor(BackgroundColorProperty, AppColors.ListHeaderBackground,
+                AppColors.PageBackgroundDark);
            
             labelContent.Content = label;
             labelContent.Padding = new Thickness(10, 0, 0, 0);
@@ -57,9 +57,9 @@ namespace Core.Elements
             _Header.Add(label2, 1, 0);
 
             _Table.ItemTemplate = new DataTemplate(typeof(InventoryLocationItemDataListCell));
-            _Table.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.ListCellBackgroundEvenDark);
+            _Table.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.ListCellBackgroundEvenDark);
 
-            SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         }
 
         public override async Task LoadDataListAsync()

@@ -82,7 +82,7 @@ namespace Core.Templates.MoveInventory
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontSize = 20
             };
-            toBeginLabel.SetAppThemeColor(BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            toBeginLabel.SetAppThemeColor(BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
         }
 
         /// <summary>
@@ -216,8 +216,8 @@ namespace Core.Templates.MoveInventory
                         {
                             locationComboBox.DropDown.SelectedItem = t;
                             t.BackgroundColor = App.QuaralixMode
-                                ? EvteDex.QuaralixBlue
-                                : EvteDex.ZenBlueGray;
+                                ? AppColors.QuaralixBlue
+                                : AppColors.ZenBlueGray;
                             bar.Text = string.Empty;
                             bar.Placeholder = $"{TelriLia.ZenStrings.Location} {t.RowText}";
                         }

@@ -6,8 +6,8 @@ namespace Core.Elements
         {
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.LabelBackground,
-                EvteDex.ListCellBackgroundEvenDark);
+                AppColors.LabelBackground,
+                AppColors.ListCellBackgroundEvenDark);
 
             HorizontalTextAlignment = TextAlignment.Start;
             VerticalTextAlignment = TextAlignment.Center;

@@ -9,12 +9,12 @@ namespace Core.Elements
             this.Text = text;
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.PageBackground,
-                EvteDex.DialogLabelBackgroundDark);
+                AppColors.PageBackground,
+                AppColors.DialogLabelBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
                 Colors.Black,
-                EvteDex.LabelTextDark);
+                AppColors.LabelTextDark);
         }
     }
 }

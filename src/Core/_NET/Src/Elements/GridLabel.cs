@@ -5,8 +5,8 @@ namespace Core.Elements
         public GridLabel()
         {
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.PageBackground,
-                EvteDex.PageBackgroundDark);
+                AppColors.PageBackground,
+                AppColors.PageBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
                 Colors.Black,
@@ -18,8 +18,8 @@ namespace Core.Elements
         public GridLabel(string text)
         {
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.PageBackground,
-                EvteDex.PageBackgroundDark);
+                AppColors.PageBackground,
+                AppColors.PageBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
                 Colors.Black,
@@ -33,8 +33,8 @@ namespace Core.Elements
         public GridLabel(string textBindingPath, string? bindingFormat = null)
         {
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.PageBackground,
-                EvteDex.PageBackgroundDark);
+                AppColors.PageBackground,
+                AppColors.PageBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
                 Colors.Black,

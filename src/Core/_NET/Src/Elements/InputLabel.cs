@@ -9,12 +9,12 @@ namespace Core.Elements
             this.Text = text;
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.LabelBackground,
-                EvteDex.LabelBackgroundDark);
+                AppColors.LabelBackground,
+                AppColors.LabelBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
                 Colors.Black,
-                EvteDex.LabelTextDark);
+                AppColors.LabelTextDark);
         }
     }
 }

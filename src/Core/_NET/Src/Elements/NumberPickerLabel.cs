@@ -4,8 +4,8 @@ namespace Core.Elements
     {
         public NumberPickerLabel()
         {
-            BackgroundColor = EvteDex.PickerLabelBackground;
-            this.SetAppThemeColor(TextColorProperty, Colors.Black, EvteDex.LabelTextDark);
+            BackgroundColor = AppColors.PickerLabelBackground;
+            this.SetAppThemeColor(TextColorProperty, Colors.Black, AppColors.LabelTextDark);
             Text = "0";
             WidthRequest = 40;
             FontSize = 35;

@@ -9,12 +9,12 @@ namespace Core.Elements
             this.Text = text;
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.PageBackground,
-                EvteDex.ListCellBackgroundEvenDark);
+                AppColors.PageBackground,
+                AppColors.ListCellBackgroundEvenDark);
 
             this.SetAppThemeColor(TextColorProperty,
-                EvteDex.LabelText,
-                EvteDex.LabelTextDark);
+                AppColors.LabelText,
+                AppColors.LabelTextDark);
 
             ClassId = text;
         }

@@ -9,12 +9,12 @@ namespace Core.Elements
             this.Text = text;
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.PickerInputLabelBackground,
-                EvteDex.PickerInputLabelBackgroundDark);
+                AppColors.PickerInputLabelBackground,
+                AppColors.PickerInputLabelBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
                 Colors.Black,
-                EvteDex.LabelTextDark);
+                AppColors.LabelTextDark);
 
             HorizontalOptions = LayoutOptions.Start;
             VerticalOptions = LayoutOptions.Start;

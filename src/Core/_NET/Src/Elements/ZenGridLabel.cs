@@ -6,12 +6,12 @@ namespace Core.Elements
         {
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.GridCellBackground,
-                EvteDex.GridCellBackgroundDark);
+                AppColors.GridCellBackground,
+                AppColors.GridCellBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
-                EvteDex.LabelText,
-                EvteDex.LabelTextDark);
+                AppColors.LabelText,
+                AppColors.LabelTextDark);
         }
     }
 }

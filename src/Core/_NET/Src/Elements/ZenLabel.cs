@@ -6,12 +6,12 @@ namespace Core.Elements
         {
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.LabelBackground,
-                EvteDex.LabelBackgroundDark);
+                AppColors.LabelBackground,
+                AppColors.LabelBackgroundDark);
 
             this.SetAppThemeColor(TextColorProperty,
-                EvteDex.LabelText,
-                EvteDex.LabelTextDark);
+                AppColors.LabelText,
+                AppColors.LabelTextDark);
         }
     }
 }

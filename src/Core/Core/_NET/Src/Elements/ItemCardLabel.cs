@@ -14,8 +14,8 @@ namespace Core.Elements
         {
 
             this.SetAppThemeColor(BackgroundColorProperty,
-                EvteDex.GridCellBackground,
-                EvteDex.GridCellBackgroundDark);
+                AppColors.GridCellBackground,
+                AppColors.GridCellBackgroundDark);
 
             HorizontalTextAlignment = TextAlignment.Start;
             VerticalTextAlignment = TextAlignment.Center;

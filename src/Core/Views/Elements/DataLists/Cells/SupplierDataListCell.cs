@@ -41,7 +41,7 @@ namespace Core.Views.Elements.DataLists.Cells
 
             supplierLabel.SetBinding(Label.TextProperty, "SupplierName");
             supplierLabel.SetAppThemeColor(Label.TextColorProperty, Colors.Black, Colors.White);
-            supplierLabel.SetAppThemeColor(Label.BackgroundColorProperty, EvteDex.PageBackground, EvteDex.PageBackgroundDark);
+            supplierLabel.SetAppThemeColor(Label.BackgroundColorProperty, AppColors.PageBackground, AppColors.PageBackgroundDark);
             supplierLabel.SetBinding(Label.BackgroundColorProperty, "BackgroundColor");
             supplierLabel.SetValue(Label.HorizontalTextAlignmentProperty, TextAlignment.Center);
             supplierLabel.SetValue(Label.VerticalTextAlignmentProperty, TextAlignment.Center);

@@ -1,6 +1,6 @@
 namespace Core;
 
-public static class EvteDex {
+public static class AppColors {
 	public static readonly Color PageBackground = Colors.White;							public static readonly Color PageBackgroundDark = Color.FromArgb("212121");
 	public static readonly Color QuaralixBlue = Color.FromArgb("#56B5E1");
 	public static readonly Color ZenLoginBackground = Color.FromArgb("37474f");
