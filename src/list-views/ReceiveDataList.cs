@@ -40,10 +40,9 @@ public class ReceiveDataList : DataList<Receivable>
                 _Table.ItemsSource = filteredOrders;
                 _Modified = true;
             }
-            else if (_Modified)
+            else
             {
-                _Table.ItemsSource = _Orders;
-                _Modified = false;
+                ClearSearch();
             }
 
         }

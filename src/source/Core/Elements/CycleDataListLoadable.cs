@@ -238,10 +238,9 @@ namespace Core.Elements
                         _Table.ItemsSource = filteredCycleCounts;
                         this._Modified = true;
                     }
-                    else if (this._Modified)
+                    else
                     {
-                        _Table.ItemsSource = _CycleCounts;
-                        this._Modified = false;
+                        ClearSearch();
                     }
                 }
             }
