@@ -117,6 +117,25 @@ public class CycleCountTests : AppSession
     }
 
     [Fact]
+    public void AnUnexpectedItemAddedAgainAndAgainIsCountedOnceEachTime()
+    {
+        OpenLocation("A-01, A-02", "A-02", "GAD-200");
+        foreach (int found in new[] { 1, 2 })
+        {
+            AddUnexpected("WID-100");
+            Enter("Found:", found);
+            Phone.Do("tap Submit");
+        }
+        AddUnexpected("WID-100");
+        Enter("Found:", 4);
+        Assert.Contains("[11] 7 | Warehouse Par Level: 40 | WID-100", Phone.Do("tap Submit"));
+        Phone.Do("tap Complete location");
+        Phone.Do("tap OK");
+        Phone.WaitFor("(CycleCountPage)");
+        Assert.Equal(7, Store.One("SELECT sum(found) f FROM cyclecountitem WHERE cclid = 2 AND imasterid = 1").Dbl("f"));
+    }
+
+    [Fact]
     public void RemovesLocationsAndTheLastOneEndsTheCount()
     {
         OpenLocation("A-01, A-02", "A-02", "GAD-200");
@@ -176,6 +195,19 @@ public class CycleCountTests : AppSession
         Phone.WaitFor("(PopupElement)");
         Phone.Do("tap A-02");
         Assert.Contains("28 | Warehouse Par Level: 20 | GAD-200", Phone.WaitFor("28 | Warehouse"));
+        AddUnexpected("WID-100");
+        Enter("Found:", 4);
+        Phone.Do("tap Submit");
+        Phone.Do("tap Save Draft");
+        Phone.WaitFor("(CycleCountPage)");
+        TapInList("06/10/2025");
+        Phone.WaitFor("(PopupElement)");
+        Phone.Do("tap A-02");
+        Phone.WaitFor("4 | Warehouse");
+        AddUnexpected("SCN-400");
+        Phone.Do("type Enter or scan SN-0009");
+        Phone.Do("enter Enter or scan");
+        Assert.Contains("4 | Warehouse Par Level: 40 | WID-100", Phone.Do("tap Submit")); // the draft's unexpected item stays
     }
 
     [Fact]

@@ -69,7 +69,7 @@ namespace Core.Elements
                 }
       
                 foreach (CycleCountLocationCount unexpectedDraftItem in unexpectedDraftCount)
-                    GroupedItems.Add(new ItemMaster(unexpectedDraftItem));
+                    await AddItem(new ItemMaster(unexpectedDraftItem));
             };
         }
 
@@ -108,6 +108,8 @@ namespace Core.Elements
                                 groupItem.Found += listItem.Found;
                                 groupItem.Damaged += listItem.Damaged;
                             }
+                            // the group item now holds these amounts: a later grouping must not add them again
+                            listItem.Expected = listItem.Found = listItem.Damaged = 0;
                         }
                     }
 
