@@ -89,6 +89,17 @@ public class InventoryTests : AppSession
     }
 
     [Fact]
+    public async Task LocationsTheServerCannotGiveAreReportedAndNotShownAsNoStock()
+    {
+        OpenFromMenu("View inventory");
+        Phone.WaitFor("WID-100");
+        await Server.StopAsync();
+        Assert.Contains("Connection error", Phone.Do("tap WID-100"));
+        Phone.Do("tap OK");
+        Assert.Contains("Connection error", Phone.Do("tap WID-100")); // the item can be tried again
+    }
+
+    [Fact]
     public void RefusesALocationInACountAndADuplicateThenAddsAnUnexpectedItem()
     {
         OpenFromMenu("View inventory");

@@ -229,6 +229,11 @@ namespace Core
             }
             catch (Exception)
             {
+                itemTapped = false;
+                Spinner.IsRunning = false;
+                Spinner.IsVisible = false;
+                await new ZenAlert(ZenStrings.Error, ZenStrings.ConnectionError, mOk, "").DisplayZenAlert();
+                return;
             }
             
             var stockListTemplate = new DataTemplate(typeof(StockAdjustListCell));
