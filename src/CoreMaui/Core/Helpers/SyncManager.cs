@@ -263,8 +263,11 @@ namespace Core
                 // create the directory if it does not exist
                 Directory.CreateDirectory(dbDirPath);
 
-                // get the gzipped content stream from the API
-                using (var gzipStream = await (await client.GetAsync(databaseUri)).Content.ReadAsStreamAsync())
+                // get the gzipped content from the API; a failed download, or one that does not match its checksum, leaves the local file as it is
+                byte[] gzipBytes = await (await client.GetAsync(databaseUri)).EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync();
+                if (!string.Equals(GetCheckSum(gzipBytes), databaseMD5, StringComparison.OrdinalIgnoreCase))
+                    throw new InvalidDataException("The checksum of the downloaded " + dbFilename + " does not match");
+                using (var gzipStream = new MemoryStream(gzipBytes))
                 // delete db file if it exists from any previous download
                 // open the local file for writing
                 using (var fileStream = new FileStream(dbPath, FileMode.Create, FileAccess.Write))
