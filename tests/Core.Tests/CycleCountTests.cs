@@ -165,6 +165,32 @@ public class CycleCountTests : AppSession
     }
 
     [Fact]
+    public void RemovalsMadeOfflineAreSentAndClearedEachOnItsOwn()
+    {
+        OpenFromMenu("Cycle Count");
+        Phone.WaitFor("B-01");
+        Phone.Do("offline");
+        foreach (var (count, location, item) in new[] { ("A-01, A-02", "A-02", "GAD-200"), ("B-01", "B-01", "BLT-500") })
+        {
+            TapInList(count);
+            if (Phone.Render().Contains("Claim this cycle count?")) Phone.Do("tap Yes");
+            Phone.WaitFor("(PopupElement)");
+            Phone.Do("tap " + location);
+            Phone.WaitFor(item);
+            Phone.Do("tap Menu");
+            Phone.Do("tap Remove location");
+            Phone.Do("tap Yes");
+            Phone.WaitFor("(CycleCountPage)");
+        }
+        Assert.Equal(2, CycleCountLocationCountDataAccess.GetRemoveCycleCountLocations().Count);
+        Store.Exec("DELETE FROM cyclecountlocation WHERE ccid = 2"); // someone else has taken B-01 out of its count meanwhile
+
+        Phone.Do("online");
+        Until(() => Store.One("SELECT * FROM cyclecountlocation WHERE cclid = 2") == null);
+        Until(() => CycleCountLocationCountDataAccess.GetRemoveCycleCountLocations().Count == 1); // only the one the server refuses stays
+    }
+
+    [Fact]
     public void CreatesACountForTheLocationsAddedToIt()
     {
         OpenFromMenu("Cycle Count");

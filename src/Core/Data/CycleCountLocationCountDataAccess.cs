@@ -974,6 +974,15 @@ namespace Core.Data
 			}
 		}
 
+		public static void DeleteRemovedCycleCountLocation(OfflineRemovedCycleCountLocation removed)
+		{
+			lock (locker)
+			{
+				BaseConn.Execute("delete from offlineremovedcyclecountlocation where cycleCountId = ? and cycleCountLocationId = ? and offlineCycleCountId = ? and offlineCycleCountLocationId = ? and companyId = ?",
+					removed.cycleCountId, removed.cycleCountLocationId, removed.offlineCycleCountId, removed.offlineCycleCountLocationId, removed.companyId);
+			}
+		}
+
 		class CycleCountCompletedLocationResult
 		{
 			public CycleCountCompletedLocationResult() { }

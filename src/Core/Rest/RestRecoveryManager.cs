@@ -366,6 +366,7 @@ namespace Core.Rest
                     {
                         await RestManager.RemoveCycleCountLocationAsync(removedCC.cycleCountId, removedCC.cycleCountLocationId);
                     }
+                    CycleCountLocationCountDataAccess.DeleteRemovedCycleCountLocation(removedCC);
                 }
                 catch (OfflineException ogEx)
                 {
