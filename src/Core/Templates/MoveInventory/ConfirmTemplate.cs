@@ -536,8 +536,12 @@ public class ConfirmTemplate : Grid
             await Task.Run(async () => await RestManager.MoveInventoryAsync(model));
         }
         catch (OfflineException)
-        { }
+        {
+            await new ZenAlert(ZenStrings.OfflineCurrentPageToRootHeader, ZenStrings.OfflineCurrentPageToRootBody, ZenStrings.Ok, "").DisplayZenAlert();
+        }
         catch (Exception)
-        { }
+        {
+            await new ZenAlert(ZenStrings.Error, ZenStrings.ConnectionError, ZenStrings.Ok, "").DisplayZenAlert();
+        }
     }
 }
