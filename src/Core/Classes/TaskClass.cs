@@ -11,14 +11,14 @@ namespace Core.Classes
         private List<Task> _tasks = new List<Task>();
         private List<CancellationTokenSource> _cancellationTokens = new List<CancellationTokenSource>();
 
-        public void AddTask(Func<Task> taskFunc)
+        public void AddTask(Func<CancellationToken, Task> taskFunc)
         {
             var cancellationTokenSource = new CancellationTokenSource();
             var task = Task.Run(async () =>
             {
                 try
                 {
-                    await taskFunc();
+                    await taskFunc(cancellationTokenSource.Token);
                 }
                 catch (OperationCanceledException)
                 {
