@@ -180,7 +180,7 @@ namespace Core.Rest
         public async static Task<object> MoveInventoryAsync(MoveInventoryModel moveInventoryModel)
         {
             string content = JsonConvert.SerializeObject(moveInventoryModel);
-            return await RequestAsync("/inventory/move", HttpMethodType.Put, true, true, content).ConfigureAwait(false);
+            return await RequestAsync("/inventory/move", HttpMethodType.Put, false, true, content).ConfigureAwait(false);
 
         }
         private async static Task<int> GetInventoryPageCount(int invLocationId, int warehouseId)
