@@ -234,6 +234,12 @@ public class CycleCountTests : AppSession
         Phone.Do("type Enter or scan SN-0009");
         Phone.Do("enter Enter or scan");
         Assert.Contains("4 | Warehouse Par Level: 40 | WID-100", Phone.Do("tap Submit")); // the draft's unexpected item stays
+        Phone.Do("tap Save Draft");
+        Phone.WaitFor("(CycleCountPage)");
+        TapInList("06/10/2025");
+        Phone.WaitFor("(PopupElement)");
+        Phone.Do("tap A-02");
+        Phone.WaitFor("4 | Warehouse Par Level: 40 | WID-100"); // and stays unexpected through a second draft
     }
 
     [Fact]

@@ -69,7 +69,7 @@ namespace Core.Elements
                 }
       
                 foreach (CycleCountLocationCount unexpectedDraftItem in unexpectedDraftCount)
-                    await AddItem(new ItemMaster(unexpectedDraftItem));
+                    await AddItem(new ItemMaster(unexpectedDraftItem) { Unexpected = 1 });
             };
         }
 
