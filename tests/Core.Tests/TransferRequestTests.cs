@@ -84,6 +84,11 @@ public class TransferRequestTests : AppSession
         var saved = TransferOrderRequestDataAccess.GetTransferOrderRequests().Single();
         Assert.Equal(("Offline gadgets", 8.0), (saved.notes, saved.items.Single().quantity));
         Assert.Null(Store.One("SELECT 1 FROM transferorder WHERE notes = 'Offline gadgets'"));
+        Phone.Do("back");
+        Phone.Do("tap Side menu");
+        Phone.Do("tap Cycle Count");
+        Phone.Do("tap B-01");
+        Phone.Do("tap Yes"); // claiming a count sends the work that waits on the phone: still offline, the request stays
 
         Phone.Do("online");
         Until(() => Store.One("SELECT 1 FROM transferorder WHERE notes = 'Offline gadgets'") != null);

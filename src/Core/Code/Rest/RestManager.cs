@@ -475,6 +475,8 @@ namespace Core.Rest
             }
             catch (OfflineException) 
             {
+                if (request.OfflineRequestId > 0)
+                    throw; // a request saved on the phone is resent: it stays saved until the server takes it
                 if (request.offlineItems != null && request.offlineItems.Count > 0)
                 {
                     request.TransferOrderId = "--"; //Doing this so I don't have to send webservice offline status identifiers with webservice json conversion
@@ -490,6 +492,8 @@ namespace Core.Rest
             }
             catch (Exception e) 
             {
+                if (request.OfflineRequestId > 0)
+                    throw;
                 await App.ReportException(e, "Failed To save order");
             };
             return order;
