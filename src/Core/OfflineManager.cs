@@ -121,7 +121,7 @@ namespace Core
 
         private static async Task<bool> SaveOrdersOffline()
         {
-            Task<List<Order>> task = App.Settings.enablepartialorders == 1 ? PartialOrderManagement.RemoveUnallocatedOrders() : RestManager.GetOrdersAysnc("pick");
+            Task<List<Order>> task = App.Settings.enablepartialorders == 1 ? RestManager.GetOrdersAysnc("open", true) : RestManager.GetOrdersAysnc("pick");
             List<Order> pickOrders = null;
             try
             {

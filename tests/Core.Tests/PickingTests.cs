@@ -148,6 +148,27 @@ public class PickingTests : AppSession
     }
 
     [Fact]
+    public void WithPartialOrdersTheOrdersKeptForOfflineSurviveOpeningTheListOffline()
+    {
+        OpenFromMenu("Settings");
+        Phone.Do("toggle 3"); // partial orders
+        Phone.Do("back");
+        Phone.Do("tap Side menu");
+        Phone.Do("tap Orders");
+        Phone.WaitFor("CO-5001 |");
+        WaitForQuietServer();
+        Phone.Do("offline");
+        for (int i = 0; i < 2; i++) // each opening saves the orders for offline use anew
+        {
+            Phone.Do("back");
+            Phone.Do("tap Side menu");
+            Phone.Do("tap Orders");
+            Phone.WaitFor("CO-5001 |");
+            WaitForQuietServer();
+        }
+    }
+
+    [Fact]
     public void GoesHomeWhenTheNetworkIsLostWhilePicking()
     {
         OpenOrder("CO-5001");
