@@ -139,6 +139,26 @@ public class ReceivingTests : AppSession
     }
 
     [Fact]
+    public void APartOfATransferOrderReceivedOfflineIsSentOnce()
+    {
+        OpenFromMenu("Receiving");
+        Phone.Do("offline");
+        Phone.Do("tap TO# 3002");
+        Phone.Do("tap 0/5");
+        Phone.Do("type Count 2");
+        Phone.Do("tap Save");
+        Phone.Do("tap Accept Delivery");
+        Phone.WaitFor("(ReceivePage)");
+
+        Phone.Do("online");
+        Until(() => Store.One("SELECT delivered FROM orderitem WHERE orderitemid = 9").Dbl("delivered") > 0);
+        WaitForSync();
+        WaitForQuietServer();
+        Assert.Equal(2, Store.One("SELECT delivered FROM orderitem WHERE orderitemid = 9").Dbl("delivered"));
+        Assert.Equal(30 + 2, Stock(2, 3));
+    }
+
+    [Fact]
     public void ReceivesADeliveryWithoutAPurchaseOrder()
     {
         OpenFromMenu("Receiving");

@@ -322,6 +322,12 @@ namespace Core.Rest
                     foreach (var locId in locationIds)
                     {
                         var transferOrder = await RestManager.ReceiveTransferOrder(items.FindAll(i => i.LocationId == locId && i.ReceivedQuantity > 0), to.TransferOrderId, locId, false);
+                        foreach (var sentItem in items.FindAll(i => i.LocationId == locId && i.ReceivedQuantity > 0))
+                        {
+                            sentItem.ReceivedQuantity = 0; // received: nothing left to send again
+                            TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(sentItem, to.OfflineTransferOrderReceiveId,
+                                TransferOrderReceiveDataAccess.GetTransferOrderItemReceive(0, App.Settings.lastcompanyid, to.OfflineTransferOrderReceiveId, sentItem.OfflineTransferOrderItemId)));
+                        }
                         if (transferOrder != null && transferOrder.Completed)
                         {
                             to.Completed = transferOrder.Completed;
