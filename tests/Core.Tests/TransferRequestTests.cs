@@ -66,6 +66,13 @@ public class TransferRequestTests : AppSession
         Assert.Contains("The transfer order is already being picked", Phone.Do("tap Yes"));
         Phone.Do("tap OK");
         Assert.False(Store.One("SELECT cancelled FROM transferorder WHERE orderid = 3002").Bool("cancelled"));
+
+        Phone.Do("swipe \"3002\" Edit"); // and it refuses an edit the same way
+        Phone.Do("tap Submit");
+        Phone.Do("type Notes: Too late");
+        Assert.Contains("The transfer order is already being picked", Phone.Do("tap Submit"));
+        Phone.Do("tap OK");
+        Assert.NotEqual("Too late", Store.One("SELECT notes FROM transferorder WHERE orderid = 3002").Str("notes"));
     }
 
     [Fact]

@@ -217,7 +217,14 @@ namespace Core.Views
                     var offlineToReceive = TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceive(0, App.Settings.lastcompanyid, toReceive.OfflineTransferOrderReceiveId);
                     offlineToReceive.Notes = notes.Text.StringContainsText() ? notes.Text : string.Empty;
                     offlineToReceive.RequiredBy = requiredBy;
-                    await RestManager.EditTransferOrderRequest(offlineToReceive, transferOrderRequestItems, toRequestItems.ToList());
+                    try
+                    {
+                        await RestManager.EditTransferOrderRequest(offlineToReceive, transferOrderRequestItems, toRequestItems.ToList());
+                    }
+                    catch (ApiException ea)
+                    {
+                        await new ZenAlert(ea.Code, ea.Message, mOk).DisplayZenAlert();
+                    }
                 }
                 else
                 {

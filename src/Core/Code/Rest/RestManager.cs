@@ -556,6 +556,10 @@ namespace Core.Rest
                     await App.ReportException(e, "Failed To Save Edited Transer Order Request");
                 }
             }
+            catch (ApiException)
+            {
+                throw; // the server refused the edit: the caller tells the user
+            }
             catch (Exception e)
             {
                 await App.ReportException(e, "Failed To Save Edited Transer Order Request");
