@@ -490,6 +490,7 @@ namespace Core
                     {
                         await RestManager.UnClaimCustomerOrderByIdAysnc(claim.customerorderid);
                     }
+                    ClaimDataAccess.DeleteClaim(claim); // sent: a later reconnect must not send it again
                 }
                 List<OfflineClaims> toclaims = ClaimDataAccess.GetOfflineTansferOrderClaims();
                 foreach (var claim in toclaims)
@@ -502,6 +503,7 @@ namespace Core
                     {
                         await RestManager.UnClaimTransferorderByIdAsync(claim.transferorderid);
                     }
+                    ClaimDataAccess.DeleteClaim(claim);
                 }
                 List<OfflineClaims> cccaliams = ClaimDataAccess.GetOfflineCycleCountClaims();
                 foreach (var claim in cccaliams)
@@ -514,6 +516,7 @@ namespace Core
                     {
                         await RestManager.UnClaimCycleCountAsync(claim.cyclecountid);
                     }
+                    ClaimDataAccess.DeleteClaim(claim);
                 }
             }
             catch (Exception ex)

@@ -243,6 +243,25 @@ public class CycleCountTests : AppSession
     }
 
     [Fact]
+    public void AClaimMadeOfflineIsSentOnceAndNotAgainOnTheNextReconnect()
+    {
+        OpenFromMenu("Cycle Count");
+        Phone.WaitFor("B-01");
+        Phone.Do("offline");
+        Phone.Do("tap B-01");
+        Phone.Do("tap Yes");
+        Phone.Do("online");
+        Until(() => Store.One("SELECT claimerid FROM cyclecount WHERE ccid = 2").Int("claimerid") == 1);
+        WaitForQuietServer();
+
+        Store.Exec("UPDATE cyclecount SET claimerid = 0 WHERE ccid = 2"); // the claim is removed since (on another phone)
+        Phone.Do("offline");
+        Phone.Do("online");
+        WaitForQuietServer();
+        Assert.Equal(0, Store.One("SELECT claimerid FROM cyclecount WHERE ccid = 2").Int("claimerid"));
+    }
+
+    [Fact]
     public void TakesOverACountClaimedBySomeoneElse()
     {
         Store.Exec("UPDATE cyclecount SET claimerid = 2 WHERE ccid = 1");

@@ -108,6 +108,14 @@ namespace Core.Data
             }
         }
 
+        public static void DeleteClaim(OfflineClaims claim)
+        {
+            lock (locker)
+            {
+                BaseConn.Delete(claim);
+            }
+        }
+
         public static void SaveClaimOffline(int userid, int coid = 0, int toid = 0, int ccid = 0, int offccId = 0)
         {
             lock (locker)
