@@ -440,6 +440,7 @@ namespace Core
             List<TransferOrderReceive> transferOrdersForReceiving = new List<TransferOrderReceive>();
             try
             {
+                await RestRecoveryManager.ProcessReceiveTransferOrders(); // what was received offline goes out before these tables are filled anew
                 int pages = await RestManager.GetTotalPagesForTransferOrderCount();
                 transferOrdersForReceiving = await RestManager.GetReceivableTransferOrders(0, pages, true);
                 TransferOrderReceiveDataAccess.DeleteAllTransferOrderReceiveData();

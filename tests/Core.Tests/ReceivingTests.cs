@@ -138,8 +138,8 @@ public class ReceivingTests : AppSession
         Assert.Equal(1, Store.One("SELECT completed FROM transferorder WHERE orderid = 3002").Int("completed"));
     }
 
-    [Fact]
-    public void APartOfATransferOrderReceivedOfflineIsSentOnce()
+    // Offline, receives 2 of the 5 GAD-200 of TO 3002 (kept on the phone).
+    void ReceiveTwoGadgetsOffline()
     {
         OpenFromMenu("Receiving");
         Phone.Do("offline");
@@ -149,6 +149,12 @@ public class ReceivingTests : AppSession
         Phone.Do("tap Save");
         Phone.Do("tap Accept Delivery");
         Phone.WaitFor("(ReceivePage)");
+    }
+
+    [Fact]
+    public void APartOfATransferOrderReceivedOfflineIsSentOnce()
+    {
+        ReceiveTwoGadgetsOffline();
 
         Phone.Do("online");
         Until(() => Store.One("SELECT delivered FROM orderitem WHERE orderitemid = 9").Dbl("delivered") > 0);
@@ -156,6 +162,19 @@ public class ReceivingTests : AppSession
         WaitForQuietServer();
         Assert.Equal(2, Store.One("SELECT delivered FROM orderitem WHERE orderitemid = 9").Dbl("delivered"));
         Assert.Equal(30 + 2, Stock(2, 3));
+    }
+
+    [Fact]
+    public void AReceiptMadeOfflineBeforeALogoutIsSentAtTheNextLogin()
+    {
+        ReceiveTwoGadgetsOffline();
+        Phone.Do("back");
+        Phone.Do("tap Side menu");
+        Phone.Do("tap Logout");
+
+        Phone.Do("online");
+        LogIn("admin", "admin123");
+        Until(() => Store.One("SELECT delivered FROM orderitem WHERE orderitemid = 9").Dbl("delivered") == 2);
     }
 
     [Fact]

@@ -297,7 +297,7 @@ namespace Core.Rest
 
 
 
-        private static async Task ProcessReceiveTransferOrders()
+        public static async Task ProcessReceiveTransferOrders()
         {
             if (_ReceiveTransferOrderProcessing)
                 return;
