@@ -321,8 +321,9 @@ namespace Core.Rest
                 {
                     foreach (var locId in locationIds)
                     {
-                        var transferOrder = await RestManager.ReceiveTransferOrder(items.FindAll(i => i.LocationId == locId && i.ReceivedQuantity > 0), to.TransferOrderId, locId, false);
-                        foreach (var sentItem in items.FindAll(i => i.LocationId == locId && i.ReceivedQuantity > 0))
+                        var sentItems = items.FindAll(i => i.LocationId == locId && i.ReceivedQuantity > 0);
+                        var transferOrder = await RestManager.ReceiveTransferOrder(sentItems, to.TransferOrderId, locId, false);
+                        foreach (var sentItem in sentItems)
                         {
                             sentItem.ReceivedQuantity = 0; // received: nothing left to send again
                             TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(sentItem, to.OfflineTransferOrderReceiveId,
